@@ -1,0 +1,6 @@
+namespace LorroZo.FileHandling.Lowrance
+{
+    class LowranceUsr3Exporter
+    {
+    }
+}

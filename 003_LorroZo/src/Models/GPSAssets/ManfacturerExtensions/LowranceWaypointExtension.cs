@@ -1,0 +1,6 @@
+namespace LorroZo.Models.GPSAssets.ManfacturerExtensions
+{
+    internal class LowranceWaypointExtension
+    {
+    }
+}

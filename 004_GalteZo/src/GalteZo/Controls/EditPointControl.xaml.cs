@@ -1,0 +1,21 @@
+using DevComponents.WPF.Controls;
+using LorroZo.Core;
+using GalteZo.Utilities;
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace GalteZo.Controls
+{
+    /// <summary>
+    /// Interaction logic for EditPointControl.xaml
+    /// </summary>
+    public partial class EditPointControl : UserControl
+    {
+        public EditPointControl()
+        {
+            // Loads the XAML, and its named elements exist only after this call.
+            InitializeComponent();
+        }
+    }
+}

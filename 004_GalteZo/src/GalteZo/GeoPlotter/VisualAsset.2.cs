@@ -1,0 +1,13 @@
+using System.Windows;
+using LorroZo.Core.Geo.Geometry;
+using GalteZo.GeoPlotter.VisualAssetCollections;
+using GalteZo.GeoPlotter.Animations;
+using LorroZo.Models.Dive;
+
+namespace GalteZo.GeoPlotter
+{   
+    /// <summary>
+    /// The asset that changed is passed as the sender.
+    /// </summary>
+    public delegate void VisualAssetChanged(VisualAsset sender);
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+#nullable disable
+namespace Views;
+
+public sealed partial class DetailWindow : Window
+{
+    /// <summary>
+    /// Window holding only an empty grid, with no logic here.
+    /// </summary>
+    public DetailWindow()
+    {
+        InitializeComponent();
+    }
+}

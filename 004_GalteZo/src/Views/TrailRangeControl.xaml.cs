@@ -1,0 +1,70 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Input;
+
+namespace Views
+{
+    public sealed partial class TrailRangeControl : System.Windows.Controls.UserControl
+    {
+        /// <summary>
+        /// Registered through PropertyChangedEventManager, so the route does not hold a strong
+        /// reference to this control.
+        /// </summary>
+        private readonly WeakEventHandler<PropertyChangedEventArgs> propertyChangedHandler;
+        private TrailRouteViewModel? trailRoute;
+        public TrailRangeControl()
+        {
+            InitializeComponent();
+            propertyChangedHandler = new WeakEventHandler<PropertyChangedEventArgs>(OnTrailRoutePropertyChanged);
+            RangeSlider.RangeSelectionChanged += OnRangeSelectionChanged;
+            DataContextChanged += OnDataContextChanged;
+        }
+
+        /// <summary>
+        /// A null or any other DataContext is ignored, and the previous route and its listener stay
+        /// in place.
+        /// </summary>
+        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.NewValue is TrailRouteViewModel)
+            {
+                // Detach from the old route first so that its changes no longer move the slider.
+                if (trailRoute != null) PropertyChangedEventManager.RemoveListener(trailRoute, propertyChangedHandler, string.Empty);
+                trailRoute = e.NewValue as TrailRouteViewModel;
+                // The slider bounds are set to the route's current start and stop, so the first
+                // selection fills the whole slider.
+                RangeSlider.RangeStart = trailRoute!.StartTrailPoint;
+                RangeSlider.RangeStop = trailRoute.StopTrailPoint;
+                RangeSlider.SetSelectedRange(trailRoute.StartTrailPoint, trailRoute.StopTrailPoint);
+                PropertyChangedEventManager.AddListener((INotifyPropertyChanged)trailRoute, propertyChangedHandler, string.Empty);
+            }
+        }
+
+        private void OnRangeSelectionChanged(object sender, AC.AvalonControlsLibrary.Controls.RangeSelectionChangedEventArgs e)
+        {
+            // The cast to int truncates fractional slider values.
+            if (trailRoute != null) trailRoute.SetTrailPointRange((int)e.NewRangeStart, (int)e.NewRangeStop);
+        }
+
+        private void OnTrailRoutePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // The slider is updated only when it differs from the route. A change that came from
+            // the slider is therefore not applied again, and an empty property name never matches.
+            if ((e.PropertyName == nameof(trailRoute.StartTrailPoint) && trailRoute.StartTrailPoint != RangeSlider.RangeStartSelected) ||
+                (e.PropertyName == nameof(trailRoute.StopTrailPoint) && trailRoute.StopTrailPoint != RangeSlider.RangeStopSelected))
+            {
+                RangeSlider.SetSelectedRange(trailRoute.StartTrailPoint, trailRoute.StopTrailPoint);
+            }
+        }
+
+        /// <summary>
+        /// Double-clicking a thumb resets the range to the whole trail, from 0 to
+        /// MaxTrailPointIndex.
+        /// </summary>
+        private void OnRangeSliderDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (e.Device.Target.GetType() == typeof(System.Windows.Controls.Primitives.Thumb))
+                trailRoute?.SetTrailPointRange(0, trailRoute.MaxTrailPointIndex);
+        }
+    }
+}

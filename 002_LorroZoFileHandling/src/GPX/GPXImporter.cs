@@ -10,7 +10,7 @@ using LorroZo.Models.GPSAssets;
 using LorroZo.Models.GPSAssets.Routes;
 using LorroZo.Models.GPSAssets.Trails;
 using LorroZo.Models.GPSAssets.Waypoints;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 
 namespace LorroZo.FileHandling.GPX
 {
@@ -72,10 +72,9 @@ namespace LorroZo.FileHandling.GPX
                     case Humminbird:
                         if (xmlElement.LocalName == "depth" && xmlElement.HasChildNodes)
                         {
-                            // This returns the text value as it is, with no metre-to-centimetre
-                            // scaling. It throws if the text is not a number in the current
-                            // culture.
-                            return double.Parse(xmlElement.ChildNodes[0].Value);
+                            // The text is metres, so 3.2 becomes 320 cm. It throws if the text
+                            // is not a number.
+                            return double.Parse(xmlElement.ChildNodes[0].Value, System.Globalization.CultureInfo.InvariantCulture) * 100;
                         }
                         break;
 
@@ -138,7 +137,7 @@ namespace LorroZo.FileHandling.GPX
             var gpsElements = new List<GPSAsset>();
 
             var serializer = new XmlSerializer(typeof(gpxType));
-            using (Stream reader = new FileStream(fullFilename, FileMode.Open))
+            using (Stream reader = new FileStream(fullFilename, FileMode.Open, FileAccess.Read))
             {
                 using (var xmlTextReader = new XmlTextReader(reader))
                 {

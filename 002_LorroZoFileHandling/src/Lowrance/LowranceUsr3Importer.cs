@@ -248,7 +248,7 @@ namespace LorroZo.FileHandling.Lowrance
 
         public static LowranceUsrFile Import(string originalFilename)
         {
-            using (var reader = new BinaryReader(new FileStream(originalFilename, FileMode.Open)))
+            using (var reader = new BinaryReader(new FileStream(originalFilename, FileMode.Open, FileAccess.Read)))
             {
                 short version = reader.ReadInt16();
                 short unknown = reader.ReadInt16();

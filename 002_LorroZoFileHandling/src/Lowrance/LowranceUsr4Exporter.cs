@@ -11,6 +11,7 @@ using LorroZo.Models.GPSAssets.GPSAssetSourceInformation;
 using LorroZo.Models.GPSAssets.Routes;
 using LorroZo.Models.GPSAssets.Trails;
 using LorroZo.Models.GPSAssets.Waypoints;
+using GPSAssetSourceInformation = LorroZo.Models.GPSAssets.GPSAssetSourceInformation;
 
 namespace LorroZo.FileHandling.Lowrance
 {
@@ -38,10 +39,10 @@ namespace LorroZo.FileHandling.Lowrance
 
         private static void WriteLowranceDateTime(BinaryWriter writer, DateTimeOffset time)
         {
-            // A Lowrance timestamp is the Julian day, then the milliseconds within that day, then
-            // a trailing byte that is always 1.
-            writer.Write(time.JulianDayFromDateTimeOffset());
-            writer.Write(time.JulianMillisecondsFromDateTimeOffset());
+            // A Lowrance timestamp is the UTC Julian day, then the milliseconds within that day,
+            // then a trailing byte that is always 1.
+            writer.Write(LowranceUtils.JulianDayFromDateTimeOffset(time.ToUniversalTime()));
+            writer.Write(LowranceUtils.JulianMillisecondsFromDateTimeOffset(time.ToUniversalTime()));
             writer.Write((byte)1);
         }
 
@@ -118,11 +119,11 @@ namespace LorroZo.FileHandling.Lowrance
             WriteString(writer, !string.IsNullOrEmpty(waypoint.Description) ? waypoint.Description : string.Empty,
                 MaxCommentLength, Encoding.Unicode);
 
-            writer.Write((float)waypoint.ProximityAlarm.metres_to_nautical_miles());
+            writer.Write((float)LowranceUtils.metres_to_nautical_miles(waypoint.ProximityAlarm));
             WriteLowranceDateTime(writer, waypoint.Time);
             // Depth is truncated to whole centimetres before the conversion, so 152.9 cm is
             // converted as 152 cm.
-            writer.Write((float)((int)waypoint.DepthCm).cm_to_feet());
+            writer.Write((float)LowranceUtils.cm_to_feet((int)waypoint.DepthCm));
             writer.Write(lowranceAssetSource.GRI); // unknown data
             writer.Write(lowranceAssetSource.TdAOrg);
             writer.Write(lowranceAssetSource.TdBOrg);
@@ -193,7 +194,7 @@ namespace LorroZo.FileHandling.Lowrance
                 GPSAssetSourceInformation.LowranceTrailPointSourceInformation
                                               ?? GPSAssetSourceInformation.LowranceTrailPointSourceInformation
                                                       .DefaultTrailPointSourceInformationForExport(firstInSegment,
-                                                      trailPoint.Depth);
+                                                      (float)LowranceUtils.cm_to_feet((int)trailPoint.Depth));
 
             writer.Write(trailPointSourceInformation.Byte1);
             writer.Write(trailPointSourceInformation.Byte2);

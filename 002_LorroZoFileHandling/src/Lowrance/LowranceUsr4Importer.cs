@@ -91,8 +91,8 @@ namespace LorroZo.FileHandling.Lowrance
             var longitude = LowranceUtils.lowrance_mercator_meter_to_longitude_degree(reader.ReadInt32());
             var latitude = LowranceUtils.lowrance_mercator_meter_to_latitude_degree(reader.ReadInt32());
             var flags = reader.ReadInt32();
-            var colour = reader.ReadInt16();
             var symbol = reader.ReadInt16();
+            var colour = reader.ReadInt16();
             var comment = ReadString(reader, MaxCommentLength, Encoding.Unicode);
             var proximity = (float)LowranceUtils.nautical_miles_to_metres(reader.ReadSingle());
 
@@ -375,7 +375,7 @@ namespace LorroZo.FileHandling.Lowrance
 
         public LowranceUsrFile Import()
         {
-            using (BinaryReader reader = new BinaryReader(new FileStream(_originalFilename, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(new FileStream(_originalFilename, FileMode.Open, FileAccess.Read)))
             {
                 _majorVersion = reader.ReadInt16();
 

@@ -13,7 +13,7 @@ namespace LorroZo.FileHandling.Lowrance
         {
             short majorVersion = 0;
 
-            using (System.IO.BinaryReader reader = new System.IO.BinaryReader(new System.IO.FileStream(fullFilename, System.IO.FileMode.Open)))
+            using (System.IO.BinaryReader reader = new System.IO.BinaryReader(new System.IO.FileStream(fullFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read)))
             {
                 majorVersion = reader.ReadInt16();
                 var minorVersion = reader.ReadInt16();

@@ -65,7 +65,7 @@ namespace LorroZo.FileHandling.NativeImporters
             // channel files, which are read together.
             if (extension == ".dat")
                 return ImportSonarLogFiles(Directory.GetFiles(
-                          Path.GetDirectoryName(filename) +"\\"+ System.IO.Path.GetFileNameWithoutExtension(filename))
+                          Path.Combine(Path.GetDirectoryName(filename), System.IO.Path.GetFileNameWithoutExtension(filename)))
                       .Where(p => (!string.IsNullOrEmpty(p)
                                 && _hbSonarFiles.Contains(
                                     Path.GetFileName(p).ToUpper()))),
@@ -74,7 +74,6 @@ namespace LorroZo.FileHandling.NativeImporters
 
             if ((extension == ".sl2") || 
                 (extension == ".slg") ||
-                (extension == ".rsd") || 
                 (extension == ".sl3") || 
                 (extension == ".xtf") || 
                 (extension == ".tsl2") || 

@@ -571,15 +571,16 @@ namespace LorroZo.FileHandling.SonarDB
         }
 
         /// <summary>
-        /// Headings are returned in time order.
+        /// The channel's headings are returned in time order.
         /// </summary>
         public List<Tuple<int, float>> LoadHeadings(long channelId)
         {
             using (var dbAnim = new SQLiteConnection(_database.dbConnection, true))
             {
                 dbAnim.Open();
-                using (var command = new SQLiteCommand(@"select time_ms, heading from heading order by time_ms;", dbAnim))
+                using (var command = new SQLiteCommand(@"select time_ms, heading from heading where sonar_channel_id=@SonarChannelId order by time_ms;", dbAnim))
                 {
+                    command.Parameters.AddWithValue("@SonarChannelId", channelId);
                     var headings = new List<Tuple<int, float>>();
                     using (var reader = command.ExecuteReader())
                     {
@@ -873,12 +874,14 @@ namespace LorroZo.FileHandling.SonarDB
                         }
                     }
                 }
-                // Ids are written back onto the caller's segment objects by list position, so the
-                // caller's list is changed by this call. The ping-time inserts below, and any
-                // later LoadSegmentBytes call with these objects, use these ids.
-                for (var i = 0; i < segments.Count; i++)
+                // Ids are written back onto the caller's written segment objects in list order, so
+                // the caller's list is changed by this call. A skipped segment keeps its old id and
+                // gets no ping-time rows. The ping-time inserts below, and any later
+                // LoadSegmentBytes call with these objects, use these ids.
+                var written = segments.Where(segment => segment.PingLength > 0).ToList();
+                for (var i = 0; i < written.Count; i++)
                 {
-                    segments[i].Id = nextId + i;
+                    written[i].Id = nextId + i;
                 }
                 using (var command = dbAnim.CreateCommand())
                 {
@@ -886,7 +889,7 @@ namespace LorroZo.FileHandling.SonarDB
                     command.Parameters.AddWithValue("@SonarSegmentId", "");
                     command.Parameters.AddWithValue("@PingOffset", "");
                     command.Parameters.AddWithValue("@PingTime", "");
-                    foreach (var segment in segments)
+                    foreach (var segment in written)
                     {
                         command.Parameters["@SonarSegmentId"].Value = segment.Id.ToString(CultureInfo.InvariantCulture);
                         foreach (var pingOffsetToTime in segment.PingTimes)

@@ -71,8 +71,7 @@ namespace LorroZo.FileHandling.TextFileImporters
         public eTimeDisplaySetting TimeDisplaySetting { get; set; }
 
         /// <summary>
-        /// HasDepth, HasDataType, FileType and TimeDisplaySetting are not copied, so a clone goes
-        /// back to their defaults.
+        /// Copies every option.
         /// </summary>
         public object Clone()
         {
@@ -92,7 +91,11 @@ namespace LorroZo.FileHandling.TextFileImporters
                 DepthIndex = DepthIndex,
                 HardnessIndex = HardnessIndex,
                 TimeIndex = TimeIndex,
-                HasTime = HasTime
+                HasTime = HasTime,
+                HasDepth = HasDepth,
+                HasDataType = HasDataType,
+                FileType = FileType,
+                TimeDisplaySetting = TimeDisplaySetting
             };
         }
     }

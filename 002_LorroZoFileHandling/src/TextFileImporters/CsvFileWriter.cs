@@ -38,9 +38,10 @@ namespace LorroZo.FileHandling.TextFileImporters
                     {
                         writer.Write("DataType,");
                     }
-                    // The header always lists a depth column, while rows include depth only when
-                    // HasDepth is set, so the two can disagree.
-                    writer.Write("Latitude,Longitude,Depth(" + _options.DepthUnits.ToString() + ")");
+                    // The header lists a depth column only when HasDepth is set, as the rows do.
+                    writer.Write("Latitude,Longitude");
+                    if (_options.HasDepth)
+                        writer.Write(",Depth(" + _options.DepthUnits.ToString() + ")");
                     if (_options.HasTime)
                         writer.Write(",Time(" + (_options.TimeDisplaySetting == Core.Geo.Display.eTimeDisplaySetting.UTC ? "UTC" : "Local")+ ")");
                     if (_options.HasName)

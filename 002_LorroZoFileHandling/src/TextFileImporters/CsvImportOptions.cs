@@ -63,7 +63,7 @@ namespace LorroZo.FileHandling.TextFileImporters
         public eTimeDisplaySetting TimeDisplaySetting { get; set; }
 
         /// <summary>
-        /// FileType and TimeDisplaySetting are not copied, so the clone gets their default values.
+        /// Copies every option.
         /// </summary>
         public object Clone()
         {
@@ -84,7 +84,10 @@ namespace LorroZo.FileHandling.TextFileImporters
                 DepthIndex = DepthIndex,
                 HardnessIndex = HardnessIndex,
                 TimeIndex = TimeIndex,
-                HasTime = HasTime
+                HasTime = HasTime,
+                HasDepth = HasDepth,
+                FileType = FileType,
+                TimeDisplaySetting = TimeDisplaySetting
             };
         }
     }

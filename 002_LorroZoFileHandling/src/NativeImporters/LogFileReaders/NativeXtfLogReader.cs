@@ -162,7 +162,7 @@ namespace LorroZo.FileHandling.NativeImporters.LogFileReaders
                 if (channel != eSonarType.DownScanPort)
                     return retval;
 
-                return retval.Reverse().ToArray();
+                return Enumerable.Reverse(retval).ToArray();
             }
             else
             {
@@ -186,7 +186,7 @@ namespace LorroZo.FileHandling.NativeImporters.LogFileReaders
                 if (channel != eSonarType.DownScanPort)
                     return retval;
 
-                return retval.Reverse().ToArray();
+                return Enumerable.Reverse(retval).ToArray();
             }
         }
 

@@ -232,7 +232,7 @@ namespace LorroZo.FileHandling.NativeImporters.LogFileReaders
             reader.ReadBytes(12);
 
             // Heading is read in degrees and stored in radians, so 90 becomes about 1.5708.
-            Heading = MathUtils.to_radians(reader.ReadSingle());
+            Heading = (float)MathUtils.to_radians(reader.ReadSingle());
 
             reader.ReadBytes(40);
         }

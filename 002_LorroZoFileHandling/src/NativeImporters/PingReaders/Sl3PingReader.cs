@@ -3,7 +3,6 @@ using System.IO;
 using LorroZo.Core;
 using LorroZo.Core.Utils;
 using LorroZo.FileHandling.NativeImporters.Utils;
-using LorroZo.FileHandling.Utility;
 
 namespace LorroZo.FileHandling.NativeImporters.PingReaders
 {
@@ -70,15 +69,15 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
                 }
                 var ping_bytes = reader.ReadBytes((int)data_length);
                 
-                var upper_limit_metres = upper_limit / 100;
-                var lower_limit_metres = lower_limit / 100;
+                var upper_limit_metres = upper_limit / 100.0;
+                var lower_limit_metres = lower_limit / 100.0;
                 
                 return new LowrancePingData((eSonarType)channel)
                 {
                     latitude = latitude, 
                     longitude = longitude, 
                     heading = heading, 
-                    depth_m = bottom_depth / 100,
+                    depth_m = bottom_depth / 100.0,
                     time_ms = time_ms,
                     ping_bytes = ping_bytes,
                     upper_limit = upper_limit_metres, 

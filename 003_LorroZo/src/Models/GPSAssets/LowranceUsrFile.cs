@@ -26,6 +26,7 @@ namespace LorroZo.Models.GPSAssets
             _waypoints = waypoints;
             _routes = routes;
             _trails = trails;
+            _extent = new CompositeGeographicExtent(AllAssets());
             SerialNumber = serialNumber;
             _filename = filename;
             _majorVersion = majorVersion;
@@ -46,7 +47,7 @@ namespace LorroZo.Models.GPSAssets
         {
             get
             {
-                // _extent is never assigned in this class, so this always returns null.
+                // Covers the assets in the lists given at construction.
                 return _extent == null ? null : _extent.Extent;
             }
         }

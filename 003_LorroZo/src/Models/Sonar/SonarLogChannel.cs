@@ -38,7 +38,7 @@ namespace LorroZo.Models.Sonar
 			// Runs before the index entries are assigned and reads only TrackPoints, which must
 			// not be null.
 			UpdateTrackMinMaxValues();
-			TrackMetrics = new TrackMetrics(trackPoints, headings, false);
+			TrackMetrics = new TrackMetrics(trackPoints, useHeadings ? headings : null, false);
 			SonarFileIndexEntries = sonarIndexEntries;
 			Headings = headings;
 			AutoGain = autoGain;

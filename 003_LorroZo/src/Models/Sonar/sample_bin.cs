@@ -1,5 +1,4 @@
 using System;
-using LorroZo.NativeSystemUtilities;
 
 namespace LorroZo.Models.Sonar
 {

@@ -1,4 +1,3 @@
-using LorroZo.Colors.Palettes;
 using System;
 
 namespace LorroZo.Models.Sonar

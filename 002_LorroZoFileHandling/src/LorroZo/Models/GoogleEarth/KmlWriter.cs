@@ -11,6 +11,7 @@ using LorroZo.Models.GPSAssets.Waypoints;
 using SharpKml.Base;
 using SharpKml.Dom;
 using SharpKml.Engine;
+using Polygon = LorroZo.Core.Geo.Geometry.Polygon;
 
 namespace LorroZo.Models.GoogleEarth
 {
@@ -109,7 +110,7 @@ namespace LorroZo.Models.GoogleEarth
                     encoder.Frames.Add(BitmapFrame.Create( s.Value.Item2));
                     var memoryStream = new MemoryStream();
                     encoder.Save(memoryStream);
-                    File.WriteAllBytes(Path.GetDirectoryName(fullFilename) + "\\" + s.Key + ".png",memoryStream.ToArray());
+                    File.WriteAllBytes(Path.Combine(Path.GetDirectoryName(fullFilename), s.Key + ".png"),memoryStream.ToArray());
                     memoryStream.Close();
                 }
 

@@ -9,9 +9,9 @@ namespace LorroZo.Models.GPSAssets.GPSAssetSourceInformation
     /// Per-point details kept from a trail file so the point can be written back with the same
     /// flags and values.
     /// </summary>
-    internal class LowranceTrailPointSourceInformation : IGPSAssetSourceInformation
+    public class LowranceTrailPointSourceInformation : IGPSAssetSourceInformation
     {
-        internal LowranceTrailPointSourceInformation(byte byte1, byte byte2, byte byte3, List<Tuple<byte, float>> values, int rawTimeOffset)
+        public LowranceTrailPointSourceInformation(byte byte1, byte byte2, byte byte3, List<Tuple<byte, float>> values, int rawTimeOffset)
         {
             Byte1 = byte1;
             Byte2 = byte2;

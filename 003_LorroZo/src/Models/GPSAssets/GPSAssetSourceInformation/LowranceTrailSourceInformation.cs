@@ -27,7 +27,7 @@ namespace LorroZo.Models.GPSAssets.GPSAssetSourceInformation
         public byte Byte1 { get; set; }
         public List<int> DataBytes { get; set; }
 
-        internal List<TrailPoint> OriginalTrailPoints
+        public List<TrailPoint> OriginalTrailPoints
         {
             get { return _originalTrailPoints; }
         }

@@ -15,7 +15,7 @@ namespace LorroZo.Models.GPSAssets.Routes
         /// <summary>
         /// The waypoint sequence is copied; null gives an empty route.
         /// </summary>
-        public Route(string name, Guid guid, IEnumerable<Waypoint> waypoints, IGPSAssetSourceInformation sourceInformation)
+        public Route(string name, Guid guid, IEnumerable<Waypoint> waypoints, IGPSAssetSourceInformation sourceInformation = null)
             : base(name, guid, sourceInformation)
         {
             _waypoints = waypoints == null ? new List<Waypoint>() : new List<Waypoint>(waypoints);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LorroZo.Core.Geo.Geometry;
 using LorroZo.Models.GPSAssets.GPSAssetSourceInformation;
+using LorroZo.Models.Sonar;
 
 namespace LorroZo.Models.GPSAssets.Trails
 {
@@ -18,7 +19,7 @@ namespace LorroZo.Models.GPSAssets.Trails
     private readonly List<List<TrailPoint>> _trailSegments;
 
     public Trail(string name, Guid guid, List<List<TrailPoint>> trailSegments,
-        IGPSAssetSourceInformation sourceInformation) : base(name, guid, sourceInformation)
+        IGPSAssetSourceInformation sourceInformation = null) : base(name, guid, sourceInformation)
     {
       _trailSegments = trailSegments ?? new List<List<TrailPoint>>();
       // The extent is built from every point across all segments, so an empty trail gets an extent
@@ -35,6 +36,18 @@ namespace LorroZo.Models.GPSAssets.Trails
         Time = firstTrailPoint.Time;
     }
 
+    /// <summary>
+    /// One segment from a sonar log's track points; each point's time is the given time plus its
+    /// millisecond offset, and the trail's Time is the given time.
+    /// </summary>
+    public Trail(string name, List<SonarLogDataPoint> points, DateTimeOffset time)
+      : this(name, Guid.NewGuid(), new List<List<TrailPoint>> { points.Select(p =>
+          new TrailPoint(time + TimeSpan.FromMilliseconds(p.TimeOffsetMs), p.Latitude, p.Longitude, (float)p.DepthCm)).ToList() })
+    {
+      Time = time;
+    }
+
+#if LEGACY_TRACK // needs the left-out Models/Track.cs (TrackChannel); replaced in use by the SonarLogDataPoint constructor above
     /// <summary>
     /// A null track or one with no primary track returns early, leaving _trailSegments and
     /// _compositeExtent null, so TrailPoints and AddTrailPoints would throw on that instance.
@@ -59,6 +72,7 @@ namespace LorroZo.Models.GPSAssets.Trails
       Time = primaryTrack.StartTime;
       _compositeExtent = new CompositeGeographicExtent(TrailPoints);
     }
+#endif
 
     /// <summary>
     /// Deep copy: each segment list and each point is cloned, so edits to the copy never reach the

@@ -15,7 +15,7 @@ namespace LorroZo.Models.GPSAssets.Trails
     private float _depth;
 
     public TrailPoint(DateTimeOffset time, double latitude, double longitude, float depth,
-        IGPSAssetSourceInformation sourceInformation) : base(latitude, longitude)
+        IGPSAssetSourceInformation sourceInformation = null) : base(latitude, longitude)
     {
       Time = time;
       Depth = depth;

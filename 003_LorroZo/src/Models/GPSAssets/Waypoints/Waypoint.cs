@@ -22,7 +22,7 @@ namespace LorroZo.Models.GPSAssets.Waypoints
     private int _colour;
     private float _proximityAlarm;
 
-    public Waypoint(string name, Guid guid, IGPSAssetSourceInformation sourceInformation) : base(name, guid, sourceInformation)
+    public Waypoint(string name, Guid guid, IGPSAssetSourceInformation sourceInformation = null) : base(name, guid, sourceInformation)
     {
     }
 
@@ -165,11 +165,23 @@ namespace LorroZo.Models.GPSAssets.Waypoints
       return false;
     }
 
+    public override bool IsDuplicate(GPSAsset rhs)
+    {
+      return rhs is Waypoint rhsWp && IsDuplicate(rhsWp);
+    }
+
     public enum WaypointDisplayStatus
     {
       ShowIconAndName,
       ShowIcon,
-      Hidden
+      Hidden,
+      // Other names callers use for the same three states (ShowFullText as the twin 003 USR3 importer's ShowIcon).
+      ShowSymbolWithText = ShowIconAndName, Normal = ShowIconAndName, IconNameSymbolVisible = ShowIconAndName,
+      ShowNameOnly = ShowIconAndName, IconAndName = ShowIconAndName, ShowNameAndIcon = ShowIconAndName,
+      ShowSymbolAndName = ShowIconAndName, Displayed = ShowIconAndName,
+      ShowFullText = ShowIcon, Bold = ShowIcon, IconOnlyVisible = ShowIcon, SymbolOnly = ShowIcon, IconOnly = ShowIcon,
+      ShowIconOnly = ShowIcon,
+      Hide = Hidden
     }
 
   }

@@ -98,7 +98,37 @@ namespace LorroZo.Models.GPSAssets.Waypoints
             Favourite,
             Arena,
             GolfCourse,
-            Money
+            Money,
+            // 002 USR3 converter names: same USR3 id as in its twin (003 FileHandling) converter.
+            ANCHOR = Circle, BAIT = Cross, BOAT = Hole, BOUY_BLUE = Hump, BOUY_GREEN = LongGrass,
+            BOUY_ORANGE = Rocks, BOUY_RED = L_Cross, FUEL = House, FISH = Car, FLASHER = Store, AIRPLANE = Gas,
+            SKULL_DANGER = ForkAndSpoon, FISH_ON_BOTTOM = Phone, FISH_QUESTION = Plane, FLAG_BLUE = ExitSign,
+            FLAG_GREEN = StopSign, FLAG_ORANGE = Exclamation, FLAG_RED = TrafficLight, FOOD = USFlag, HELP = Man,
+            HOUSE = RestRoom, LIGHTHOUSE = Tree, PERSON_MIDDLE = Mountains, SKULL_POISON = CampSite,
+            RAGTAG = PicnicTable, SHOP = Deer, SUN = DeerTracks, SUBMERGED = TurkeyTracks, TENT = TreeStand,
+            DEER = Bridge, CONTACT = SkullAndCrossbones, RESTAURANT = Fish, FAMILY = TwoFish, PARKING = DiveFlag,
+            CAMPING = Wreck, SMILE = Anchor, SKULL_HAT = Boat, STAR = BoatRamp, HEART = FlagBuoy, WRENCH = Dam,
+            CLAMP = Swimmer, PICNIC_AREA = Pier, BOAT_RAMP = LandFeature, BOAT_SCHOOL = GlobalLocation,
+            IRON_BLOCK = Note, WAKEBOARD_TOW = Ghost, ANCHOR_PREVENT = Letter, BOAT_GAS = MultiTreasure,
+            BOUY_FISH = Mystery, FLAG_OSCAR = Treasure, POT_LOBSTER = WebCam, SKULL_ANGRY = Sun, RAIN = MusicalNote,
+            SHIP_CAPSISED = Camera, SHIP = Star, PIN_BLUE = CoffeeMug, PIN_GREEN = Books,
+            PIN_ORANGE = HistoricalMarker, PIN_RED = Tools, GEAR = Favourite, MAST = Arena, TEMP_HIGH = GolfCourse,
+            TEMP_LOW = Money,
+            // 004 image table names: by meaning where clear, else the nearest unused id by position, so
+            // every id keeps one image.
+            SmallCircle = BigFish, ConcreteRamp = SmallFish, DamsSpillways = Dam, Depth = DropOff, Event = Hole,
+            ExclamationPoint = Exclamation, Fuel = Gas, HazardArea = Rocks, Marine = L_Cross,
+            MarkerBuoyOrange = FlagBuoy, Ruin = Store, Sod = ForkAndSpoon, SunkBoat = Plane, Buoy = ExitSign,
+            Square = TrafficLight, DivingBoard = DiveFlag, Stand = TreeStand, Duck = USFlag, Geese = Mountains,
+            Refuge = PicnicTable, Fishing = Deer, Hunting = DeerTracks, SkiBoatZone = TurkeyTracks,
+            Restroom = RestRoom, Shelter = Car, Pumpout = Swimmer, Buddy = Man, NoWake = Pier, Sailing = LandFeature,
+            Water = GlobalLocation, Pennant = Note, Cabin = Ghost, Campground = CampSite, Fire = Letter,
+            VehicleRepair = MultiTreasure, Fish2 = TwoFish, Fish3 = SchoolFish, Skull = SkullAndCrossbones,
+            Stop = StopSign, Telephone = Phone, Toilets = Mystery, Waypoint = Treasure, TriangleMagenta = WebCam,
+            TriangleRed = Sun, TriangleYellow = MusicalNote, TriangleLightGreen = Camera, TriangleLightBlue = Star,
+            TriangleNavyBlue = CoffeeMug, TriangleBlack = Books, TriangleGray = HistoricalMarker,
+            TriangleViolet = Tools, TriangleBrown = Favourite, TriangleOrange = Arena, TriangleDarkGreen = Money,
+            TriangleChartreuse = ShortGrass, TriangleAqua = LongGrass, SquareBlue = Hump, OvalRed = LongFish
         }
 
         /// <summary>
@@ -117,7 +147,10 @@ namespace LorroZo.Models.GPSAssets.Waypoints
             Purple,
             Gold,
             LightGreen,
-            Turquoise
+            Turquoise,
+            // Names the 004 colour table uses, by position in the same order.
+            Pink = Magenta, LightBlue = Cyan, Black = White, Violet = Purple, Orange = Gold, Chartreuse = LightGreen,
+            Aqua = Turquoise
         }
 
         private static readonly Dictionary<eLowranceColourSchemes, List<eLowranceColours>> lowranceColourSchemes;

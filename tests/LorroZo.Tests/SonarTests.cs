@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Linq;
+using LorroZo.Core;
+using LorroZo.FileHandling.NativeImporters;
+using LorroZo.FileHandling.SonarDB;
+using LorroZo.Models.Sonar;
+using Xunit;
+using static LorroZo.Tests.AssetFileTests;
+
+namespace LorroZo.Tests
+{
+    public class SonarTests
+    {
+        /// <summary>
+        /// Every format the importer accepts: written from its reader's field order, indexed into a
+        /// new .idx as ImportAssetsViewModel does, then opened as a SonarLog and replayed.
+        /// </summary>
+        [Theory]
+        [InlineData("sl2", 304.8, true, true)]
+        [InlineData("sl3", 304.8, true, true)]
+        [InlineData("slg", 304.8, false, true)]
+        [InlineData("slg2", 304.8, false, true)]
+        [InlineData("dat", 300.0, true, true)]
+        [InlineData("xtf", 304.8, true, false)]
+        [InlineData("log", 304.8, false, true)]
+        [InlineData("tsl2", 305.0, true, true)]
+        public void SonarLogIndexesAndReplaysTrack(string kind, double depthCm, bool hasHeadings, bool rawPingBytes)
+        {
+            var log = TestFiles.SonarLog(kind, TestFiles.NewDir());
+            var idx = TestFiles.ImportToIdx(log);
+
+            var sonarLog = IndexedDBSonarLogReader.ImportIndexedLogfile(idx, true);
+            var channel = sonarLog.PrimarySonarLog;
+            Assert.NotNull(channel);
+            Assert.Equal(TestFiles.N, channel.TrackPoints.Count);
+            var metrics = channel.TrackMetrics;
+            const int t = 27500;                                    // between pings 5 and 6
+            var position = metrics.PositionAtTime(t);
+            Near(TestFiles.Lat(5) + 0.0001, position.Latitude, 3e-5);
+            Near(TestFiles.Lon, position.Longitude, 3e-5);
+            Near(depthCm, metrics.DepthAtTime(t), 1.5);
+            Near(0.0002 * 111250 / 5, metrics.SpeedAtTime(t), 0.4); // about 4.45 m/s
+            if (hasHeadings)
+                Near(TestFiles.HeadingDeg(5) + 0.5, metrics.HeadingAtTime(t), 0.2);
+            else
+                Near(0, (metrics.HeadingOrCogAtTime(t, true) + 180) % 360 - 180, 2);   // course due north
+
+            var segment = channel.SonarFileIndexEntries.First();
+            var bytes = sonar_image_reader_manager.get_image_reader(channel.Channel, idx).read_bytes_for_segment(segment);
+            Assert.Equal(TestFiles.N, segment.PingCount);
+            Assert.Equal(segment.PingCount * segment.PingLength, bytes.Length);
+            if (rawPingBytes)
+                Assert.Equal(TestFiles.Ping(1), bytes.Skip(segment.PingLength).Take(segment.PingLength));
+            sonar_image_reader_manager.clear_image_readers();
+        }
+
+        [Fact]
+        public void Sl3IndexKeepsStartTimeFromFileHeader()
+        {
+            var idx = TestFiles.ImportToIdx(TestFiles.SonarLog("sl3", TestFiles.NewDir()));
+            Assert.Equal(TestFiles.Sl3Start, new SonarDBSerializer(idx, false).LoadMetaData().TrackStartTime);
+        }
+
+        [Fact]
+        public void LoadChannelsListsEachChannelAndLoadHeadingsOnlyItsOwn()
+        {
+            var idx = TestFiles.ImportToIdx(TestFiles.SonarLog("sl2", TestFiles.NewDir(), 0, 2));
+            var serializer = new SonarDBSerializer(idx, false);
+
+            var channels = serializer.LoadChannels();
+            Assert.Equal(new[] { (int)eSonarChannel.Primary, (int)eSonarChannel.Downscan }, channels.Select(c => (int)c.Channel).OrderBy(c => c));
+            Assert.All(channels, c => Assert.Equal(0, c.StartTimeMs));
+            Assert.All(channels, c => Assert.Equal(TestFiles.TimeMs(TestFiles.N - 1), c.EndTimeMs));
+
+            var downscan = channels.Single(c => c.Channel == eSonarChannel.Downscan);
+            var headings = serializer.LoadHeadings(downscan.dbId);
+            Assert.Equal(TestFiles.N, headings.Count);
+            Near(TestFiles.Rad(TestFiles.HeadingDeg(0) + 80), headings[0].Item2, 1e-5);
+        }
+
+        [Fact]
+        public void SwapSidescanChannelsExchangesPortAndStarboard()
+        {
+            var idx = TestFiles.ImportToIdx(TestFiles.SonarLog("xtf", TestFiles.NewDir()));
+            var serializer = new SonarDBSerializer(idx, false);
+            var before = serializer.LoadChannels();
+            var port = before.Single(c => c.Channel == eSonarChannel.Port).dbId;
+            var starboard = before.Single(c => c.Channel == eSonarChannel.Starboard).dbId;
+
+            serializer.SwapSidescanChannels();
+
+            var after = serializer.LoadChannels();
+            Assert.Equal(eSonarChannel.Starboard, after.Single(c => c.dbId == port).Channel);
+            Assert.Equal(eSonarChannel.Port, after.Single(c => c.dbId == starboard).Channel);
+            var sonarLog = IndexedDBSonarLogReader.ImportIndexedLogfile(idx, true);
+            Assert.Equal(port, sonarLog.TrackChannels[eSonarChannel.SidescanRight].IdxChannelId);
+        }
+
+        [Theory]
+        [InlineData(".rsd")]
+        [InlineData(".abc")]
+        public void UnsupportedSonarLogExtensionIsRejected(string extension)
+        {
+            var path = TestFiles.Write("log" + extension, "not a sonar log");
+            var ex = Assert.ThrowsAny<Exception>(() =>
+                NativeSonarLogImporter.ImportSonarLogFile(path, new sonar_log_import_options(), true, true));
+            Assert.IsNotType<NullReferenceException>(ex);
+            Assert.Contains("Unsupported", ex.Message);
+        }
+    }
+}

@@ -56,6 +56,22 @@ namespace LorroZo.Tests
         }
 
         [Fact]
+        public void TransducerOffsetsMoveTrackPointsAlongAndAcrossHeading()
+        {
+            var log = TestFiles.SonarLog("sl2", TestFiles.NewDir());
+            var options = new sonar_log_import_options { TransducerForeAftCM = 1000, TransducerPortStarboardCM = 500 };
+            var plain = NativeSonarLogImporter.ImportSonarLogFile(log, new sonar_log_import_options(), true, false).Values.First().TrackPointImporter.TrackPoints[0];
+            var moved = NativeSonarLogImporter.ImportSonarLogFile(log, options, true, false).Values.First().TrackPointImporter.TrackPoints[0];
+
+            var heading = TestFiles.Rad(TestFiles.HeadingDeg(0));
+            var expected = LorroZo.Core.Geo.Operations.DistanceCalculations.PositionAtDistanceAndBearing(
+                LorroZo.Core.Geo.Operations.DistanceCalculations.PositionAtDistanceAndBearing(plain, -10, heading), 5, heading + Math.PI / 2);
+            Near(expected.Latitude, moved.Latitude, 1e-7);
+            Near(expected.Longitude, moved.Longitude, 1e-7);
+            Near(11.2, LorroZo.Core.Geo.Operations.DistanceCalculations.DistancePointToPointMetres(plain, moved), 0.1);
+        }
+
+        [Fact]
         public void Sl3IndexKeepsStartTimeFromFileHeader()
         {
             var idx = TestFiles.ImportToIdx(TestFiles.SonarLog("sl3", TestFiles.NewDir()));

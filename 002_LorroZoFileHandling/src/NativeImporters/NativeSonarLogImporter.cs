@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using LorroZo.Core;
+using LorroZo.Core.Geo.Geometry;
+using LorroZo.Core.Geo.Operations;
 using LorroZo.FileHandling.NativeImporters.BottomClassification;
 using LorroZo.FileHandling.NativeImporters.LogFileReaders;
 using LorroZo.FileHandling.NativeImporters.PingConsumers;
@@ -116,6 +118,19 @@ namespace LorroZo.FileHandling.NativeImporters
                                                        ping.frequency, importTrackpoints, 
                                                        importSonar, true);
                         channelImporters[channel] = importer;
+                    }
+
+                    // The transducer offsets move the position along the heading (fore/aft) and
+                    // across it (port/starboard), as the older track metrics did.
+                    if (ping.has_valid_position && options != null &&
+                        (options.TransducerForeAftCM != 0 || options.TransducerPortStarboardCM != 0))
+                    {
+                        var p = DistanceCalculations.PositionAtDistanceAndBearing(new Point(ping.latitude, ping.longitude),
+                            -options.TransducerForeAftCM / 100.0, ping.heading);
+                        p = DistanceCalculations.PositionAtDistanceAndBearing(p,
+                            options.TransducerPortStarboardCM / 100.0, ping.heading + Math.PI / 2);
+                        ping.latitude = p.Latitude;
+                        ping.longitude = p.Longitude;
                     }
 
                     importer.process_ping(ping);

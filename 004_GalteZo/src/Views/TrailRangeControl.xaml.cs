@@ -1,6 +1,8 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using GalteZo.ViewModels;
+using GalteZo.WeakEventListeners;
 
 namespace Views
 {
@@ -10,12 +12,12 @@ namespace Views
         /// Registered through PropertyChangedEventManager, so the route does not hold a strong
         /// reference to this control.
         /// </summary>
-        private readonly WeakEventHandler<PropertyChangedEventArgs> propertyChangedHandler;
-        private TrailRouteViewModel? trailRoute;
+        private readonly WeakEventListener<PropertyChangedEventArgs> propertyChangedHandler;
+        private RouteFromTrailViewModel? trailRoute;
         public TrailRangeControl()
         {
             InitializeComponent();
-            propertyChangedHandler = new WeakEventHandler<PropertyChangedEventArgs>(OnTrailRoutePropertyChanged);
+            propertyChangedHandler = new WeakEventListener<PropertyChangedEventArgs>(OnTrailRoutePropertyChanged);
             RangeSlider.RangeSelectionChanged += OnRangeSelectionChanged;
             DataContextChanged += OnDataContextChanged;
         }
@@ -26,11 +28,11 @@ namespace Views
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (e.NewValue is TrailRouteViewModel)
+            if (e.NewValue is RouteFromTrailViewModel)
             {
                 // Detach from the old route first so that its changes no longer move the slider.
                 if (trailRoute != null) PropertyChangedEventManager.RemoveListener(trailRoute, propertyChangedHandler, string.Empty);
-                trailRoute = e.NewValue as TrailRouteViewModel;
+                trailRoute = e.NewValue as RouteFromTrailViewModel;
                 // The slider bounds are set to the route's current start and stop, so the first
                 // selection fills the whole slider.
                 RangeSlider.RangeStart = trailRoute!.StartTrailPoint;
@@ -43,7 +45,7 @@ namespace Views
         private void OnRangeSelectionChanged(object sender, AC.AvalonControlsLibrary.Controls.RangeSelectionChangedEventArgs e)
         {
             // The cast to int truncates fractional slider values.
-            if (trailRoute != null) trailRoute.SetTrailPointRange((int)e.NewRangeStart, (int)e.NewRangeStop);
+            if (trailRoute != null) trailRoute.UpdateTrailRange((int)e.NewRangeStart, (int)e.NewRangeStop);
         }
 
         private void OnTrailRoutePropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -64,7 +66,7 @@ namespace Views
         private void OnRangeSliderDoubleClick(object sender, MouseButtonEventArgs e)
         {
             if (e.Device.Target.GetType() == typeof(System.Windows.Controls.Primitives.Thumb))
-                trailRoute?.SetTrailPointRange(0, trailRoute.MaxTrailPointIndex);
+                trailRoute?.UpdateTrailRange(0, trailRoute.MaxTrailPointIndex);
         }
     }
 }

@@ -2,6 +2,7 @@ using GalteZo.Controls;
 using GalteZo.Core;
 using GalteZo.ViewModels;
 using System.Windows;
+using Views;
 
 namespace GalteZo.Commands
 {

@@ -1,6 +1,5 @@
 using DevComponents.WPF.Controls;
 using LorroZo.Core;
-using GalteZo.Utilities;
 using System.Windows;
 using System.Windows.Controls;
 

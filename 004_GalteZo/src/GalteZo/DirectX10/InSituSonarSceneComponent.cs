@@ -16,6 +16,8 @@ using System.Windows;
 using System.Windows.Media;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using Device = SharpDX.Direct3D11.Device;
+using Color = System.Windows.Media.Color;
+using Matrix = SharpDX.Matrix;
 
 namespace GalteZo.DirectX10
 {

@@ -314,8 +314,6 @@ namespace GalteZo.DirectX10
 					new InputElement("TEXCOORD", 0, Format.R32G32B32_Float, 16, 0),
 					new InputElement("TEXCOORD", 1, Format.R32G32_Float, 28, 0),
 					new InputElement("TEXCOORD", 2, Format.R32_Float, 36, 0),
-					new InputElement("TEXCOORD", 3, Format.R32_UInt, 40, 0),
-					new InputElement("TEXCOORD", 4, Format.R32_UInt, 44, 0),
 				});
 			}
 

@@ -11,6 +11,7 @@ using SharpDX.WPF;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using DataStream = SharpDX.DataStream;
 using Device = SharpDX.Direct3D11.Device;
+using Matrix = SharpDX.Matrix;
 
 
 namespace GalteZo.DirectX10
@@ -84,7 +85,6 @@ namespace GalteZo.DirectX10
                                                  new InputElement("POSITION", 0, SharpDX.DXGI.Format.R32G32B32A32_Float, 0, 0, InputClassification.PerVertexData, 0),
                                                  new InputElement("INSTANCE", 0, SharpDX.DXGI.Format.R32G32B32A32_Float, 0, 1, InputClassification.PerInstanceData, 1),
                                                  new InputElement("INSTANCE", 1, SharpDX.DXGI.Format.R32_Float, 4*4, 1, InputClassification.PerInstanceData, 1),
-                                                 new InputElement("INSTANCE", 2, SharpDX.DXGI.Format.R32_Float, 4*5, 1, InputClassification.PerInstanceData, 1),
                                              });
                 }
                 using (var psb = ShaderBytecode.Compile(shaderSource, "PS", "ps_4_0", ShaderFlags.None, EffectFlags.None))
@@ -95,9 +95,9 @@ namespace GalteZo.DirectX10
                 // The constant buffer sizes come from PerFrame and PerScene, while the objects
                 // written into them are TrackPointsComponentPerFrame and
                 // TrackPointsComponentPerScene, so those pairs must stay the same size.
-                per_frame_buffer = new Buffer(_device, Utilities.SizeOf<PerFrame>(), ResourceUsage.Default, BindFlags.ConstantBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0);
+                per_frame_buffer = new Buffer(_device, Utilities.SizeOf<TrackPointsComponentPerFrame>(), ResourceUsage.Default, BindFlags.ConstantBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0);
 
-                per_scene_buffer = new Buffer(_device, Utilities.SizeOf<PerScene>(), ResourceUsage.Default, BindFlags.ConstantBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0);
+                per_scene_buffer = new Buffer(_device, Utilities.SizeOf<TrackPointsComponentPerScene>(), ResourceUsage.Default, BindFlags.ConstantBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0);
 
                 create_quad_vertices_and_indices();
             }

@@ -3,6 +3,7 @@ using LorroZo.Core.Geo.Projections;
 using LorroZo.Core.Utils;
 using System.Windows;
 using System.Windows.Media;
+using Point = System.Windows.Point;
 using LorroZo.Models;
 
 namespace GalteZo.GeoPlotter

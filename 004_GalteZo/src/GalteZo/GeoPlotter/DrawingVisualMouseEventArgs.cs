@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevComponents.WpfEditors;
 using LorroZo.Core.Geo.Geometry;
 using GalteZo.Core;
 

@@ -1,6 +1,7 @@
 using System.Windows;
 using LorroZo.Core.Geo;
 using LorroZo.Core.Geo.Geometry;
+using Point = System.Windows.Point;
 
 namespace GalteZo.GeoPlotter
 

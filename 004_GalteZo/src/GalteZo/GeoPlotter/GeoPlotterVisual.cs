@@ -674,6 +674,14 @@ namespace GalteZo.GeoPlotter
                     TargetExtent = VisualProvider.DesiredExtent.Clone();
                 }
                 VisualProvider.GenerateVisualComponents();
+                // Components a layer kept from before (and so did not announce again) are parented here.
+                for (int i = 0; i < VisualProvider.VisualComponentCount; ++i)
+                {
+                    var component = VisualProvider.GetVisualComponent(i);
+                    if (VisualTreeHelper.GetParent(component) != null) continue;
+                    _visual_children.Add(component);
+                    component.Render(this);
+                }
                 InvalidateVisual();
             }
         }

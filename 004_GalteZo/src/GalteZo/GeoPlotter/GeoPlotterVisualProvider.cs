@@ -663,7 +663,7 @@ namespace GalteZo.GeoPlotter
 		/// Either side may be null, leaving that list null; AddVisualLayer passes null old items
 		/// and RemoveVisualLayer null new items.
 		/// </summary>
-		public VisualComponentsChangedEventArgs(ICollection<DrawingVisualComponent> new_items, ICollection<DrawingVisualComponent> old_items)
+		public VisualComponentsChangedEventArgs(ICollection<DrawingVisualComponent> new_items, ICollection<DrawingVisualComponent> old_items = null)
 		{
 			if (new_items != null)
 			{
@@ -683,7 +683,7 @@ namespace GalteZo.GeoPlotter
 			}
 		}
 
-		public VisualComponentsChangedEventArgs(DrawingVisualComponent new_item, DrawingVisualComponent old_item)
+		public VisualComponentsChangedEventArgs(DrawingVisualComponent new_item, DrawingVisualComponent old_item = null)
 		{
 			if (new_item != null)
 			{

@@ -1,5 +1,3 @@
-using GalteZo.GeoPlotter.Annotations;
-using GalteZo.GeoPlotter.Pins;
 using GalteZo.GeoPlotter.VisualAssetCollections;
 using LorroZo.Core.Geo.Geometry;
 

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using GalteZo.GeoPlotter.Annotations;
 using GalteZo.GeoPlotter.VisualAssetCollections;
 using LorroZo.Core.Geo.Geometry;
 

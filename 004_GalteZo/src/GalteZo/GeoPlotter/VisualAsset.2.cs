@@ -1,8 +1,6 @@
 using System.Windows;
 using LorroZo.Core.Geo.Geometry;
 using GalteZo.GeoPlotter.VisualAssetCollections;
-using GalteZo.GeoPlotter.Animations;
-using LorroZo.Models.Dive;
 
 namespace GalteZo.GeoPlotter
 {   

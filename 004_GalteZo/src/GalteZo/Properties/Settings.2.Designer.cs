@@ -320,18 +320,6 @@ namespace GalteZo.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("1")]
-        public int ImportFileTypeFilterIndex {
-            get {
-                return ((int)(this["ImportFileTypeFilterIndex"]));
-            }
-            set {
-                this["ImportFileTypeFilterIndex"] = value;
-            }
-        }
-        
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public int ExportFileTypeFilterIndex {
             get {
                 return ((int)(this["ExportFileTypeFilterIndex"]));
@@ -396,17 +384,6 @@ namespace GalteZo.Properties {
             }
             set {
                 this["ShowNavigationExportWarning"] = value;
-            }
-        }
-        
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public GalteZo.UserSettings.BackgroundImageListSettings BackgroundImages {
-            get {
-                return ((GalteZo.UserSettings.BackgroundImageListSettings)(this["BackgroundImages"]));
-            }
-            set {
-                this["BackgroundImages"] = value;
             }
         }
     }

@@ -30,7 +30,7 @@ namespace GalteZo.SonarViewer {
       double depth_screen_scale = RenderSize.Height / (LowerLimit - UpperLimit);
       double horz_scale_at_one_metre_depth = RenderSize.Width / depth_screen_scale;
       double speed_m_per_s_1 = _visual_view_model.SonarLogChannel.TrackMetrics.SpeedAtTime((int)(Position - Width_ms));
-      double speed_m_per_s_2 = _visual_view_model.SonarLogChannel.TrackMetrics.SpeedAtTime((int)(Position - Width_ms));
+      double speed_m_per_s_2 = _visual_view_model.SonarLogChannel.TrackMetrics.SpeedAtTime((int)Position);
       double speed_m_per_s = (speed_m_per_s_1 + speed_m_per_s_2)/2;
       // Example: 400 px tall over 0 to 20 m gives 20 px per metre; 800 px wide is then 40 m, and
       // at 2 m/s that is 20000 ms, so 25 ms per pixel.

@@ -1,7 +1,6 @@
 using LorroZo;
 using LorroZo.Core;
 using LorroZo.Models.Sonar;
-using LorroZo.Models.Sonar.SonarSegments.SonarDepthSegments;
 using GalteZo.DirectX10;
 using System;
 using System.Collections.Generic;

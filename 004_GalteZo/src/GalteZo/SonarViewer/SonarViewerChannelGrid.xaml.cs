@@ -117,7 +117,7 @@ namespace GalteZo.SonarViewer
 		    if (index == 1 && index_is_displayed(3))
 			    return false;
 
-		    return index == 3 && !index_is_displayed(1);
+		    return index < 3 || index == 3 && !index_is_displayed(1);
 	    }
 
 	    private bool index_is_displayed(int index)

@@ -364,7 +364,7 @@ namespace GalteZo.SonarViewer
             {
                 // The value changes only when at_least_one_other_channel_selected allows it,
                 // whether hiding or showing. A refused change is dropped with no notification.
-                if (_channel_list.at_least_one_other_channel_selected(Channel))
+                if (value || _channel_list.at_least_one_other_channel_selected(Channel))
                 {
                     _visible = value;
                     NotifyPropertyChanged("Visible");

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using LorroZo.Core;
-using LorroZo.Models.Geospatial.Aggregates;
 using LorroZo.Core.Geo.Operations;
 using LorroZo.Core.Geo.Display;
 using LorroZo.Core.Utils;

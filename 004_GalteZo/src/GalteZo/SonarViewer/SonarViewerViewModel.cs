@@ -21,7 +21,7 @@ using GalteZo.Core;
 using GalteZo.UserSettings;
 using GalteZo.ViewModels;
 using GalteZo.WeakEventListeners;
-using UnitsConversion.Core.Geo.Display;
+using LorroZo.Core.Geo.Display;
 using FillBehavior = System.Windows.Media.Animation.FillBehavior;
 using Point = LorroZo.Core.Geo.Geometry.Point;
 
@@ -112,9 +112,9 @@ namespace GalteZo.SonarViewer
 				catch (Exception e)
 				{
 				}
-				// This block is inside the foreach, so the channel list, the visible selections
-				// and the list and units listeners are rebuilt on every channel pass. Each pass
-				// sees the view models added so far.
+			}
+				// The channel list, the visible selections and the list and units listeners are
+				// built once, after every channel has its view model.
 				this.SonarChannelList = new SonarChannelList(this, viewModels);
 
 				foreach (var channel in this.SonarChannelList.Channels)
@@ -139,7 +139,6 @@ namespace GalteZo.SonarViewer
 					update_data_panel_strings(true);
 				});
 				PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _units_changed_listener, string.Empty);
-			}
 
 			if (this.SonarChannelViewModels.Count > 0)
 			{
@@ -695,7 +694,7 @@ namespace GalteZo.SonarViewer
 			{
 				return new DelegateCommand(p =>
 				{
-					this.CopyImageSnapshot();
+					this.SaveImageSnapshot();
 				});
 			}
 		}
@@ -732,9 +731,16 @@ namespace GalteZo.SonarViewer
 				try
 				{
 					var ext = Path.GetExtension(saveFileDialog1.FileName);
+					var image = CreateImageSnapshot();
+					BitmapEncoder encoder = string.Equals(ext, ".jpg", StringComparison.OrdinalIgnoreCase) || string.Equals(ext, ".jpeg", StringComparison.OrdinalIgnoreCase)
+						? (BitmapEncoder)new JpegBitmapEncoder() : new PngBitmapEncoder();
+					encoder.Frames.Add(BitmapFrame.Create(image));
+					using (var stream = File.Create(saveFileDialog1.FileName))
+						encoder.Save(stream);
 				}
 				catch (Exception e)
 				{
+					MessageBox.Show(e.Message);
 				}
 			}
 		}

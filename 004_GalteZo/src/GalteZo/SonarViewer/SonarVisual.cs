@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using LorroZo.Models.Sonar;
 using LorroZo.ViewModels.Sonar;
-using LorroZo.Waypoints.Sonar;
 using GalteZo.DirectX10;
 using GalteZo.WeakEventListeners;
 using SharpDX;
@@ -104,7 +103,7 @@ namespace GalteZo.SonarViewer
             _texture_manager.PatchLoaded += patch_loaded;
 
             // Linear filtering smooths between samples, and point filtering shows raw cells.
-            _scene.set_texture_sample_mode(_view_model.SamplerMode ? SharpDX.Direct3D11.Filter.ComparisonMinMagMipLinear : SharpDX.Direct3D11.Filter.ComparisonMinMagMipPoint);
+            _scene.set_texture_sample_mode(_view_model.SamplerMode ? SharpDX.Direct3D11.Filter.MinMagMipLinear : SharpDX.Direct3D11.Filter.MinMagMipPoint);
 
             q = new SharpDX.Direct3D11.Query(_scene.Renderer.Device, new QueryDescription()
             {
@@ -163,7 +162,7 @@ namespace GalteZo.SonarViewer
                 _scene.set_palette(_view_model.SelectedPalette.PaletteColors.ToArray());
             if (args.PropertyName == "SamplerMode")
             {
-                _scene.set_texture_sample_mode(_view_model.SamplerMode ? SharpDX.Direct3D11.Filter.ComparisonMinMagMipLinear : SharpDX.Direct3D11.Filter.ComparisonMinMagMipPoint);
+                _scene.set_texture_sample_mode(_view_model.SamplerMode ? SharpDX.Direct3D11.Filter.MinMagMipLinear : SharpDX.Direct3D11.Filter.MinMagMipPoint);
                 redraw();
             }
         }

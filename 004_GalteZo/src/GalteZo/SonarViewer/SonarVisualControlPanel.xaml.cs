@@ -1,6 +1,5 @@
 using AC.AvalonControlsLibrary.Controls;
 using LorroZo.Core;
-using LorroZo.Models.Sonar.SonarSegments.SonarDepthSegments;
 using GalteZo.Controls;
 using GalteZo.WeakEventListeners;
 using System.ComponentModel;

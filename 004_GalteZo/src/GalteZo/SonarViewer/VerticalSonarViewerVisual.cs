@@ -119,7 +119,7 @@ namespace GalteZo.SonarViewer {
       double depth_screen_scale = RenderSize.Width / (LowerLimit - UpperLimit);
       double horz_scale_at_one_metre_depth = RenderSize.Height / depth_screen_scale;
       double speed_m_per_s_1 = _visual_view_model.SonarLogChannel.TrackMetrics.SpeedAtTime((int)(Position - Width_ms));
-      double speed_m_per_s_2 = _visual_view_model.SonarLogChannel.TrackMetrics.SpeedAtTime((int)(Position - Width_ms));
+      double speed_m_per_s_2 = _visual_view_model.SonarLogChannel.TrackMetrics.SpeedAtTime((int)Position);
       double speed_m_per_s = (speed_m_per_s_1 + speed_m_per_s_2) / 2;
       double width_ms = horz_scale_at_one_metre_depth * speed_m_per_s * 1000;
 

@@ -1,5 +1,5 @@
 using LorroZo.Models.GPSAssets.Waypoints;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 
 namespace GalteZo.UserSettings
 {

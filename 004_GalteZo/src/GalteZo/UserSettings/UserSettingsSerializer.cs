@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using System.IO.Packaging;
 using System.Security.Principal;
 using System.Windows;
-using Newtonsoft.Json;
-using LorroZo.Core.Geo.Json;
 using LorroZo.Core.Utils;
 using LorroZo.FileHandling.TextFileImporters;
-using GalteZo.Core.Utils;
-using GalteZo.FileHandling.Utils;
-using GalteZo.Geo;
 using GalteZo.MapTiles;
 using GalteZo.Models;
 using GalteZo.Properties;
 using GalteZo.ViewModels;
-using GalteZo.Views;
 using Settings = GalteZo.Properties.Settings;
 
 namespace GalteZo.UserSettings

@@ -11,9 +11,7 @@ using LorroZo.Models.GPSAssets.Waypoints;
 using GalteZo.Commands;
 using GalteZo.Controls;
 using GalteZo.Core;
-using GalteZo.FindingsHandling;
 using GalteZo.GeoPlotter;
-using GalteZo.GPSHandling;
 using GalteZo.Models;
 using GalteZo.Properties;
 using GalteZo.ViewModels.Commands;
@@ -105,12 +103,12 @@ namespace GalteZo.ViewModels
             Name = route.Name;
             Visible = route.Visible;
 
-            NodeInsertPositionViewModel = new NodeInsertPositionViewModel(this);
+            NodeInsertPositionViewModel = new NodeInsertPositionViewModel(this, null, null);
             RoutePoints = new Core.ObservableNotifiableCollection<EditingRoutePointViewModel>();
             // Each point is cloned, so edits here never touch the route's model until commit.
             foreach (var routePoint in route.Model.Waypoints.Select(p => p.Clone() as Waypoint))
             {
-                var viewModel = new EditingRoutePointViewModel(this, new WaypointViewModel(routePoint));
+                var viewModel = new EditingRoutePointViewModel(this, new WaypointViewModel(routePoint, WorkspaceViewModel.Instance.WaypointCollectionViewModel));
                 RoutePoints.Add(viewModel);
             }
 
@@ -120,7 +118,7 @@ namespace GalteZo.ViewModels
             foreach (var routeable in
                 WorkspaceModel.Instance.Waypoints.Assets.Where(waypoint => route.Model.Waypoints.FirstOrDefault(q => q.GUID == waypoint.GUID) == null && (waypoint as Waypoint).IsRoutePointOnly == false ))
             {
-                Waypoints.Add(new ExtantWaypointViewModel(this, new WaypointViewModel(routeable.Clone() as Waypoint)));
+                Waypoints.Add(new ExtantWaypointViewModel(this, new WaypointViewModel(routeable.Clone() as Waypoint, WorkspaceViewModel.Instance.WaypointCollectionViewModel)));
             }
             ExtantWaypointSelectableItemsHolder = new ExtantWaypointSelectableItemsHolder(Waypoints);
 
@@ -333,7 +331,7 @@ namespace GalteZo.ViewModels
                 // New chart points are flagged route-point-only, so they never appear in the saved
                 // waypoint offer list. The default name uses Count+1, which can repeat after
                 // deletions.
-                newPoint = new EditingRoutePointViewModel(this, new WaypointViewModel(new Waypoint($"RoutePoint{RoutePoints.Count + 1}", Guid.NewGuid()) { Latitude = args.Latitude, Longitude = args.Longitude, IsRoutePointOnly = true, Time = DateTimeOffset.UtcNow }));
+                newPoint = new EditingRoutePointViewModel(this, new WaypointViewModel(new Waypoint($"RoutePoint{RoutePoints.Count + 1}", Guid.NewGuid()) { Latitude = args.Latitude, Longitude = args.Longitude, IsRoutePointOnly = true, Time = DateTimeOffset.UtcNow }, WorkspaceViewModel.Instance.WaypointCollectionViewModel));
                 UndoManager.Instance.ExecuteCommand(new InsertRouteNodeCommand(this, newPoint, index));
 
                 MainDisplayViewModel.Instance.SelectionManager.Select(newPoint, false);
@@ -456,7 +454,7 @@ namespace GalteZo.ViewModels
                 newWaypoint.Longitude = selectedAsset.Longitude;
             }
 
-            var vm = new NewRoutePointViewModel(this, new WaypointViewModel(newWaypoint), index);
+            var vm = new NewRoutePointViewModel(this, new WaypointViewModel(newWaypoint, WorkspaceViewModel.Instance.WaypointCollectionViewModel), index);
             var dialog = new WaypointQuickEditDlg
             {
                 DataContext = vm,
@@ -479,7 +477,7 @@ namespace GalteZo.ViewModels
         /// A new menu is built on each read; SetSelectedItems raises a change notification so it is
         /// rebuilt.
         /// </summary>
-        public ContextMenu ContextMenu => new ContextMenuGenerator(this).GenerateMenu();
+        public ContextMenu ContextMenu => new ContextMenuGenerator(this).GenerateMenu(null);
 
         public IEnumerable<object> ProvideMenuItems(Point mousePosition)
         {

@@ -206,7 +206,7 @@ namespace GalteZo.ViewModels
                     // Reached for every extension, including ones no case handled.
                     UpdateFileAndFolderLists(dlg.FileName, eFileType.WaypointsFile);
                     UserSettingsSerializer.Save();
-                    WorkspaceViewModel.Instance.WorkspaceSaved(fullFileName: dlg.FileName);
+                    WorkspaceViewModel.Instance.WorkspaceSaved(filename: dlg.FileName);
                     return true;
                 }
                 catch (Exception ex)

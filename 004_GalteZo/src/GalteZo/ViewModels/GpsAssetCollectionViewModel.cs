@@ -25,6 +25,8 @@ namespace GalteZo.ViewModels
 
         GeographicExtent Extent { get; }
         GeographicExtent VisibleExtent { get; }
+        void AddAssets(IEnumerable<GPSAsset> assets);
+        void DeleteAssets(IEnumerable<GPSAsset> assets);
     }
     public abstract class GpsAssetCollectionViewModel<TAssetViewModelType> : ObservableObject, ISelectableItemsHolder,
         IContextMenuItemProvider, IGpsAssetCollectionViewModel

@@ -1,7 +1,7 @@
 using BruTile.Predefined;
 using Microsoft.Win32;
 using LorroZo.FileHandling;
-using LorroZo.FileHandling.GoogleEarth;
+using LorroZo.FileHandling.GoogleEarth.LorroZo.FileHandling.GoogleEarth;
 using LorroZo.FileHandling.GPX;
 using LorroZo.FileHandling.Lowrance;
 using LorroZo.FileHandling.NativeImporters;
@@ -321,47 +321,22 @@ namespace GalteZo.ViewModels
                 // again.
                 if (!File.Exists(idxFilename) && File.Exists(fullFilename))
                 {                    
-                    var channels = NativeSonarLogImporter.ImportSonarLogFile(fullFilename, new sonar_log_import_options(),
-                        true, true, ImportSonarLogProgressCallback);
+                    // The first pass reads only the track points (with progress), for the track
+                    // start time and the list of channel files; the index writer reads the sonar.
+                    var channels = NativeSonarLogImporter.ImportSonarLogFile(fullFilename, SonarLogFileImportOptions.Model,
+                        true, false, ImportSonarLogProgressCallback);
                     // Takes the largest last-point TimeOffsetMs across the channels that have
                     // track points. The appended 0 gives Max a value when no channel has points.
                     var trackstart = channels.Where(channel => channel.Value.TrackPointImporter?.TrackPoints?.Any() == true).Select(channel => channel.Value.TrackPointImporter.TrackPoints[channel.Value.TrackPointImporter.TrackPoints.Count - 1].TimeOffsetMs).Concat(new[] { 0 }).Max();
                     var trackStartTime = NativeSonarLogImporter.StartTimeForSonarLog(fullFilename, trackstart);                    
                     
-                    // show processing progress indicator also for auto-gain calculation step
                     var progress = new file_progress();
                     progress.task_name = "Writing Index File";
                     ImportSonarLogProgressCallback(progress);
 
-                    var serializer = new SonarDBSerializer(fullFilename + ".idx", true);
-                    var meta = new SonarDBMetaData { TrackStartTime = trackStartTime };
-                    serializer.InsertMetaData(meta);
-                    double chanCounter = 0;                    
-                    foreach (var channel in channels)
-                    {
-                        var importer = channel.Value;
-                        var dict = importer.SonarDbImporter.ChannelSegments;
-                        if (dict == null)
-                            continue;
-
-                        foreach (var chanSeg in dict)
-                        {
-                            var chanId = serializer.InsertSonarChannel(chanSeg.Key, importer.Frequency, chanSeg.Value, importer.TrackPointImporter.TrackPoints);
-                            if (importer.AutoGainImporter != null)
-                                serializer.InsertAutoGain(chanId, importer.AutoGainImporter?.create_sidescan_auto_gain());
-                            
-                            if (importer.HeadingImporter != null && importer.HeadingImporter.headings.Count > 1)
-                            {
-                                serializer.InsertHeadings(chanId, importer.HeadingImporter.headings);
-                            }
-
-                            // The counter grows per segment, but the divisor is the channel count,
-                            // so the percentage can go past 100 when a channel has several
-                            // segments.
-                            progress.task_percent = (++chanCounter / (double)channels.Keys.Count) * 100;
-                            ImportSonarLogProgressCallback(progress);
-                        }
-                    }
+                    SonarLogIndexImporter.ImportSonarLogToSonarDb(fullFilename,
+                        channels.Values.Select(channel => new TrackChannelInfo { Filename = channel.Filename, SonarChannelIdentifier = channel.SonarChannel, Frequency = channel.Frequency }),
+                        SonarLogFileImportOptions.Model, trackStartTime);
                 }
 
                 // If no index exists even after the import step, sonarLog stays null.
@@ -395,7 +370,7 @@ namespace GalteZo.ViewModels
                     StatusBarViewModel.Instance.StatusText = "Sonar log file " + Path.GetFileName(fullFilename) + " loaded";
                     // A trail is only added when there are at least two track points, which a line
                     // needs.
-                    if (sonarLog.PrimarySonarLog?.TrackPoints.Count > 1)
+                    if (sonarLog?.PrimarySonarLog?.TrackPoints.Count > 1)
                         new AddAssetsModelCommand(new List<GPSAsset>
                         {
                             new Trail(Path.GetFileName(fullFilename), sonarLog.PrimarySonarLog.TrackPoints, DateTimeOffset.Now) {Visible = true}
@@ -428,7 +403,7 @@ namespace GalteZo.ViewModels
 
         #region SonarLog Import Window
 
-        public SonarLogFileImportOptionsViewModel SonarLogFileImportOptions { get; private set; }
+        public SonarLogFileImportOptionsViewModel SonarLogFileImportOptions { get; private set; } = new SonarLogFileImportOptionsViewModel();
 
         #endregion
     }

@@ -184,8 +184,31 @@ namespace GalteZo.ViewModels
             SelectionManager.SelectAll();
         }
 
+        /// <summary>
+        /// Puts the selected waypoints, trails and routes on the clipboard as KML text, the form
+        /// PasteAssets reads.
+        /// </summary>
         private void CopySelectedAssets()
         {
+            var selected = SelectionManager.SelectedAssets;
+            var waypoints = selected.OfType<WaypointViewModel>().Select(w => w.Model).ToList();
+            var trails = selected.OfType<TrailViewModel>().Select(t => new Tuple<LorroZo.Models.GPSAssets.Trails.Trail, System.Windows.Media.Color>(t.Model, t.TrailColour)).ToList();
+            var routes = selected.OfType<RouteViewModel>().Select(r => r.Model).ToList();
+            if (!waypoints.Any() && !trails.Any() && !routes.Any())
+                return;
+
+            var tempFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".kml");
+            try
+            {
+                LorroZo.Models.GoogleEarth.KmlWriter.WriteGoogleEarthFile(waypoints, trails, routes,
+                    new List<Tuple<LorroZo.Models.GPSAssets.Waypoints.Waypoint, BitmapSource>>(), tempFile);
+                Clipboard.SetText(System.IO.File.ReadAllText(tempFile));
+            }
+            finally
+            {
+                if (System.IO.File.Exists(tempFile))
+                    System.IO.File.Delete(tempFile);
+            }
         }
 
         private bool CanPasteAssets()

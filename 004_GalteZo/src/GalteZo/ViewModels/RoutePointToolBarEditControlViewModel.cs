@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using LorroZo.Models.GPSAssets.Waypoints;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 using GalteZo.Core;
 using GalteZo.ViewModels.Commands;
 
@@ -81,10 +81,10 @@ public class RoutePointToolBarEditControlViewModel : ObservableObject
                                                                               {
                                                                                   UndoManager.Instance.ExecuteCommand(new UpdateRoutePointsCommand(_editingRouteViewModel,
                                                                                                                                                    _editingRouteViewModel.SelectedAssets.Select(asset => asset.WaypointViewModel).ToList(),
-                                                                                                                                                   visibility: DisplayStatus,
-                                                                                                                                                   waypointSymbol: waypointSymbol,
+                                                                                                                                                   displayStatus: DisplayStatus,
+                                                                                                                                                   symbol: waypointSymbol,
                                                                                                                                                    colourId: id,
-                                                                                                                                                   forceRoutePointOnly: IsRoutePointOnly));
+                                                                                                                                                   isRoutePointOnly: IsRoutePointOnly));
                                                                               });
 
         // This writes the backing fields directly so that building the toolbar does not raise an
@@ -154,8 +154,8 @@ public class RoutePointToolBarEditControlViewModel : ObservableObject
         DisplayStatus = Waypoint.WaypointDisplayStatus.ShowNameAndIcon;
         UndoManager.Instance.ExecuteCommand(new UpdateRoutePointsCommand(_editingRouteViewModel,
                                                                          _editingRouteViewModel.SelectedAssets.Select(asset => asset.WaypointViewModel).ToList(),
-                                                                         visibility: DisplayStatus,
-                                                                         forceRoutePointOnly: IsRoutePointOnly));
+                                                                         displayStatus: DisplayStatus,
+                                                                         isRoutePointOnly: IsRoutePointOnly));
     },
                                                                     p =>
                                                                     {
@@ -187,7 +187,7 @@ public class RoutePointToolBarEditControlViewModel : ObservableObject
 
             UndoManager.Instance.ExecuteCommand(new UpdateRoutePointsCommand(_editingRouteViewModel,
                                                                              _editingRouteViewModel.SelectedAssets.Select(asset => asset.WaypointViewModel).ToList(),
-                                                                             visibility: DisplayStatus));
+                                                                             displayStatus: DisplayStatus));
         }
     }
 

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using LorroZo.Core.Geo.Geometry;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 using GalteZo.GeoPlotter;
 using GalteZo.WeakEventListeners;
 

@@ -17,6 +17,9 @@ namespace GalteZo.ViewModels
 
         public SonarLogFileImportOptionsViewModel()
         {
+            // The options persist in the user settings; the first run starts from the defaults.
+            _model = Properties.Settings.Default.SonarLogFileImportOptions ?? new sonar_log_import_options();
+            ApplicationSettingsViewModel.Instance.PropertyChanged += OnApplicationViewModelPropertyChanged;
             // Verify and fix fore/aft and port/starboard so the values are indicated correctly.
             TransducerForwardAft = _model.TransducerForeAftCM < 0 ? eForwardAft.Aft : eForwardAft.Forward;
             // Reassigning the direction from the stored sign leaves the magnitude as it is and
@@ -108,7 +111,7 @@ namespace GalteZo.ViewModels
         {
             get
             {
-                return global::UnitsConversion.Core.Geo.Display.UnitsFormatter.short_depth_suffix(ApplicationSettingsViewModel.Instance.DepthDisplaySetting);
+                return LorroZo.Core.Geo.Display.UnitsFormatter.short_depth_suffix(ApplicationSettingsViewModel.Instance.DepthDisplaySetting);
 
             }
         }
@@ -225,7 +228,8 @@ namespace GalteZo.ViewModels
 
         void save_settings()
         {
-            
+            Properties.Settings.Default.SonarLogFileImportOptions = _model;
+            Properties.Settings.Default.Save();
         }
     }
 }

@@ -10,7 +10,6 @@ using LorroZo.Models.GPSAssets.Trails;
 using GalteZo.Controls;
 using GalteZo.Core;
 using GalteZo.GeoPlotter;
-using GalteZo.Helpers;
 using Point = LorroZo.Core.Geo.Geometry.Point;
 
 namespace GalteZo.ViewModels

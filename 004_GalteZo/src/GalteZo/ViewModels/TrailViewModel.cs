@@ -79,6 +79,11 @@ namespace GalteZo.ViewModels
         public Trail Model => _trail;
         GPSAsset IGpsAssetViewModel.Model => Model;
 
+        /// <summary>
+        /// The trail menu comes from the trail collection, as for routes.
+        /// </summary>
+        public IEnumerable<object> ProvideMenuItems(LorroZo.Core.Geo.Geometry.Point mousePosition) => Enumerable.Empty<object>();
+
         public override GeographicExtent Extent => _trail?.Extent;
 
         #region Name

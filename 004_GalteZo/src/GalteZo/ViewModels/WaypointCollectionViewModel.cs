@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using LorroZo.Core.Enumerations;
 using LorroZo.Core.Geo;
 using LorroZo.Core.Geo.Geometry;
 using LorroZo.Models.GPSAssets;
@@ -287,10 +286,10 @@ namespace GalteZo.ViewModels
 
         private void OnUnitsChanged(object sender, EventArgs args)
         {
-            NotifyPropertyChanged(nameof(MinLatitudeString));
-            NotifyPropertyChanged(nameof(MinLongitudeString));
-            NotifyPropertyChanged(nameof(MaxLatitudeString));
-            NotifyPropertyChanged(nameof(MaxLongitudeString));
+            NotifyPropertyChanged("MinLatitudeString");
+            NotifyPropertyChanged("MinLongitudeString");
+            NotifyPropertyChanged("MaxLatitudeString");
+            NotifyPropertyChanged("MaxLongitudeString");
         }
         #endregion
 

@@ -4,11 +4,10 @@ using System.Linq;
 using System.Windows.Input;
 using LorroZo.Core.Geo.Display;
 using LorroZo.Models.GPSAssets.Waypoints;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 using GalteZo.Core;
 using GalteZo.UserSettings;
 using GalteZo.ViewModels.Commands;
-using UnitsConversion.Core.Geo.Display;
 using Utils = LorroZo.Core.Utils;
 
 namespace GalteZo.ViewModels
@@ -370,7 +369,7 @@ namespace GalteZo.ViewModels
         /// </summary>
         protected override void OK()
         {
-            UndoManager.Instance.ExecuteCommand(new ModifyWaypointsCommand(WorkspaceViewModel.Instance.WaypointCollectionViewModel, _waypoints.Select(p => p.Model), _displayStatus, _latitude, _longitude, _depth, _name, WaypointSymbolSelectorViewModel.Symbol?.Symbol, WaypointSymbolSelectorViewModel.ColourId, _time, _proximityAlarm, _description, false, _numberedRename, _numberedRenameStartIndex, _numberedRenameBaseName));
+            UndoManager.Instance.ExecuteCommand(new ModifyWaypointsCommand(WorkspaceViewModel.Instance.WaypointCollectionViewModel, _waypoints.Select(p => p.Model), _displayStatus, _latitude, _longitude, _depth, _name, WaypointSymbolSelectorViewModel.Symbol?.Symbol, WaypointSymbolSelectorViewModel.ColourId, _time, _proximityAlarm, _description, IsWaypoint ? false : (bool?)null, _numberedRename, _numberedRenameStartIndex, _numberedRenameBaseName));
 
             // The command runs before the base OK so the changes are applied before the dialog
             // closes.

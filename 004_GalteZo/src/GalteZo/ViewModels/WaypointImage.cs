@@ -1,5 +1,5 @@
 using System.Windows.Media.Imaging;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 
 namespace GalteZo.ViewModels
 {

@@ -1,4 +1,4 @@
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 
 namespace GalteZo.ViewModels
 {

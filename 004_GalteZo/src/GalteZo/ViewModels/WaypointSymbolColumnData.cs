@@ -1,5 +1,5 @@
 using System;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 using GalteZo.Core;
 
 namespace GalteZo.ViewModels

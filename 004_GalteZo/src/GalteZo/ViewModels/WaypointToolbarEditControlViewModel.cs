@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LorroZo.Models.GPSAssets.Waypoints;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 using GalteZo.Core;
 using GalteZo.ViewModels.Commands;
 
@@ -84,7 +84,7 @@ namespace GalteZo.ViewModels
                         WorkspaceViewModel.Instance.WaypointCollectionViewModel,
                         WorkspaceViewModel.Instance.WaypointCollectionViewModel.SelectedAssets.Select(p => p.Model),
                         symbol: waypointSymbol,
-                        iconId: id
+                        colourId: id
                     );
                     UndoManager.Instance.ExecuteCommand(modifyWaypointsCommand);
                 });

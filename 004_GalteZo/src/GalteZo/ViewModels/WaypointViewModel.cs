@@ -8,13 +8,12 @@ using LorroZo.Core.Geo.Operations;
 using LorroZo.Core.Utils;
 using LorroZo.Models.GPSAssets;
 using LorroZo.Models.GPSAssets.Waypoints;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 using GalteZo.GeoPlotter;
 using GalteZo.GeoPlotter.VisualAssetCollections;
 using GalteZo.UserSettings;
 using GalteZo.ViewModels.Commands;
 using GalteZo.WeakEventListeners;
-using UnitsConversion.Core.Geo.Display;
 
 namespace GalteZo.ViewModels
 {

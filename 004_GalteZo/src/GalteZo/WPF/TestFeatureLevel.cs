@@ -20,7 +20,7 @@ namespace GalteZo.WPF
                 Adapter adapter = DeviceUtil.GetBestAdapter(dispose_group);
                 if (adapter != null)
                 {
-                    if (Device.GetSupportedFeatureLevel(adapter) >= minimum_level)
+                    if (SharpDX.Direct3D11.Device.GetSupportedFeatureLevel(adapter) >= minimum_level)
                         return true;
                 }
             }

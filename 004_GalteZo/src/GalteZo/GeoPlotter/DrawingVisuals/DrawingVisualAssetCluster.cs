@@ -74,10 +74,10 @@ namespace GalteZo.GeoPlotter.DrawingVisuals
                 Pen circlePen = NormalPen;
                 switch (State)
                 {
-                    case SelectedState.MouseOver:
+                    case VisualAsset.SelectedState.MouseOver:
                         circlePen = MouseOverCirclePen;
                         break;
-                    case SelectedState.Selected:
+                    case VisualAsset.SelectedState.Selected:
                         circlePen = SelectedCirclePen;
                         break;
                 }

@@ -58,7 +58,7 @@ public class DrawingVisualBoatPosition : DrawingVisualComponent
         // leaves the previous drawing unchanged.
         if (bfp == null) return;
 
-        _rotateTransform.Angle = _visualLayer.SonarViewerViewModel.SonarLog.PrimarySonarLog.TrackMetrics.HeadingOrCogAtTime((int)_visualLayer.SonarViewerViewModel.Position, isTrueHeading: false);
+        _rotateTransform.Angle = _visualLayer.SonarViewerViewModel.SonarLog.PrimarySonarLog.TrackMetrics.HeadingOrCogAtTime((int)_visualLayer.SonarViewerViewModel.Position, useHeadingsIfAvailable: false);
 
         Point? boatPosition = renderTo.MapCoordsToControlCoords(bfp.Longitude, bfp.Latitude);
         if (boatPosition != null)

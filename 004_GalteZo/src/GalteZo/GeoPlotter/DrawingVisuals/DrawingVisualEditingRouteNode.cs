@@ -103,7 +103,7 @@ public class DrawingVisualEditingRouteNode : DrawingVisualComponentAsset
         if (!_routeNode.WaypointViewModel.IsRoutePointOnly)
         {
             _waypointRenderer.DrawWaypoint(drawingContext, renderTo, maybeBoatPosition.Value, _routeNode.WaypointViewModel,
-                Pens[State], shouldShowToolTip: false);
+                Pens[State], hidden: false);
             return;
         }
 

@@ -64,6 +64,6 @@ public class DrawingVisualExtantWaypoint : DrawingVisualComponentAsset
         }
 
         using DrawingContext drawingContext = RenderOpen();
-        _waypointRenderer.DrawWaypoint(drawingContext, renderTo, maybeBoatPosition.Value, _waypoint.WaypointViewModel, Pens[State], shouldShowToolTip: false);
+        _waypointRenderer.DrawWaypoint(drawingContext, renderTo, maybeBoatPosition.Value, _waypoint.WaypointViewModel, Pens[State], hidden: false);
     }
 }

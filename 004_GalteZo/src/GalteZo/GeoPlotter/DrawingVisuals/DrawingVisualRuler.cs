@@ -80,7 +80,7 @@ public class DrawingVisualRuler : DrawingVisualMarquee
         string out_str = string.Empty;
         for (; j > 0; j--)
         {
-            out_str = text[..j];
+            out_str = text.Substring(0, j);
 
             var formatted_text = new FormattedText(
                 out_str,

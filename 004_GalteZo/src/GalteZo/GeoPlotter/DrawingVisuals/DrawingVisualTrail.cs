@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Media;
 using LorroZo.Core.Geo.Geometry;
 using GalteZo.Annotations;
-using GalteZo.Helpers;
 using GalteZo.ViewModels;
 using Timer = System.Threading.Timer;
 using Point = System.Windows.Point;
@@ -122,6 +121,7 @@ namespace GalteZo.GeoPlotter.DrawingVisuals
                 foreach (var geometry in _geometries)
                 {
                     var mgeom = geometry.GeometryForScale(renderTo.RenderExtent.Height, renderTo.RenderSize.Height);
+                    if (mgeom == null) continue;
                     var centre = renderTo.MapCoordsToControlCoords(mgeom.Extent.Center.Longitude,
                         mgeom.Extent.Center.Latitude);
                     var point = renderTo.MapCoordsToControlCoords(mgeom.Extent.MinLongitude,

@@ -179,14 +179,14 @@ namespace GalteZo.GeoPlotter.DrawingVisuals
                 switch (State)
                 {
                     
-                    case SelectedState.Normal:
+                    case VisualAsset.SelectedState.Normal:
                         WaypointRenderer.DrawWaypoint(context, renderTo, location.Value, WaypointViewModel, NormalPen, WaypointViewModel.DisplayStatus == Waypoint.WaypointDisplayStatus.Hidden);
                         break;
-                    case SelectedState.MouseOver:
+                    case VisualAsset.SelectedState.MouseOver:
                         WaypointRenderer.DrawWaypoint(context, renderTo, location.Value, WaypointViewModel, MouseOverPen, WaypointViewModel.DisplayStatus == Waypoint.WaypointDisplayStatus.Hidden);
                         break;
-                    case SelectedState.Selected:
-                    case SelectedState.Dragging:
+                    case VisualAsset.SelectedState.Selected:
+                    case VisualAsset.SelectedState.Dragging:
                         // With several waypoints selected each is drawn as a plain pin; only a
                         // single selection gets the fuller selected drawing.
                         if (WaypointViewModel.MultipleSelections)
@@ -200,7 +200,7 @@ namespace GalteZo.GeoPlotter.DrawingVisuals
 
                         // Trying to drag a locked waypoint shows a 150 pixel lock image centred in
                         // the view.
-                        if (State == SelectedState.Dragging && WaypointViewModel.WaypointCollectionViewModel.LockWaypoints)
+                        if (State == VisualAsset.SelectedState.Dragging && WaypointViewModel.WaypointCollectionViewModel.LockWaypoints)
                         {
                             var ellipseRect = new Rect(new Point(renderTo.RenderSize.Width / 2 - 75, renderTo.RenderSize.Height / 2 - 75), new Size(150, 150));
                             context.DrawRectangle(LockBrush, null, ellipseRect);

@@ -41,7 +41,7 @@ namespace GalteZo.GeoPlotter.DrawingVisuals
 
         public List<MultiScaleGeometry> Geometries { get; protected set; }
 
-        public MultiScaleGeometry GeometryForScale(double extentHeight, double renderHeight, bool forExport)
+        public MultiScaleGeometry GeometryForScale(double extentHeight, double renderHeight, bool forExport = false)
         {
             // Export always uses the first entry in Geometries.
             if (forExport)

@@ -1,11 +1,9 @@
 using System.Windows;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using GalteZo.GeoPlotter.Animations;
 
 using LorroZo.Core.Geo.Geometry;
 using SharpDX.Direct3D9;
-using LorroZo.Models.Dive;
 
 
 namespace GalteZo.GeoPlotter.VisualAssetCollections

@@ -59,7 +59,7 @@ public class VisualLayerTiledMap : ObservableObject, IVisualLayer, INotifyVisual
             // Removing and then re-adding the same visual makes listeners draw it again from
             // scratch with the new source.
             VisualComponentsChangedEvent(this,
-                new VisualComponentsChangedEventArgs(remove: _map)); // remove drawing visual
+                new VisualComponentsChangedEventArgs(null, _map)); // remove drawing visual
             VisualComponentsChangedEvent(this,
                 new VisualComponentsChangedEventArgs(_map)); // add drawing visual
         }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LorroZo.Models.GPSAssets.Waypoints;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 using GalteZo.Properties;
 
 namespace GalteZo.ViewModels.Commands
@@ -45,17 +45,17 @@ namespace GalteZo.ViewModels.Commands
         public ModifyWaypointsCommand(
             WaypointCollectionViewModel collectionViewModel,
             IEnumerable<Waypoint> originalWaypoints,
-            Waypoint.WaypointDisplayStatus? displayStatus,
-            double? latitude,
-            double? longitude,
-            double? depth,
-            string name,
-            eLowranceWaypointSymbol? symbol,
-            int? colourId,
-            System.DateTimeOffset? time,
-            float? proximityAlarm,
-            string description,
-            bool? isRoutePointOnly,
+            Waypoint.WaypointDisplayStatus? displayStatus = null,
+            double? latitude = null,
+            double? longitude = null,
+            double? depth = null,
+            string name = null,
+            eLowranceWaypointSymbol? symbol = null,
+            int? colourId = null,
+            System.DateTimeOffset? time = null,
+            float? proximityAlarm = null,
+            string description = null,
+            bool? isRoutePointOnly = null,
             bool numberedRename = false,
             int numberedRenameStartIndex = 1,
             string numberedRenameBaseName = null)

@@ -48,7 +48,7 @@ namespace GalteZo.ViewModels.Commands
 
         private readonly Dictionary<Guid, OriginalTrailFeatures> _originalTrailFeatures;
 
-        public ModifyTrailsCommand(TrailCollectionViewModel trailCollection, List<Trail> originalTrails, bool? visible, bool? recording, string name, int? colourId, string description)
+        public ModifyTrailsCommand(TrailCollectionViewModel trailCollection, List<Trail> originalTrails, bool? visible = null, bool? recording = null, string name = null, int? colourId = null, string description = null)
         {
             _trailCollection = trailCollection;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LorroZo.Models.GPSAssets;
 using LorroZo.Models.GPSAssets.Waypoints;
-using LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
+using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 using GalteZo.Properties;
 
 namespace GalteZo.ViewModels.Commands
@@ -32,17 +32,17 @@ namespace GalteZo.ViewModels.Commands
         public UpdateRoutePointsCommand(
             EditingRouteViewModel editingRoute,
             IEnumerable<WaypointViewModel> originalWaypoints,
-            Waypoint.WaypointDisplayStatus? displayStatus,
-            double? latitude,
-            double? longitude,
-            double? depth,
-            string name,
-            eLowranceWaypointSymbol? symbol,
-            int? colourId,
-            DateTimeOffset? time,
-            float? proximityAlarm,
-            string description,
-            bool? isRoutePointOnly)
+            Waypoint.WaypointDisplayStatus? displayStatus = null,
+            double? latitude = null,
+            double? longitude = null,
+            double? depth = null,
+            string name = null,
+            eLowranceWaypointSymbol? symbol = null,
+            int? colourId = null,
+            DateTimeOffset? time = null,
+            float? proximityAlarm = null,
+            string description = null,
+            bool? isRoutePointOnly = null)
         {
             _editingRoute = editingRoute;
             // Materialised once so the caller's sequence is not re-enumerated after the command is

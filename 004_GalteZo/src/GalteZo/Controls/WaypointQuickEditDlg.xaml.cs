@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using LorroZo.Models.GPSAssets.Waypoints;
 using System.Windows.Controls;
@@ -18,6 +19,6 @@ namespace GalteZo.Controls
         /// <summary>
         /// The choices of the display-status box.
         /// </summary>
-        public static Array DisplayStatuses => Enum.GetValues(typeof(Waypoint.WaypointDisplayStatus));
+        public static Array DisplayStatuses => Enum.GetValues(typeof(Waypoint.WaypointDisplayStatus)).Cast<Waypoint.WaypointDisplayStatus>().Distinct().ToArray();
     }
 }

@@ -35,7 +35,7 @@ namespace GalteZo.MapTiles
         public List<MBTilesTile> ServeTiles(GeographicExtent extent, Size render_size)
         {
             var ret = new List<MBTilesTile>();
-            if (_mbtiles.Db == null || extent == null) return ret;
+            if (_mbtiles?.Db == null || extent == null) return ret;
 
             double tileSize = 256;
             // Zoom picked so the visible longitude span fills the render width at 256 px tiles,

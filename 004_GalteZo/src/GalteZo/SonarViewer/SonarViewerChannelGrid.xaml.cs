@@ -32,6 +32,10 @@ namespace GalteZo.SonarViewer
         private void SonarViewerChannelGrid_Loaded(object sender, RoutedEventArgs e)
         {
 	        reset_grid();
+	        // Loaded comes after the data context placed the channels (and again on each reload),
+	        // so they are placed again.
+	        if (_channel_list != null)
+		        update_grid_layout();
         }
 
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -51,6 +55,7 @@ namespace GalteZo.SonarViewer
 
 			if (_channel_list != null)
             {
+				_channel_list.SonarViewerViewModel.SetChannelGrid(this);
 				update_grid_layout();
                 _channel_list.SonarChannelListPositionChanged += on_sonar_channel_list_position_changed;
                 _channel_list.Channels.ItemPropertyChanged += on_sonar_channel_visiblity_changed;

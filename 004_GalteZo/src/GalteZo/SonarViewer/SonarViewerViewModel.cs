@@ -661,6 +661,8 @@ namespace GalteZo.SonarViewer
 
 		public void SwapSonarSides()
 		{
+			// Only a log with both side-scan halves has sides to swap (the merged channel).
+			if (!SonarLog.TrackChannels.ContainsKey(LorroZo.Core.eSonarChannel.TrackPortLowQuality) || !SonarLog.TrackChannels.ContainsKey(LorroZo.Core.eSonarChannel.TrackStbdLowQuality)) return;
 			string sonarFileName = this.SonarLog.FullFilename;
 			// The serializer works on the ".idx" index file, so the extension is added when it is
 			// missing.
@@ -723,7 +725,7 @@ namespace GalteZo.SonarViewer
 				Filter = "png files (*.png)|*.png|jpg files (*.jpg)|*.jpg|All files (*.*)|*.*",
 				FilterIndex = 1,
 				RestoreDirectory = true,
-				FileName = Path.GetFileNameWithoutExtension(this.SonarLog.FullFilename + ".png")
+				FileName = Path.GetFileNameWithoutExtension(this.SonarLog.FullFilename) + ".png"
 			};
 
 			if (saveFileDialog1.ShowDialog() == true)
@@ -865,7 +867,7 @@ namespace GalteZo.SonarViewer
 		private readonly WeakEventListener<PropertyChangedEventArgs> _displayed_channel_property_changed_listener;
 		private readonly WeakEventListener<ItemPropertyChangedEventArgs> _sonarChannelListItemChangedListener;
 		private ObservableCollection<SonarViewerChannelDisplayViewModel> _displayed_channel_view_models;
-		private double _horizontal_scale;
+		private double _horizontal_scale = 80;
 		private int _last_data_panel_update = int.MinValue;
 		private bool _lock_horizontal_zoom = true;
 		private DoubleAnimation _pan_animation;

@@ -32,6 +32,8 @@ public class CsvImportOptionsViewModel : ObservableObject
     {
         FullFilename = fullFilename;
         Options = options;
+        // The separator choice shown follows the stored character, so a stored ';' shows SemiColon.
+        _separator = Options.Separator switch { ',' => ESeparator.Comma, '\t' => ESeparator.Tab, ' ' => ESeparator.Space, ';' => ESeparator.SemiColon, _ => ESeparator.Specify };
         // DepthSign's setter would reload the file sample, so the constructor only sets nothing
         // and reads the sign back from Options; this line re-derives the same value.
         DepthSign = Options.DepthsPositive ? EDepthSignTypes.Positive : EDepthSignTypes.Negative;

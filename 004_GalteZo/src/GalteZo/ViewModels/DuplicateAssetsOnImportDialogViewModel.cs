@@ -34,6 +34,8 @@ public class DuplicateAssetsOnImportDialogViewModel : DialogPopupViewModel
 
     public string RoutesLoaded { get; }
 
+    public bool HasDuplicates { get; }
+
     public DuplicateAssetsOnImportDialogViewModel(List<GPSAsset> importedAssets)
     {
         _importedAssets = importedAssets;
@@ -52,6 +54,7 @@ public class DuplicateAssetsOnImportDialogViewModel : DialogPopupViewModel
         _waypointsLoaded = $"{_waypoints.Count} Waypoints Loaded ({_duplicateWaypointManagerWindowViewModel.NumberOfDuplicates} duplicates)";
         TrailsLoaded = $"{_trails.Count} Trails Loaded ({nDuplicateTrails} duplicates)";
         RoutesLoaded = $"{_routes.Count} Routes Loaded ({nDuplicateRoutes} duplicates)";
+        HasDuplicates = _duplicateWaypointManagerWindowViewModel.NumberOfDuplicates + nDuplicateTrails + nDuplicateRoutes > 0;
 
     }
 

@@ -425,7 +425,9 @@ namespace GalteZo.ViewModels
                 Owner = System.Windows.Application.Current.MainWindow
             };
 
-            dialog.ShowDialog();
+            // The dialog's Delete button closes it marked Deleted; the points then go as with Delete.
+            if (dialog.ShowDialog() == true && vm.Deleted)
+                DeleteSelectedAssets();
 
             // The dialog may have changed the selected points, so the toolbar is rebuilt after it
             // closes.
@@ -467,6 +469,8 @@ namespace GalteZo.ViewModels
 
         private void GoToSelectedNode()
         {
+            if (SelectedAssets.Count == 1)
+                MainDisplayViewModel.Instance.ZoomToExtent(SelectedAssets[0].Extent);
         }
 
         #endregion Routable Point Manipulation

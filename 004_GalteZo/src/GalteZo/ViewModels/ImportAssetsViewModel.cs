@@ -159,11 +159,21 @@ namespace GalteZo.ViewModels
             UpdateFileAndFolderLists(fullFilename, eFileType.WaypointsFile, assets);
             // Only the first file of a batch may replace. Later files are always added, so a
             // multi-select never wipes assets loaded earlier in the same batch.
-            WorkspaceViewModel.Instance.AddAssets(assets, ReplaceAddAssets == EReplaceAddAssets.Replace && !multipleFiles);
+            var replace = ReplaceAddAssets == EReplaceAddAssets.Replace && !multipleFiles;
+            // Duplicates are counted against the assets already loaded, so before they are added.
+            var duplicates = replace ? null : new DuplicateAssetsOnImportDialogViewModel(assets);
+            WorkspaceViewModel.Instance.AddAssets(assets, replace);
             StatusBarViewModel.Instance.StatusText = $"Loaded {assets.Count(p => p is Waypoint)} waypoints, {assets.Count(p => p is Trail)} trails, {assets.Count(p => p is Route)} routes";
             (Application.Current.MainWindow as MainWindow)?.ToggleFileMenu(false);
             MainDisplayViewModel.Instance.VisualProvider.FitWindow.Execute(this);
             WorkspaceViewModel.Instance.LastUsedFile = _lastLoadedFile;
+            if (duplicates?.HasDuplicates == true)
+                new DuplicateAssetsOnImportDialog
+                {
+                    Owner = Application.Current.MainWindow,
+                    WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                    DataContext = duplicates
+                }.ShowDialog();
         }
 
         private void EnableRecentFilesAndFolders(bool enable)
@@ -339,9 +349,10 @@ namespace GalteZo.ViewModels
                         SonarLogFileImportOptions.Model, trackStartTime);
                 }
 
-                // If no index exists even after the import step, sonarLog stays null.
-                if (File.Exists(idxFilename))
-                    sonarLog = IndexedDBSonarLogReader.ImportIndexedLogfile(idxFilename, true);
+                // No index even after the import step (e.g. the log is gone) fails the load.
+                if (!File.Exists(idxFilename))
+                    throw new FileNotFoundException("No sonar index was produced.", idxFilename);
+                sonarLog = IndexedDBSonarLogReader.ImportIndexedLogfile(idxFilename, true);
 
                 sonar_image_reader_manager.clear_image_readers();
             }).ContinueWith(p =>

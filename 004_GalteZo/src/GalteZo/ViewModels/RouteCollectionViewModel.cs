@@ -143,7 +143,7 @@ namespace GalteZo.ViewModels
                     Guid.NewGuid(), 
                     EditingRoute.RoutePoints.Select(p=>p.WaypointViewModel.Model), // need to directly supply WaypointModels, because otherwise
                     null)                                                          // they will be converted to view models from raw waypoints
-                    {Visible = true};
+                    {Visible = EditingRoute.Visible};
 
                 UndoManager.Instance.ExecuteCommand(new AddRoutesCommand(this, newRoute));
             }

@@ -43,6 +43,7 @@ namespace GalteZo.ViewModels
             set
             {
                 _model.HeadingSource = value ? eHeadingsSource.HeadingLogFile : eHeadingsSource.PitchRollYawLogFile;
+                save_settings();
             }
         }
      

@@ -55,9 +55,8 @@ namespace GalteZo.ViewModels
 
         public override void EditAssets(IEnumerable<TrailViewModel> assets)
         {
-            // The dialog edits SelectedAssets rather than the assets argument, while a delete
-            // applies to the argument.
-            var vm = new TrailEditDialogViewModel(SelectedAssets);
+            // The dialog edits the same trails a delete applies to: the assets argument.
+            var vm = new TrailEditDialogViewModel(assets.ToList());
 
             var dlg = new TrailEditDlg
             {
@@ -82,7 +81,7 @@ namespace GalteZo.ViewModels
             {
                 // The command only runs with exactly one trail selected, so index 0 is that trail.
                 return new DelegateCommand(p => { MainDisplayViewModel.Instance.ConvertTrailToRoute(SelectedAssets[0]); },
-                    p => SelectedAssets.Count == 1);
+                    p => SelectedAssets.Count == 1 && !MainDisplayViewModel.Instance.IsCreatingRouteFromTrail);
             }
         }
 

@@ -23,7 +23,7 @@ namespace GalteZo.ViewModels
             Action<eLowranceWaypointSymbol?, int?> persistChangesCallback = null)
         {
             Symbols = new List<SymbolColour>();
-            foreach (eLowranceWaypointSymbol val in Enum.GetValues(typeof(eLowranceWaypointSymbol)))
+            foreach (eLowranceWaypointSymbol val in Enum.GetValues(typeof(eLowranceWaypointSymbol)).Cast<eLowranceWaypointSymbol>().Distinct())
                 Symbols.Add(new SymbolColour(val, colourId));
             _colourId = colourId;
 
@@ -73,9 +73,9 @@ namespace GalteZo.ViewModels
                     NotifyPropertyChanged(nameof(SelectedColour));
                 }
                 NotifyPropertyChanged(nameof(Symbol));
-                // _symbol is dereferenced even when null, so assigning null to Symbol throws after
-                // notifying.
-                _persistChangesCallback?.Invoke(_symbol.Symbol, null);
+                // Clearing the symbol (a list refresh) writes nothing to the waypoints.
+                if (_symbol != null)
+                    _persistChangesCallback?.Invoke(_symbol.Symbol, null);
             }
         }
 

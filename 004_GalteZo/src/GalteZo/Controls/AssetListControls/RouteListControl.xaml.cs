@@ -53,6 +53,7 @@ namespace GalteZo.Controls.AssetListControls
 
             switch (QuickSearch.SearchTypeComboBox.SelectedIndex)
             {
+                case -1 : // no search-type picker on this list: names only
                 case 0 :
                     // A route with a null Name never matches a non-empty search.
                     return (item is RouteViewModel { Name: { } } assetVM &&

@@ -58,8 +58,10 @@ namespace GalteZo.GeoPlotter.DrawingVisuals
 
             _brushes = tiles.Select(tile => _brushes.FirstOrDefault(b => b.RasterTile == tile)
                                             ?? new BruTileBrush(tile) { AnimateOpacity = true }).ToList();
+            // The brushes' own tiles are loaded: a kept brush holds an earlier tile whose queued
+            // load the new request cancels.
             if (tiles.Count > 0)
-                _layer.MapTileServer.LoadTiles(tiles);
+                _layer.MapTileServer.LoadTiles(_brushes.Select(b => b.RasterTile).ToList());
             if (_renderTo != null)
                 Draw(_renderTo);
         }

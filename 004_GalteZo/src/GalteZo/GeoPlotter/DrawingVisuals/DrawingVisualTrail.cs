@@ -24,6 +24,7 @@ namespace GalteZo.GeoPlotter.DrawingVisuals
         private static List<Pen> _trailPens;
         private static List<Pen> _hiddenTrailPens;
         private DrawingVisualToolTip _toolTip;
+        private GeoPlotterVisual _renderTo;
 
         /// <summary>
         /// One pen per entry of TrailViewModel.Colours, in the same order, so ColourId indexes both
@@ -99,11 +100,14 @@ namespace GalteZo.GeoPlotter.DrawingVisuals
                 {
                     _geometries.Add(new PolyLineGeometryMultiScaler(multiscaler));
                 }
+                // The map drew this trail empty while the geometries were being built.
+                if (_renderTo != null) Render(_renderTo);
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         public override void Render(GeoPlotterVisual renderTo)
         {
+            _renderTo = renderTo;
             if (_geometries == null ||
                 renderTo.RenderExtent == null ||
                 _trail.Extent == null ||

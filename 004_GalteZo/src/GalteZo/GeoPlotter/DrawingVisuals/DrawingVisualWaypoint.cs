@@ -96,9 +96,8 @@ namespace GalteZo.GeoPlotter.DrawingVisuals
         public override void DragEnd()
         {
             // The move goes through the undo manager with the starting position so it can be
-            // undone; the lock is checked again here, and the drag start is only set when it was
-            // unlocked at DragStart.
-            if (!WaypointViewModel.WaypointCollectionViewModel.LockWaypoints)
+            // undone; the drag start is only set when waypoints were unlocked at DragStart.
+            if (_dragStart.HasValue)
                 UndoManager.Instance.ExecuteCommand(
                     new MoveWaypointCommand(WaypointViewModel, _dragStart.Value.X, _dragStart.Value.Y));
             _dragStart = null;

@@ -181,9 +181,9 @@ namespace GalteZo.ViewModels.Commands
                         {
                             waypointVM.Name = waypoint.Name;
                         }
-                        if (_symbol != null)
+                        if (_symbol != null || _colourId != null)
                         {
-                            // The symbol and the colour are reverted together whenever the symbol
+                            // The symbol and the colour are reverted together whenever either
                             // was edited.
                             waypointVM.Symbol = waypoint.Symbol;
                             waypointVM.ColourId = waypoint.Colour;
@@ -202,8 +202,7 @@ namespace GalteZo.ViewModels.Commands
                         }
                         if (_isRoutePointOnly != null)
                         {
-                            // This reapplies the new value, not the cloned original.
-                            waypointVM.IsRoutePointOnly = _isRoutePointOnly.Value;
+                            waypointVM.IsRoutePointOnly = waypoint.IsRoutePointOnly;
                         }
                     }
                 }

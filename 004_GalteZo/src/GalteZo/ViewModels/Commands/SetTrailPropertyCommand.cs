@@ -17,6 +17,7 @@ namespace GalteZo.ViewModels.Commands
             Name = trail.Name;
             ColourId = trail.Colour;
             Description = trail.Description;
+            Recording = trail.Recording;
         }
 
         internal bool Visible { get; }
@@ -26,6 +27,8 @@ namespace GalteZo.ViewModels.Commands
         internal int ColourId { get; }
 
         internal string Description { get; }
+
+        internal bool Recording { get; }
     }
 
     /// <summary>
@@ -82,6 +85,11 @@ namespace GalteZo.ViewModels.Commands
                         trail.Visible = _visible.Value;
                     }
 
+                    if (_recording != null)
+                    {
+                        trail.Recording = _recording.Value;
+                    }
+
                     if (_colourId != null)
                     {
                         trail.ColourId = _colourId.Value;
@@ -114,6 +122,11 @@ namespace GalteZo.ViewModels.Commands
                         if (_visible != null)
                         {
                             trail.Visible = kvp.Value.Visible;
+                        }
+
+                        if (_recording != null)
+                        {
+                            trail.Recording = kvp.Value.Recording;
                         }
 
                         if (_colourId != null)

@@ -155,9 +155,8 @@ namespace GalteZo.ViewModels.Commands
                         evm.WaypointViewModel.Name = waypoint.Name;
                     }
 
-                    // Colour is restored only with the symbol, so a colour-only edit leaves the
-                    // colour in place on undo.
-                    if (_symbol != null)
+                    // Symbol and colour are restored together when either was edited.
+                    if (_symbol != null || _colourId != null)
                     {
                         evm.WaypointViewModel.Symbol = waypoint.Symbol;
                         evm.WaypointViewModel.ColourId = waypoint.Colour;

@@ -154,7 +154,7 @@ namespace GalteZo.ViewModels
                     // process-wide caches need.
                     nullImageSmall.Freeze();
                     nullImageLarge.Freeze();
-                    WaypointNoColourImages[info.Symbol] = new WaypointImage(info.Name, nullImageSmall, nullImageLarge, info.Shape);
+                    WaypointNoColourImages[info.Symbol] = new WaypointImage(info.Name, nullImageLarge, nullImageSmall, info.Shape);
                 }
                 catch (Exception)
                 {
@@ -165,7 +165,7 @@ namespace GalteZo.ViewModels
                     var nullImageLarge = RecolourImage(largeBitmapImage, Colors.DarkGray);
                     nullImageSmall.Freeze();
                     nullImageLarge.Freeze();
-                    WaypointNoColourImages[info.Symbol] = new WaypointImage(info.Name, nullImageSmall, nullImageLarge, info.Shape);
+                    WaypointNoColourImages[info.Symbol] = new WaypointImage(info.Name, nullImageLarge, nullImageSmall, info.Shape);
                 }
 
                 // Assigned fresh for each symbol, so a symbol listed twice in WaypointInfo keeps
@@ -185,7 +185,7 @@ namespace GalteZo.ViewModels
                         bitmapImageLargeColored.Freeze();
 
                         WaypointImages[info.Symbol].Add(
-                            new WaypointImage(info.Name, bitmapImageSmall, bitmapImageLargeColored,
+                            new WaypointImage(info.Name, bitmapImageLargeColored, bitmapImageSmall,
                                 info.Shape));
                     }
                     catch (Exception)
@@ -199,8 +199,8 @@ namespace GalteZo.ViewModels
                         bitmapImageLargeColored.Freeze();
 
                             WaypointImages[info.Symbol].Add(
-                            new WaypointImage(info.Name, bitmapImageSmall,
-                                bitmapImageLargeColored, info.Shape));
+                            new WaypointImage(info.Name, bitmapImageLargeColored,
+                                bitmapImageSmall, info.Shape));
                     }
                 }
             }

@@ -51,6 +51,11 @@ namespace GalteZo.Controls.AssetListControls
         /// </summary>
         bool UserFilter(object item)
         {
+            // Route-point-only waypoints belong to their routes; they are neither counted in the
+            // header nor selectable here, so they are not listed either.
+            if ((item as WaypointViewModel)?.IsRoutePointOnly == true)
+                return false;
+
             if (string.IsNullOrEmpty(QuickSearch.FilterTextBox.Text))
                 return true;
 
@@ -91,6 +96,13 @@ namespace GalteZo.Controls.AssetListControls
             if (_waypointCollectionViewModel != null)
             {
                 _waypointCollectionViewModel.AssetSelectionChanged += WaypointCollectionViewModelOnAssetSelectionChanged;
+                // Header is raised after waypoints are added, deleted or modified (e.g. a route
+                // point converted to a waypoint), which may change what the filter lets through.
+                _waypointCollectionViewModel.PropertyChanged += (o, args) =>
+                {
+                    if (args.PropertyName == nameof(WaypointCollectionViewModel.Header) && IsLoaded)
+                        UpdateSearchResults();
+                };
             }
         }
 

@@ -16,6 +16,7 @@ namespace GalteZo.Controls.TouchEvents
         private readonly UIElement _element;
         private readonly DispatcherTimer _timer;
         private Point _downPosition;
+        private TouchEventArgs _down;
 
         public event EventHandler TouchAndHold;
 
@@ -26,10 +27,12 @@ namespace GalteZo.Controls.TouchEvents
             _timer.Tick += (s, e) =>
             {
                 _timer.Stop();
-                TouchAndHold?.Invoke(_element, EventArgs.Empty);
+                // The handler reads the touch position from the pressing touch's arguments.
+                TouchAndHold?.Invoke(_element, _down);
             };
             element.TouchDown += (s, e) =>
             {
+                _down = e;
                 _downPosition = e.GetTouchPoint(_element).Position;
                 _timer.Start();
             };

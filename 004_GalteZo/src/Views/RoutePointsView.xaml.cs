@@ -37,7 +37,7 @@ public sealed partial class RoutePointsView : UserControl
         if (_suppressTreeViewSelectionChanged)
             return;
         // Passes itself as sender, so the event that comes back is ignored.
-        _viewModel2?.SetSelectedItems(this, PointsListView.SelectedItems.Cast<AssetItem>());
+        _viewModel2?.SetSelectedItems(this, PointsListView.SelectedItems.Cast<GalteZo.GeoPlotter.VisualAsset>());
     }
 
     private void OnRouteItemDoubleClick(object sender, MouseButtonEventArgs e)
@@ -45,15 +45,15 @@ public sealed partial class RoutePointsView : UserControl
         (PointsListView.SelectedItem as EditingRoutePointViewModel)?.Edit();
     }
 
-    private void OnAssetSelectionChanged(object sender, AssetSelectionEventArgs e)
+    private void OnAssetSelectionChanged(object sender, GalteZo.GeoPlotter.AssetSelectionChangedEventArgs e)
     {
         // Skips selections this view started itself.
-        if (e.Sender == (object)this)
+        if (e.Originator == (object)this)
             return;
         _suppressTreeViewSelectionChanged = true;
         PointsListView.SelectedItem = null;
         PointsListView.SelectedItems.Clear();
-        foreach (AssetItem selectedRoutePoint in e.SelectedRoutePoints)
+        foreach (object selectedRoutePoint in e.SelectedItems)
             PointsListView.SelectedItems.Add(selectedRoutePoint);
         // Cleared only after the list is rebuilt.
         _suppressTreeViewSelectionChanged = false;

@@ -252,6 +252,7 @@ namespace GalteZo.ViewModels
         {
             SelectionEnabled = suspend;
             NotifyPropertyChanged(nameof(SelectionEnabled));
+            NotifyPropertyChanged(nameof(ShowAddAssetControls));
             NotifyPropertyChanged(nameof(ShowTrailEditMenuControl));
             NotifyPropertyChanged(nameof(ShowRouteEditMenuControl));
             NotifyPropertyChanged(nameof(ShowWaypointEditMenuControl));

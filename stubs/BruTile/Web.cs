@@ -28,7 +28,7 @@ namespace BruTile.Web
 
         /// <summary>
         /// urlFormatter holds {x}, {y}, {z} (column, row, level), optionally {s} (one of serverNodes)
-        /// and {quadkey} (Bing-style key of the tile).
+        /// and {quadkey} (quadtree key of the tile).
         /// </summary>
         public HttpTileSource(ITileSchema tileSchema, string urlFormatter, IEnumerable<string> serverNodes = null,
             string name = null, IPersistentCache<byte[]> persistentCache = null, string userAgent = null)

@@ -50,9 +50,6 @@ namespace SharpDX.Direct3D9
 
     public struct PresentParameters
     {
-        public int BackBufferWidth;
-        public int BackBufferHeight;
-        public Format BackBufferFormat;
         public bool Windowed;
         public SwapEffect SwapEffect;
         public IntPtr DeviceWindowHandle;

@@ -46,14 +46,10 @@ namespace wyDay.TurboActivate
 
     public class TurboActivate
     {
+        /// <summary>The version GUID and product details file name are not needed by a server that refuses everything.</summary>
         public TurboActivate(string vGUID, string pdetsFilename)
         {
-            VersionGuid = vGUID;
-            ProductDetailsFile = pdetsFilename;
         }
-
-        public string VersionGuid { get; }
-        public string ProductDetailsFile { get; }
 
         public bool IsProductKeyValid() => false;
 

@@ -68,6 +68,7 @@ namespace LorroZo.Tests
 
             Assert.Equal(5, file.MajorVersion);
             Assert.Equal(1234u, file.SerialNumber);
+            Assert.True(file.Extent.Contains(50.0, 10.0));
             var a = file.Waypoints.Single(w => w.GUID == TestFiles.UsrGuidA);
             Assert.Equal((Symbol)7, a.Symbol);
             Assert.Equal(3, a.Colour);
@@ -131,6 +132,7 @@ namespace LorroZo.Tests
 <gpx version=""1.1"" creator=""t"" xmlns=""http://www.topografix.com/GPX/1/1"" xmlns:gpxx=""http://www.garmin.com/xmlschemas/GpxExtensions/v3"">
   <wpt lat=""50.1"" lon=""10.1""><time>2020-05-01T10:00:00Z</time><name>Deep</name><depth>4.5</depth></wpt>
   <wpt lat=""50.2"" lon=""10.2""><name>Garmin</name><extensions><gpxx:WaypointExtension><gpxx:Depth>7.25</gpxx:Depth></gpxx:WaypointExtension></extensions></wpt>
+  <wpt lat=""50.4"" lon=""10.4""><name>Hb</name><extensions><hb:depth xmlns:hb=""http://www.humminbird.com"">3.2</hb:depth></extensions></wpt>
   <rte><name>R1</name>
     <rtept lat=""50.1"" lon=""10.1""><name>Deep</name></rtept>
     <rtept lat=""50.3"" lon=""10.3""><name>Turn</name></rtept>
@@ -151,6 +153,7 @@ namespace LorroZo.Tests
             Assert.Equal(450, deep.DepthCm, 1);
             Assert.Equal(new DateTimeOffset(2020, 5, 1, 10, 0, 0, TimeSpan.Zero), deep.Time);
             Assert.Equal(725, wpts.Single(w => w.Name == "Garmin").DepthCm, 1);
+            Assert.Equal(320, wpts.Single(w => w.Name == "Hb").DepthCm, 1);
             var route = assets.OfType<Route>().Single();
             Assert.Same(deep, route.Waypoints[0]);
             Assert.True(route.Waypoints[1].IsRoutePointOnly);
@@ -214,6 +217,10 @@ namespace LorroZo.Tests
             using (var writer = new StreamWriter(zip.CreateEntry("doc.kml").Open()))
                 writer.Write(Kml);
             AssertKmlAssets(KmlReader.ImportAssetsFromKMLFile(kmz));
+
+            var noKml = Path.Combine(TestFiles.NewDir(), "b.kmz");
+            using (var zip = ZipFile.Open(noKml, ZipArchiveMode.Create)) zip.CreateEntry("icon.png");
+            Assert.Contains("not recognized", Assert.ThrowsAny<Exception>(() => KmlReader.ImportAssetsFromKMLFile(noKml)).Message);
         }
 
         [Fact]
@@ -317,6 +324,7 @@ namespace LorroZo.Tests
             };
             var back = new CsvFileImporter(import).ImportAssetsFromFile(path).Cast<Waypoint>().ToList();
             Assert.Equal(3, back.Count);
+            Assert.Single(new CsvFileImporter(import).ImportAssetsFromFile(path, 1));   // the options preview's row limit
             Assert.Equal("A", back[0].Name);
             Assert.Equal(50.25, back[0].Latitude, 6);
             Assert.Equal(hasDepth ? 320 : 0, back[0].DepthCm, 0);
@@ -346,6 +354,19 @@ namespace LorroZo.Tests
         }
 
         [Fact]
+        public void RoutesAreDuplicatesByGuidOrNameAndPointsNotByNameAlone()
+        {
+            var route = new Route("NewRoute", Guid.NewGuid(), new[] { Wpt("A", 50, 10), Wpt("B", 50.1, 10.1) });
+            Assert.True(route.IsDuplicate((Route)route.Clone()));
+            Assert.True(route.IsDuplicate(new Route("NewRoute", Guid.NewGuid(), new[] { Wpt("A2", 50, 10), Wpt("B2", 50.1, 10.1) })));
+            Assert.False(route.IsDuplicate(new Route("NewRoute", Guid.NewGuid(), null)));
+            var trail = TrailOf("T", 2);
+            Assert.True(trail.IsDuplicate(new Trail("T", Guid.NewGuid(), null) { Time = trail.Time }));
+            Assert.False(trail.IsDuplicate(route));
+            Assert.True(((GPSAsset)Wpt("X", 50, 10)).IsDuplicate(route.Waypoints[0]));
+        }
+
+        [Fact]
         public void SqliteDatabaseReadsMbtilesMetadataAndTiles()
         {
             var path = Path.Combine(TestFiles.NewDir(), "map.mbtiles");
@@ -353,8 +374,19 @@ namespace LorroZo.Tests
             db.ExecuteNonQuery("create table metadata (name text, value text);");
             db.ExecuteNonQuery("create table tiles (zoom_level integer, tile_column integer, tile_row integer, tile_data blob);");
             Assert.True(db.Insert("metadata", new Dictionary<string, string> { { "name", "format" }, { "value", "png" } }));
-            db.ExecuteNonQuery("insert into tiles values (3, 4, 5, x'89504E47');");
-            db.ExecuteNonQuery("insert into tiles values (3, 6, 2, x'00');");
+            using (var conn = new System.Data.SQLite.SQLiteConnection(db.dbConnection, true))
+            {
+                conn.Open();
+                foreach (var tile in new[] { new object[] { 3, 4, 5, new byte[] { 0x89, 0x50, 0x4E, 0x47 } }, new object[] { 3, 6, 2, new byte[] { 0 } } })
+                {
+                    var insert = new System.Data.SQLite.SQLiteCommand("insert into tiles values (@z, @x, @y, @data);", conn);
+                    insert.Parameters.AddWithValue("@z", tile[0]);
+                    insert.Parameters.AddWithValue("@x", tile[1]);
+                    insert.Parameters.AddWithValue("@y", tile[2]);
+                    insert.Parameters.AddWithValue("@data", tile[3]);
+                    insert.ExecuteNonQuery();
+                }
+            }
 
             Assert.Equal("png", db.ExecuteScalar("select value from metadata where name='format';"));
             var table = db.GetDataTable("select max(zoom_level) as max_zoom from tiles;");

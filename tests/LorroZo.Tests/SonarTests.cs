@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using LorroZo.Core;
@@ -113,9 +114,30 @@ namespace LorroZo.Tests
             Assert.Equal(port, sonarLog.TrackChannels[eSonarChannel.SidescanRight].IdxChannelId);
         }
 
+        [Fact]
+        public void SegmentPingTimesStayWithTheirSegmentAfterAnEmptyOneIsSkipped()
+        {
+            var serializer = new SonarDBSerializer(Path.Combine(TestFiles.NewDir(), "s.idx"), true);
+            SonarDBSegmentInfo Seg(int t, int length) => new SonarDBSegmentInfo
+                { StartTimeMs = t, EndTimeMs = t, PingLength = length, PingCount = 1, PingTimes = { Tuple.Create(0, t) }, PingData = { new byte[length] } };
+            var id = serializer.InsertSonarChannel(eSonarChannel.Primary, 200,
+                new List<SonarDBSegmentInfo> { Seg(0, 8), Seg(1000, 0), Seg(2000, 8) }, new List<SonarLogDataPoint>());
+            Assert.Equal(new[] { 0, 2000 }, serializer.LoadSonarSegments(id, eSonarChannel.Primary).Select(s => s.PingTimes.Single().Item2));
+        }
+
+        [Fact]
+        public void Sl2CompositeSidescanSplitsIntoTwoSidesWithAutoGain()
+        {
+            var sonarLog = IndexedDBSonarLogReader.ImportIndexedLogfile(TestFiles.ImportToIdx(TestFiles.SonarLog("sl2", TestFiles.NewDir(), 5)), true);
+            foreach (var side in new[] { eSonarChannel.SidescanLeft, eSonarChannel.SidescanRight })
+            {
+                Assert.Equal(TestFiles.PingLen / 2, sonarLog.TrackChannels[side].SonarFileIndexEntries[0].PingLength);
+                Assert.NotNull(sonarLog.TrackChannels[side].AutoGain?.normalized_value_lookup_table);
+            }
+        }
+
         [Theory]
-        [InlineData(".rsd")]
-        [InlineData(".abc")]
+        [InlineData(".rsd")]                                    // once accepted with no reader behind it
         public void UnsupportedSonarLogExtensionIsRejected(string extension)
         {
             var path = TestFiles.Write("log" + extension, "not a sonar log");

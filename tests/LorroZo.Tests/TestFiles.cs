@@ -285,28 +285,13 @@ namespace LorroZo.Tests
         /// <summary>Builds the .idx for a log the way ImportAssetsViewModel.ImportSonarLogFile does.</summary>
         public static string ImportToIdx(string fullFilename)
         {
-            var channels = NativeSonarLogImporter.ImportSonarLogFile(fullFilename, new sonar_log_import_options(), true, true);
+            var channels = NativeSonarLogImporter.ImportSonarLogFile(fullFilename, new sonar_log_import_options(), true, false);
             var trackstart = channels.Where(c => c.Value.TrackPointImporter?.TrackPoints?.Any() == true)
                 .Select(c => c.Value.TrackPointImporter.TrackPoints[c.Value.TrackPointImporter.TrackPoints.Count - 1].TimeOffsetMs)
                 .Concat(new[] { 0 }).Max();
-            var trackStartTime = NativeSonarLogImporter.StartTimeForSonarLog(fullFilename, trackstart);
-            var serializer = new SonarDBSerializer(fullFilename + ".idx", true);
-            serializer.InsertMetaData(new SonarDBMetaData { TrackStartTime = trackStartTime });
-            foreach (var channel in channels)
-            {
-                var importer = channel.Value;
-                var dict = importer.SonarDbImporter.ChannelSegments;
-                if (dict == null) continue;
-                foreach (var chanSeg in dict)
-                {
-                    var chanId = serializer.InsertSonarChannel(chanSeg.Key, importer.Frequency, chanSeg.Value, importer.TrackPointImporter.TrackPoints);
-                    if (importer.AutoGainImporter != null)
-                        serializer.InsertAutoGain(chanId, importer.AutoGainImporter?.create_sidescan_auto_gain());
-                    if (importer.HeadingImporter != null && importer.HeadingImporter.headings.Count > 1)
-                        serializer.InsertHeadings(chanId, importer.HeadingImporter.headings);
-                }
-            }
-            return fullFilename + ".idx";
+            return SonarLogIndexImporter.ImportSonarLogToSonarDb(fullFilename,
+                channels.Values.Select(c => new TrackChannelInfo { Filename = c.Filename, SonarChannelIdentifier = c.SonarChannel, Frequency = c.Frequency }),
+                new sonar_log_import_options(), NativeSonarLogImporter.StartTimeForSonarLog(fullFilename, trackstart));
         }
     }
 }

@@ -95,9 +95,8 @@ namespace LorroZo.FileHandling.TextFileImporters
         {
             var waypoints = new List<Waypoint>();
 
-            // The row limit is not applied here, so every row in the file is read whatever numRows
-            // is.
-            var csvIterator = new CsvFileIterator(_csvOptions, fullFilename, int.MaxValue);
+            // At most numRows rows are read, as for trails (the options preview parses 50).
+            var csvIterator = new CsvFileIterator(_csvOptions, fullFilename, numRows);
             foreach (var row in csvIterator)
             {
                 // Rows whose position lies outside the whole-world extent are skipped.

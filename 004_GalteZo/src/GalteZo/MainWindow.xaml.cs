@@ -205,6 +205,9 @@ namespace GalteZo
 
         private void MainWindow_ContentRendered(object sender, EventArgs e)
         {
+            // Without the updater next to the program this returns false at once.
+            if (CheckForUpdates.check_for_updates())
+                Close();
         }
 
 

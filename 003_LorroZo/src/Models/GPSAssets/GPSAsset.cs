@@ -39,7 +39,7 @@ namespace LorroZo.Models.GPSAssets
 
         /// <summary>
         /// Same identity, or the same kind of asset with the same name and time (a re-import of
-        /// the same trail or route gets a new GUID). Waypoint narrows this to its position test.
+        /// the same trail gets a new GUID). Waypoint and Route narrow this to their point tests.
         /// </summary>
         public virtual bool IsDuplicate(GPSAsset other)
         {

@@ -76,9 +76,8 @@ namespace GalteZo.DirectX10
                     vertex_shader = new VertexShader(_device, vsb);
 
                     // Slot 0 carries the per-vertex circle positions and slot 1 the per-instance
-                    // data, stepping once per instance. The instance offsets 0, 16 and 20 bytes
-                    // must match the InstanceData field order: a float4, then two floats, 24 bytes
-                    // in all.
+                    // data, stepping once per instance. The instance offsets 0 and 16 bytes must
+                    // match the InstanceData field order: a float4, then a float, 20 bytes in all.
                     layout = new InputLayout(_device, ShaderSignature.GetInputSignature(vsb),
                                          new[]
                                              {
@@ -92,9 +91,8 @@ namespace GalteZo.DirectX10
                     pixel_shader = new PixelShader(_device, psb);
                 }
 
-                // The constant buffer sizes come from PerFrame and PerScene, while the objects
-                // written into them are TrackPointsComponentPerFrame and
-                // TrackPointsComponentPerScene, so those pairs must stay the same size.
+                // The constant buffers are sized from TrackPointsComponentPerFrame and
+                // TrackPointsComponentPerScene, the objects written into them.
                 per_frame_buffer = new Buffer(_device, Utilities.SizeOf<TrackPointsComponentPerFrame>(), ResourceUsage.Default, BindFlags.ConstantBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0);
 
                 per_scene_buffer = new Buffer(_device, Utilities.SizeOf<TrackPointsComponentPerScene>(), ResourceUsage.Default, BindFlags.ConstantBuffer, CpuAccessFlags.None, ResourceOptionFlags.None, 0);

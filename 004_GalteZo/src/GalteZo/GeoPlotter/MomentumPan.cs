@@ -32,6 +32,8 @@ namespace GalteZo.GeoPlotter
 
         private void on_mouse_position_observer_timer(object sender, EventArgs args)
         {
+            // The drag (left button) is over: the timer stops, so one is not left running per drag.
+            if (Mouse.LeftButton == MouseButtonState.Released) { _mouse_position_observer_timer.Stop(); return; }
             _start_position = _end_position;
             _end_position = Mouse.GetPosition(_element);
         }

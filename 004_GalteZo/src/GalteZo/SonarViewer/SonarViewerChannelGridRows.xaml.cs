@@ -362,8 +362,8 @@ namespace GalteZo.SonarViewer
             get => _visible;
             set
             {
-                // The value changes only when at_least_one_other_channel_selected allows it,
-                // whether hiding or showing. A refused change is dropped with no notification.
+                // Showing is always allowed; hiding only when at_least_one_other_channel_selected
+                // allows it. A refused change is dropped with no notification.
                 if (value || _channel_list.at_least_one_other_channel_selected(Channel))
                 {
                     _visible = value;

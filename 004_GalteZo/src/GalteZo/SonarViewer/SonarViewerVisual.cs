@@ -391,20 +391,20 @@ namespace GalteZo.SonarViewer
             // The hardware path uses a single component for the whole channel. The software path
             // builds one segment visual per file index entry and sets _usingHardwareGraphics to
             // false, which ReplaceSegmentVisuals relies on.
-            if (App.HasDirectX && UserSettingsSerializer.UseHardwareGraphics)
+            _usingHardwareGraphics = App.HasDirectX && UserSettingsSerializer.UseHardwareGraphics;
+            if (_usingHardwareGraphics)
             {
-                if (_visual_view_model.Channel == eSonarChannel.SidescanSilver)
+                // Direct3D that fails when used (no shader compiler or D3D9 here) is treated as
+                // no DirectX: the software path below is taken.
+                try
                 {
-                    VisualComponents.Add(new SonarSSVisual(this, _visual_view_model));
+                    VisualComponents.Add(_visual_view_model.Channel == eSonarChannel.SidescanSilver
+                        ? (SonarViewerVisualComponent)new SonarSSVisual(this, _visual_view_model) : new Sonar2DVisual(this, _visual_view_model));
                 }
-                else
-                {
-                    VisualComponents.Add(new Sonar2DVisual(this, _visual_view_model));
-                }
+                catch (Exception) { _usingHardwareGraphics = false; }
             }
-            else
+            if (!_usingHardwareGraphics)
             {
-                _usingHardwareGraphics = false;
                 foreach (var segment in _visual_view_model.SonarLogChannel.SonarFileIndexEntries)
                 {
                     VisualComponents.Add(SonarSegmentVisualFactory.CreateSonarSegmentVisual(this, segment, _visual_view_model));

@@ -380,7 +380,7 @@ namespace GalteZo.ViewModels
                 {
                     SelectedAssets.Remove(point);
                     // Raised once for each removed point that was selected, not once per call.
-                    AssetSelectionChanged?.Invoke(this, new AssetSelectionChangedEventArgs { Originator = this, SelectedItems = SelectedAssets, AssetType = typeof(EditingRouteViewModel) });
+                    AssetSelectionChanged?.Invoke(this, new AssetSelectionChangedEventArgs { Originator = this, SelectedItems = SelectedAssets, AssetType = typeof(EditingRoutePointViewModel) });
                 }
             }
             UpdateBearingsAndDistances();

@@ -190,6 +190,9 @@ namespace GalteZo.ViewModels
         /// </summary>
         private void CopySelectedAssets()
         {
+            // KML text on the clipboard is an export, so like every export it needs an activated licence.
+            if (!UserSettings.Ta.Instance.IsActivated)
+                return;
             var selected = SelectionManager.SelectedAssets;
             var waypoints = selected.OfType<WaypointViewModel>().Select(w => w.Model).ToList();
             var trails = selected.OfType<TrailViewModel>().Select(t => new Tuple<LorroZo.Models.GPSAssets.Trails.Trail, System.Windows.Media.Color>(t.Model, t.TrailColour)).ToList();

@@ -124,6 +124,8 @@ namespace GalteZo.ViewModels
             if (SelectedMapSource?.BruTileMapTileSource == null) return;
 
             var vm = CreateAddOrEditMapSourceViewModel(SelectedMapSource.Type, SelectedMapSource);
+            // WMS sources have no editor.
+            if (vm == null) return;
 
             var dlg = new AddMapSource
             {

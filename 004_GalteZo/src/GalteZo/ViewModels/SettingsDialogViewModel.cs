@@ -300,7 +300,7 @@ namespace GalteZo.ViewModels
             }
 
             // Update map source if it changed.
-            if (SelectedMapSource != null && SelectedMapSource.BruTileMapTileSource.CacheId != GlobalMapSourceManager.Instance.DefaultMapSource.CacheId)
+            if (SelectedMapSource != null && SelectedMapSource.BruTileMapTileSource.CacheId != GlobalMapSourceManager.Instance.DefaultMapSource?.CacheId)
             {
                 UpdateDefaultMapSource();
             }

@@ -249,10 +249,10 @@ namespace GalteZo.ViewModels
 
         public float ProximityAlarmInUnits
         {
-            // The alarm distance uses the depth unit setting and is stored in the same unit as
-            // depth.
-            get => (float)LorroZo.Core.Utils.UnitsConversion.depth_in_unit(ProximityAlarm, UserSettingsSerializer.DepthDisplaySetting);
-            set => ProximityAlarm = (float)LorroZo.Core.Utils.UnitsConversion.depth_in_units_to_depth_cm(value, UserSettingsSerializer.DepthDisplaySetting);
+            // The alarm distance is stored in metres and shown in the distance units, as the edit
+            // dialog and the USR exporter read it.
+            get => (float)LorroZo.Core.Utils.UnitsConversion.AlarmDistanceInUnits(ProximityAlarm, UserSettingsSerializer.DistanceUnitsSetting);
+            set => ProximityAlarm = (float)LorroZo.Core.Utils.UnitsConversion.AlarmDistanceInUnitsToAlarmDistanceMetres(value, UserSettingsSerializer.DistanceUnitsSetting);
         }
 
         public string DepthSuffix => UnitsFormatter.short_depth_suffix(UserSettingsSerializer.DepthDisplaySetting);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LorroZo.Core.Geo.Geometry;
 using LorroZo.Models.GPSAssets.GPSAssetSourceInformation;
 using LorroZo.Models.GPSAssets.Waypoints;
@@ -70,6 +71,17 @@ namespace LorroZo.Models.GPSAssets.Routes
         public override object Clone()
         {
             return new Route(this);
+        }
+
+        /// <summary>
+        /// Same identity, or the same name over the same points. A route's Time is mostly unset, so
+        /// name and time alone would make every new "NewRoute" a duplicate of an earlier one.
+        /// </summary>
+        public override bool IsDuplicate(GPSAsset other)
+        {
+            var rhs = other as Route;
+            return rhs != null && (GUID == rhs.GUID || Name == rhs.Name && Waypoints.Count == rhs.Waypoints.Count &&
+                   Waypoints.Zip(rhs.Waypoints, (a, b) => a.IsDuplicate(b)).All(same => same));
         }
     }
 }

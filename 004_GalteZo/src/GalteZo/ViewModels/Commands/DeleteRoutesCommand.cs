@@ -15,7 +15,7 @@ namespace GalteZo.ViewModels.Commands
     {
         public DeleteRoutesCommand(RouteCollectionViewModel routeCollection, List<Route> assets)
         {
-            Description = Resources.ContextMenu_delete_waypoint;
+            Description = Resources.Routes_delete_routes;
             // Copied so that later changes to the caller's list do not affect undo.
             var deletedAssets = new List<GPSAsset>(assets);
             var deletedRoutePoints = new List<Waypoint>();

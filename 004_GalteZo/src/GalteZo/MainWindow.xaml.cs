@@ -41,6 +41,17 @@ namespace GalteZo
             this.ContentRendered += MainWindow_ContentRendered;
             UserSettingsSerializer.check_for_upgrade();
             this.Closing += MainWindow_Closing;
+            // The sonar tab's Show map (MainDisplayViewModel.ShowMap) hides or shows the map window.
+            MainDisplayViewModel.Instance.PropertyChanged += (s, e) => { if (e.PropertyName == "ShowMap") show_map(MainDisplayViewModel.Instance.ShowMap); };
+        }
+
+        /// <summary>Hiding the map leaves the sonar view alone in the document group.</summary>
+        private void show_map(bool show)
+        {
+            MapDockWindow.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
+            if (show)
+                MapDockWindow.IsSelected = true;
+            DocumentGroup.UpdateVisibility();
         }
 
         /// <summary>

@@ -236,7 +236,7 @@ namespace GalteZo.ViewModels
             {
                 contextMenuItems.Add(new MenuItem()
                 {
-                    Header = "Edit",
+                    Header = Properties.Resources.ContextMenu_edit_waypoint,
                     Command = EditSelectedAssets,
                     Icon = new Image() {Source = new BitmapImage(new Uri("pack://application:,,,/Resources/Images/Edit.png")) }
                 });

@@ -59,7 +59,7 @@ namespace GalteZo
             viewModel.TrialWindow = window;
 
             bool? result = window.ShowDialog();
-            return Ta.Instance.IsActivated || (result == true && viewModel.DaysLeft > 0);
+            return Ta.Instance.IsActivated || (result == true && Ta.TrialDaysRemaining > 0);
         }
 
         private void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)

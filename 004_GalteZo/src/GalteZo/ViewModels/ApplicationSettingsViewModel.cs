@@ -206,8 +206,8 @@ namespace GalteZo.ViewModels
         }
 
         /// <summary>
-        /// Neither this setter nor the tooltip setter raises a change notification, so bound
-        /// controls are not refreshed when the value is set from code.
+        /// This setter raises no change notification, so bound controls are not refreshed when
+        /// the value is set from code.
         /// </summary>
         public bool UseHardwareGraphics
         {
@@ -226,6 +226,7 @@ namespace GalteZo.ViewModels
             {
                 _showMapViewToolTips = value;
                 UserSettingsSerializer.ShowMapViewToolTips = value;
+                NotifyPropertyChanged("ShowMapViewToolTips");
             }
         }
 

@@ -32,9 +32,7 @@ namespace GalteZo.ViewModels
             _gpsDisplaySetting = ApplicationSettingsViewModel.Instance.GPSDisplaySetting;
             _speedDisplaySetting = ApplicationSettingsViewModel.Instance.SpeedDisplaySetting;
             _depthDisplaySetting = ApplicationSettingsViewModel.Instance.DepthDisplaySetting;
-            // Language is read from LanguageSelection, not from ApplicationSettingsViewModel,
-            // because its setter writes there directly.
-            _languageSetting = LanguageSelection.SelectedLanguage;
+            _languageSetting = ApplicationSettingsViewModel.Instance.LanguageSetting;
             _showHiddenAssets = ApplicationSettingsViewModel.Instance.ShowHiddenAssets;
             _distanceUnitsSetting = ApplicationSettingsViewModel.Instance.DistanceUnitsSetting;
             UseHardwareGraphics = ApplicationSettingsViewModel.Instance.UseHardwareGraphics;
@@ -134,20 +132,8 @@ namespace GalteZo.ViewModels
                 if (value != _languageSetting)
                 {
                     _languageSetting = value;
-                    LanguageSelection.SelectedLanguage = value;
+                    ApplicationSettingsViewModel.Instance.LanguageSetting = value;
                     NotifyPropertyChanged("LanguageSetting");
-                    // Only resources loaded after this point use the new culture, so the info
-                    // window tells the user about the change.
-                    Properties.Resources.Culture = LanguageSelection.CultureForLanguage(value);
-
-                    var dialog = new LanguageChangeInfoWindow()
-                    {
-                        DataContext = new DialogPopupViewModel(),
-                        WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                        Owner = Application.Current.MainWindow
-                    };
-
-                    dialog.ShowDialog();
                 }
             }
         }
@@ -209,6 +195,7 @@ namespace GalteZo.ViewModels
 
             mapSourcesWindow.ShowDialog();
             UpdateMapSourcesList();
+            ApplicationSettingsViewModel.Instance.UpdateMapSourcesList();
         }
 
         /// <summary>
@@ -303,6 +290,7 @@ namespace GalteZo.ViewModels
             if (SelectedMapSource != null && SelectedMapSource.BruTileMapTileSource.CacheId != GlobalMapSourceManager.Instance.DefaultMapSource?.CacheId)
             {
                 UpdateDefaultMapSource();
+                ApplicationSettingsViewModel.Instance.UpdateMapSourcesList();
             }
 
             if (_showHiddenAssets != ApplicationSettingsViewModel.Instance.ShowHiddenAssets)

@@ -1138,6 +1138,11 @@ namespace GalteZo.GeoPlotter
                             _zoom_box_start_point = position;
                         }
                         break;
+                    case eVisualPlotterMouseMode.RegionSelect:
+                        Mouse.Capture(this);
+                        VisualProvider.SelectionBox = null;
+                        _rubberband_start_point = position;
+                        break;
                     case eVisualPlotterMouseMode.DropPin:
                         nullify_region_select();
                         Point? p = ControlToMapCoords(screen_position);

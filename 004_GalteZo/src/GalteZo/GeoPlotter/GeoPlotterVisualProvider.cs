@@ -43,6 +43,7 @@ namespace GalteZo.GeoPlotter
 		private readonly WeakEventListener<PropertyChangedEventArgs> _visual_layer_property_changed_listener;
 		private readonly WeakEventListener<VisualComponentsChangedEventArgs> _visual_components_changed_listener;
 		private readonly WeakEventListener<VisualComponentItemChangedEventArgs> _visual_component_item_changed_listener;
+		private readonly WeakEventListener<EventArgs> _units_changed_listener;
 		private VisualLayerRubberband _visual_layer_selection_box;
 
 		private GeographicExtent _desired_extent;
@@ -75,6 +76,11 @@ namespace GalteZo.GeoPlotter
 
 			_visual_components_changed_listener = new WeakEventListener<VisualComponentsChangedEventArgs>(OnVisualVisualComponentsChanged);
 			_visual_component_item_changed_listener = new WeakEventListener<VisualComponentItemChangedEventArgs>(OnVisualComponentItemChanged);
+			_units_changed_listener = new WeakEventListener<EventArgs>(OnUnitsChanged);
+			PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _units_changed_listener, nameof(ApplicationSettingsViewModel.GPSDisplaySetting));
+			PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _units_changed_listener, nameof(ApplicationSettingsViewModel.DepthDisplaySetting));
+			PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _units_changed_listener, nameof(ApplicationSettingsViewModel.SpeedDisplaySetting));
+			PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _units_changed_listener, nameof(ApplicationSettingsViewModel.DistanceUnitsSetting));
 
 			ShowBackgroundMap = true;
 			// Z-order decides draw order: primary items at 0, selection, zoom and lasso overlays

@@ -39,8 +39,8 @@ namespace GalteZo.ViewModels
         {
             List<System.Windows.Media.Color> psalette = new List<System.Windows.Media.Color>();
             // psalette is still empty here, so this is 255 divided by the number of colours; with
-            // 12 colours that gives 21 per band.
-            int colors_for_each_entry = (int)(255 - psalette.Count) / PaletteColors.Count;
+            // 12 colours that gives 21 per band, and at least 1 for a 256-colour palette.
+            int colors_for_each_entry = System.Math.Max(1, (int)(255 - psalette.Count) / PaletteColors.Count);
             for (int i = 0; i < PaletteColors.Count; i++)
             {
                 // Each pair of neighbours is blended, then the last colour is added once on its

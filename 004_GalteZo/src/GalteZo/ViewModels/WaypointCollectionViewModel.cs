@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -124,6 +125,7 @@ namespace GalteZo.ViewModels
         {
             WaypointsChangedSinceSave = false;
             _unitsChangedListener = new WeakEventListener<EventArgs>(OnUnitsChanged);
+            PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _unitsChangedListener, string.Empty);
 
             // Clusters are built from the current assets with a parameter of 15 and rebuilt after
             // every add, delete and update.

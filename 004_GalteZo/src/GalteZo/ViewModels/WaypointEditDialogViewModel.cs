@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
 using LorroZo.Core.Geo.Display;
@@ -8,6 +9,7 @@ using static LorroZo.Models.GPSAssets.Waypoints.WaypointSymbols;
 using GalteZo.Core;
 using GalteZo.UserSettings;
 using GalteZo.ViewModels.Commands;
+using GalteZo.WeakEventListeners;
 using Utils = LorroZo.Core.Utils;
 
 namespace GalteZo.ViewModels
@@ -31,6 +33,7 @@ namespace GalteZo.ViewModels
         private double? _depth;
         private bool _numberedRename;
         private string _numberedRenameBaseName;
+        private readonly WeakEventListener<EventArgs> _unitsChangedListener;
 
         public virtual string Title
         {
@@ -46,6 +49,8 @@ namespace GalteZo.ViewModels
         public WaypointEditDialogViewModel(List<WaypointViewModel> waypoints)
         {
             _waypoints = waypoints;
+            _unitsChangedListener = new WeakEventListener<EventArgs>(OnUnitsChanged);
+            PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _unitsChangedListener, string.Empty);
             // Populate all the fields
             PopulateFields();
 

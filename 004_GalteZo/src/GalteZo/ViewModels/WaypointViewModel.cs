@@ -27,6 +27,7 @@ namespace GalteZo.ViewModels
 
         private WaypointSymbolColumnData _waypointImage;
         private readonly WeakEventListener<PropertyChangedEventArgs> _waypointCollectionPropertyListener;
+        private readonly WeakEventListener<EventArgs> _unitsChangedListener;
 
         public Tuple<eLowranceWaypointSymbol, int> IconColour => new Tuple<eLowranceWaypointSymbol, int>(Symbol, ColourId);
 
@@ -35,6 +36,8 @@ namespace GalteZo.ViewModels
             CanDrag = true;
             Model = model;
             WaypointCollectionViewModel = waypointCollection;
+            _unitsChangedListener = new WeakEventListener<EventArgs>(OnUnitsChanged);
+            PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _unitsChangedListener, string.Empty);
             if (waypointCollection != null)
             {
                 _waypointCollectionPropertyListener = new WeakEventListener<PropertyChangedEventArgs>(

@@ -55,7 +55,6 @@ namespace GalteZo.SonarViewer
 
 			if (_channel_list != null)
             {
-				_channel_list.SonarViewerViewModel.SetChannelGrid(this);
 				update_grid_layout();
                 _channel_list.SonarChannelListPositionChanged += on_sonar_channel_list_position_changed;
                 _channel_list.Channels.ItemPropertyChanged += on_sonar_channel_visiblity_changed;

@@ -45,7 +45,6 @@ namespace GalteZo.SonarViewer
                 return;
             }
             create_channel_displays();
-            _channel_list?.SonarViewerViewModel.SetChannelGrid(this);
             if (_channel_list != null)
             {
                 update_grid_layout();

@@ -34,6 +34,7 @@ namespace GalteZo.SonarViewer
             FrameworkElement grid = columns_toggle.IsChecked == true ? (FrameworkElement)new SonarViewerChannelGrid() : new SonarViewerChannelGridRows();
             grid_host.Content = grid;
             grid.DataContext = view_model.SonarChannelList;
+            view_model.SetChannelGrid(snapshot_area);
         }
     }
 }

@@ -684,8 +684,8 @@ namespace GalteZo.SonarViewer
 
 		}
 
-		private Control _grid;
-		public void SetChannelGrid(Control grid)
+		private FrameworkElement _grid;
+		public void SetChannelGrid(FrameworkElement grid)
 		{
 			_grid = grid;
 		}

@@ -436,6 +436,11 @@ namespace GalteZo.SonarViewer
             {
                 VisualComponents.Add(SonarSegmentVisualFactory.CreateSonarSegmentVisual(this, segment, _visual_view_model));
             }
+            // The depth scale, when shown, is moved back above the new images.
+            if (VisualComponents.Remove(_depth_scale))
+            {
+                VisualComponents.Add(_depth_scale);
+            }
         }
         private void on_frame(object sender, EventArgs args)
         {

@@ -271,7 +271,8 @@ namespace GalteZo.SonarViewer {
 
       if(_visual_view_model != null) {
         return new Point {
-          X = RenderSize.Width - (RenderSize.Width / (LowerLimit - UpperLimit)) * (depth - UpperLimit),
+          X = _usingHardwareGraphics ? RenderSize.Width - (RenderSize.Width / (LowerLimit - UpperLimit)) * (depth - UpperLimit)
+            : (RenderSize.Width / (LowerLimit - UpperLimit)) * (depth - UpperLimit),
           Y = RenderSize.Height - ((position - (Position - Width_ms)) / Width_ms) * RenderSize.Height
         };
       }

@@ -7,7 +7,7 @@ using System.Windows.Media;
 
 namespace DevComponents.WpfRibbon
 {
-    /// <summary>Clicking the button toggles IsPopupOpen; clicking a button among the items, or outside, closes it.</summary>
+    /// <summary>Clicking the button toggles IsPopupOpen; clicking an item, or outside, closes it.</summary>
     public class ButtonDropDown : HeaderedItemsControl
     {
         public static readonly DependencyProperty IsPopupOpenProperty = DependencyProperty.Register(
@@ -25,7 +25,7 @@ namespace DevComponents.WpfRibbon
             Template = BuildTemplate(HasDropDownPopup);
             AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, e) =>
             {
-                if (!(e.OriginalSource is ToggleButton toggle && toggle.TemplatedParent == this)) IsPopupOpen = false;
+                if (ContainerFromElement((DependencyObject)e.OriginalSource) != null) IsPopupOpen = false;
             }));
         }
 

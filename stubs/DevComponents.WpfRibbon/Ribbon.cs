@@ -15,27 +15,11 @@ namespace DevComponents.WpfRibbon
     }
 
     /// <summary>
-    /// Shows its RibbonTabs like a TabControl. The application menu, given as the ApplicationMenu
-    /// property or as an item, sits first in the tab strip and is never selected.
+    /// Shows its RibbonTabs like a TabControl. The application menu, given as an item, sits in the
+    /// tab strip and is never selected.
     /// </summary>
     public class Ribbon : TabControl
     {
-        public static readonly DependencyProperty ApplicationMenuProperty = DependencyProperty.Register(
-            "ApplicationMenu", typeof(ApplicationMenu), typeof(Ribbon), new PropertyMetadata(null, OnApplicationMenuChanged));
-
-        public ApplicationMenu ApplicationMenu
-        {
-            get => (ApplicationMenu)GetValue(ApplicationMenuProperty);
-            set => SetValue(ApplicationMenuProperty, value);
-        }
-
-        private static void OnApplicationMenuChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var ribbon = (Ribbon)d;
-            if (e.OldValue != null) ribbon.Items.Remove(e.OldValue);
-            if (e.NewValue != null && !ribbon.Items.Contains(e.NewValue)) ribbon.Items.Insert(0, e.NewValue);
-        }
-
         protected override bool IsItemItsOwnContainerOverride(object item) => item is TabItem || item is ApplicationMenu;
 
         protected override DependencyObject GetContainerForItemOverride() => new RibbonTab();

@@ -236,7 +236,7 @@ namespace GalteZo.ViewModels
             {
                 contextMenuItems.Add(new MenuItem()
                 {
-                    Header = Properties.Resources.ContextMenu_edit_waypoint,
+                    Header = "Edit",
                     Command = EditSelectedAssets,
                     Icon = new Image() {Source = new BitmapImage(new Uri("pack://application:,,,/Resources/Images/Edit.png")) }
                 });

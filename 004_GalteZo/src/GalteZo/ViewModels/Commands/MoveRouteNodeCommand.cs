@@ -9,7 +9,6 @@ namespace GalteZo.ViewModels.Commands
             // Reads the node's current position when the command is built. The node must already
             // be at its new place, with the old position passed in, so Execute is a redo.
             var newPosition = new Point(node.Latitude, node.Longitude);
-            Description = Properties.Resources.Undo_move_waypoint;
 
             Execute = () =>
             {

@@ -17,7 +17,7 @@ namespace BruTile.Predefined
             {
                 var count = 1L << z;
                 var upp = 2 * HalfWorld / (256.0 * count);
-                Resolutions[z] = new Resolution(z, upp, 256, 256, -HalfWorld, HalfWorld, count, count, upp / 0.00028);
+                Resolutions[z] = new Resolution(z, upp, 256, 256, -HalfWorld, HalfWorld, count, count);
             }
         }
     }

@@ -47,15 +47,14 @@ namespace BruTile
     public class Resolution
     {
         public Resolution(int level, double unitsPerPixel, int tileWidth = 256, int tileHeight = 256,
-            double left = 0, double top = 0, long matrixWidth = 1, long matrixHeight = 1, double scaleDenominator = 0)
+            double left = 0, double top = 0, long matrixWidth = 1, long matrixHeight = 1)
         {
             Level = level; UnitsPerPixel = unitsPerPixel; TileWidth = tileWidth; TileHeight = tileHeight;
-            Left = left; Top = top; MatrixWidth = matrixWidth; MatrixHeight = matrixHeight; ScaleDenominator = scaleDenominator;
+            Left = left; Top = top; MatrixWidth = matrixWidth; MatrixHeight = matrixHeight;
         }
 
         public int Level { get; }
         public double UnitsPerPixel { get; }
-        public double ScaleDenominator { get; }
         public int TileWidth { get; }
         public int TileHeight { get; }
         public double Left { get; }

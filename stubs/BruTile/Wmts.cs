@@ -46,7 +46,6 @@ namespace BruTile.Wmts
 
     public class WmtsTileSchema : TileSchema
     {
-        public string Title { get; set; }
         public string Abstract { get; set; }
         /// <summary>Identifier of the layer.</summary>
         public string Layer { get; set; }
@@ -88,7 +87,6 @@ namespace BruTile.Wmts
                     var setId = Text(link, "TileMatrixSet");
                     if (setId == null || !sets.TryGetValue(setId, out var set)) continue;
                     var schema = CreateSchema(set, bbaoi);
-                    schema.Title = Text(layer, "Title");
                     schema.Abstract = Text(layer, "Abstract");
                     schema.Layer = layerId;
                     schema.Style = style;
@@ -125,7 +123,7 @@ namespace BruTile.Wmts
                 double left = swap ? corner[1] : corner[0], top = swap ? corner[0] : corner[1];
                 var resolution = new Resolution(level, scale * PixelSize * unitsPerMeter,
                     (int)Number(Text(m, "TileWidth")), (int)Number(Text(m, "TileHeight")), left, top,
-                    (long)Number(Text(m, "MatrixWidth")), (long)Number(Text(m, "MatrixHeight")), scale);
+                    (long)Number(Text(m, "MatrixWidth")), (long)Number(Text(m, "MatrixHeight")));
                 schema.Resolutions[level] = resolution;
                 schema.TileMatrixIds[level] = Text(m, "Identifier");
             }

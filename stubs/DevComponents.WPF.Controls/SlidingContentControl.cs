@@ -20,7 +20,7 @@ namespace DevComponents.WPF.Controls
     /// <summary>Changing State slides the content (clipped to the control) to the new place in 0.2 s.</summary>
     public class SlidingContentControl : ContentControl
     {
-        public const double VisibleStripWidth = 16;
+        private const double VisibleStripWidth = 16;
         private readonly TranslateTransform _slide = new TranslateTransform();
 
         public static readonly DependencyProperty StateProperty = DependencyProperty.Register(

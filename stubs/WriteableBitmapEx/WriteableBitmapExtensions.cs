@@ -15,8 +15,6 @@ namespace System.Windows.Media.Imaging
             _bitmap.Lock();
         }
 
-        public WriteableBitmap WriteableBitmap => _bitmap;
-
         /// <summary>Sets every pixel to transparent black.</summary>
         public unsafe void Clear()
         {

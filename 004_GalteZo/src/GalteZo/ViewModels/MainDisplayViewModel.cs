@@ -1,15 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using LorroZo.Core.Geo.Geometry;
 using LorroZo.FileHandling.GoogleEarth.LorroZo.FileHandling.GoogleEarth;
+using LorroZo.Models.GoogleEarth;
 using LorroZo.Models.GPSAssets;
+using LorroZo.Models.GPSAssets.Trails;
+using LorroZo.Models.GPSAssets.Waypoints;
 using GalteZo.Commands;
 using GalteZo.Core;
 using GalteZo.GeoPlotter;
@@ -18,6 +23,7 @@ using GalteZo.GeoPlotter.VisualAssetCollections.LorroZo.UserControls.GeoPlotter.
 using GalteZo.GeoPlotter.VisualLayers;
 using GalteZo.Properties;
 using GalteZo.SonarViewer;
+using GalteZo.UserSettings;
 using GalteZo.ViewModels.Commands;
 using VMCommanding;
 using Point = LorroZo.Core.Geo.Geometry.Point;
@@ -136,7 +142,8 @@ namespace GalteZo.ViewModels
                                         p => UndoManager.Instance.Undo());
             CommandSink.RegisterCommand(ApplicationCommands.Redo, p => UndoManager.Instance.CanRedo,
                             p => UndoManager.Instance.Redo());
-            CommandSink.RegisterCommand(ApplicationCommands.Copy, p => AssetsSelected(),
+            // KML text on the clipboard is an export, so like every export it needs an activated licence.
+            CommandSink.RegisterCommand(ApplicationCommands.Copy, p => AssetsSelected() && Ta.Instance.IsActivated,
                                         p => CopySelectedAssets());
             CommandSink.RegisterCommand(ApplicationCommands.Paste, p => CanPasteAssets(),
                                         p => PasteAssets());
@@ -190,27 +197,24 @@ namespace GalteZo.ViewModels
         /// </summary>
         private void CopySelectedAssets()
         {
-            // KML text on the clipboard is an export, so like every export it needs an activated licence.
-            if (!UserSettings.Ta.Instance.IsActivated)
-                return;
             var selected = SelectionManager.SelectedAssets;
             var waypoints = selected.OfType<WaypointViewModel>().Select(w => w.Model).ToList();
-            var trails = selected.OfType<TrailViewModel>().Select(t => new Tuple<LorroZo.Models.GPSAssets.Trails.Trail, System.Windows.Media.Color>(t.Model, t.TrailColour)).ToList();
+            var trails = selected.OfType<TrailViewModel>().Select(t => new Tuple<Trail, Color>(t.Model, t.TrailColour)).ToList();
             var routes = selected.OfType<RouteViewModel>().Select(r => r.Model).ToList();
             if (!waypoints.Any() && !trails.Any() && !routes.Any())
                 return;
 
-            var tempFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".kml");
+            var tempFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".kml");
             try
             {
-                LorroZo.Models.GoogleEarth.KmlWriter.WriteGoogleEarthFile(waypoints, trails, routes,
-                    new List<Tuple<LorroZo.Models.GPSAssets.Waypoints.Waypoint, BitmapSource>>(), tempFile);
-                Clipboard.SetText(System.IO.File.ReadAllText(tempFile));
+                KmlWriter.WriteGoogleEarthFile(waypoints, trails, routes,
+                    new List<Tuple<Waypoint, BitmapSource>>(), tempFile);
+                Clipboard.SetText(File.ReadAllText(tempFile));
             }
             finally
             {
-                if (System.IO.File.Exists(tempFile))
-                    System.IO.File.Delete(tempFile);
+                if (File.Exists(tempFile))
+                    File.Delete(tempFile);
             }
         }
 

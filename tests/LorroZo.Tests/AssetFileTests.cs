@@ -360,10 +360,12 @@ namespace LorroZo.Tests
             Assert.True(route.IsDuplicate((Route)route.Clone()));
             Assert.True(route.IsDuplicate(new Route("NewRoute", Guid.NewGuid(), new[] { Wpt("A2", 50, 10), Wpt("B2", 50.1, 10.1) })));
             Assert.False(route.IsDuplicate(new Route("NewRoute", Guid.NewGuid(), null)));
+            Assert.False(new Route("NewRoute", Guid.NewGuid(), null).IsDuplicate(new Route("NewRoute", Guid.NewGuid(), null)));
             var trail = TrailOf("T", 2);
             Assert.True(trail.IsDuplicate(new Trail("T", Guid.NewGuid(), null) { Time = trail.Time }));
             Assert.False(trail.IsDuplicate(route));
-            Assert.True(((GPSAsset)Wpt("X", 50, 10)).IsDuplicate(route.Waypoints[0]));
+            Assert.False(((GPSAsset)Wpt("X", 50, 10)).IsDuplicate(route.Waypoints[0]));
+            Assert.True(((GPSAsset)route.Waypoints[0].Clone()).IsDuplicate(route.Waypoints[0]));
         }
 
         [Fact]

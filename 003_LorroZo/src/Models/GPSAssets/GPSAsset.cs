@@ -39,7 +39,7 @@ namespace LorroZo.Models.GPSAssets
 
         /// <summary>
         /// Same identity, or the same kind of asset with the same name and time (a re-import of
-        /// the same trail gets a new GUID). Waypoint and Route narrow this to their point tests.
+        /// the same trail gets a new GUID). Route narrows this to its point test, Waypoint to its GUID.
         /// </summary>
         public virtual bool IsDuplicate(GPSAsset other)
         {

@@ -48,8 +48,7 @@ public class DuplicateAssetsOnImportDialogViewModel : DialogPopupViewModel
             WorkspaceModel.Instance.Trails.Assets.FirstOrDefault(p => p.IsDuplicate(trail)) != null);
         int nDuplicateRoutes = _importedAssets.Where(p => p is Route).Count(route =>
             WorkspaceModel.Instance.Routes.Assets.FirstOrDefault(p => p.IsDuplicate(route)) != null);
-        // Waypoint duplicate counting is delegated to the manager view model, which is kept so the
-        // manage dialog edits the same state.
+        // Waypoint duplicate counting is delegated to the manager view model.
         _duplicateWaypointManagerWindowViewModel = new DuplicateWaypointManagerWindowViewModel(_waypoints);
         _waypointsLoaded = $"{_waypoints.Count} Waypoints Loaded ({_duplicateWaypointManagerWindowViewModel.NumberOfDuplicates} duplicates)";
         TrailsLoaded = $"{_trails.Count} Trails Loaded ({nDuplicateTrails} duplicates)";
@@ -68,7 +67,7 @@ public class DuplicateAssetsOnImportDialogViewModel : DialogPopupViewModel
         {
             WindowStartupLocation = WindowStartupLocation.CenterOwner,
             Owner = Application.Current.MainWindow,
-            DataContext = _duplicateWaypointManagerWindowViewModel
+            DataContext = new DuplicateWaypointManagerWindowViewModel(_waypoints.Where(p => WorkspaceModel.Instance.Waypoints.Assets.Any(q => q == p)).ToList())
         }.ShowDialog();
     }
 

@@ -74,13 +74,13 @@ namespace LorroZo.Models.GPSAssets.Routes
         }
 
         /// <summary>
-        /// Same identity, or the same name over the same points. A route's Time is mostly unset, so
-        /// name and time alone would make every new "NewRoute" a duplicate of an earlier one.
+        /// Same identity, or the same name over the same points (at least one). A route's Time is mostly
+        /// unset, so name and time alone would make every new "NewRoute" a duplicate of an earlier one.
         /// </summary>
         public override bool IsDuplicate(GPSAsset other)
         {
             var rhs = other as Route;
-            return rhs != null && (GUID == rhs.GUID || Name == rhs.Name && Waypoints.Count == rhs.Waypoints.Count &&
+            return rhs != null && (GUID == rhs.GUID || Name == rhs.Name && Waypoints.Count > 0 && Waypoints.Count == rhs.Waypoints.Count &&
                    Waypoints.Zip(rhs.Waypoints, (a, b) => a.IsDuplicate(b)).All(same => same));
         }
     }

@@ -167,7 +167,7 @@ namespace LorroZo.Models.GPSAssets.Waypoints
 
     public override bool IsDuplicate(GPSAsset rhs)
     {
-      return rhs is Waypoint rhsWp && IsDuplicate(rhsWp);
+      return rhs is Waypoint && GUID == rhs.GUID;
     }
 
     public enum WaypointDisplayStatus

@@ -61,6 +61,14 @@ namespace GalteZo.ViewModels
                 // Overwrite is allowed because any existing target has either been confirmed in
                 // the dialog or was chosen by the user.
                 File.Copy(_fullFilename, NewFullFilename, true);
+                // A Humminbird .dat is read with the folder of .SON files named like it beside it.
+                var sonFolder = Path.Combine(Path.GetDirectoryName(_fullFilename), Path.GetFileNameWithoutExtension(_fullFilename));
+                if (Path.GetExtension(_fullFilename).ToLower() == ".dat" && Directory.Exists(sonFolder))
+                {
+                    var newSonFolder = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(NewFullFilename), Path.GetFileNameWithoutExtension(NewFullFilename))).FullName;
+                    foreach (var file in Directory.GetFiles(sonFolder))
+                        File.Copy(file, Path.Combine(newSonFolder, Path.GetFileName(file)), true);
+                }
                 OK();
             }
             catch (Exception exception)

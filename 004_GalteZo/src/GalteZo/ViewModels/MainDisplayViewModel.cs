@@ -271,14 +271,14 @@ namespace GalteZo.ViewModels
 
         /// <summary>
         /// Crop keeps the selection and deletes everything else. It collects every unselected item
-        /// from all holders into one undoable delete. The selection box is then cleared, which
-        /// disables CanCrop until a new box is drawn.
+        /// from all holders, route-only points left to their routes, into one undoable delete. The
+        /// selection box is then cleared, which disables CanCrop until a new box is drawn.
         /// </summary>
         private void Crop()
         {
             var assetsToDelete = new List<VisualAsset>();
             foreach (var selectableItemsHolder in SelectionManager.SelectableItemHolders)
-                assetsToDelete.AddRange(selectableItemsHolder.SelectableItems.Where(asset => asset.State != VisualAsset.SelectedState.Selected));
+                assetsToDelete.AddRange(selectableItemsHolder.SelectableItems.Where(asset => asset.State != VisualAsset.SelectedState.Selected && (asset as WaypointViewModel)?.IsRoutePointOnly != true));
 
             UndoManager.Instance.ExecuteCommand(new DeleteAssetsModelCommand(assetsToDelete));
             VisualProvider.SelectionBox = null;

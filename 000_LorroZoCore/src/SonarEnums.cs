@@ -75,7 +75,6 @@ namespace LorroZo.Core
     {
         Port = 0,
         Starboard = 1,
-        Left = Port,
     }
 
     public static class SonarTypeExtensions

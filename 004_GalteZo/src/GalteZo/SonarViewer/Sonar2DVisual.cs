@@ -67,7 +67,7 @@ namespace GalteZo.SonarViewer
                     var patch_start_index = (float)rel_coordinate / (float)segment.PingCount * patch_width_fraction;
                     var patch_index_count = (float) next_rel_coordinate / (float) segment.PingCount * patch_width_fraction;
 
-                    patches.Add( new Patch( texture_index, start_patch_time, ePortStarboard.Left,
+                    patches.Add( new Patch( texture_index, start_patch_time, ePortStarboard.Port,
                         new QuadVertex(
                             time_to_x_dx_coord( start_ms ),
                             range_to_y_dx_coord( segment.UpperLimit ),

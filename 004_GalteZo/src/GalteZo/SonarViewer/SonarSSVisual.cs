@@ -117,7 +117,7 @@ namespace GalteZo.SonarViewer
                         // Starboard puts texture v = 0 on UpperLimit and v = patch_height_fraction
                         // on LowerLimit. The corners run end-upper, end-lower, start-lower,
                         // start-upper.
-                        result.Add(new Patch(texture_index, start_patch_time, ePortStarboard.Left,
+                        result.Add(new Patch(texture_index, start_patch_time, ePortStarboard.Port,
                             new QuadVertex(
                                 range_to_x_dx_coord(segment.UpperLimit),
                                 time_to_y_dx_coord(end_ms),
@@ -162,7 +162,7 @@ namespace GalteZo.SonarViewer
                     // Port swaps the v values of Starboard, with patch_height_fraction on
                     // UpperLimit. This mirrors the texture across the range axis.
                     case eSonarChannel.Port:
-                        result.Add(new Patch(texture_index, start_patch_time, ePortStarboard.Left,
+                        result.Add(new Patch(texture_index, start_patch_time, ePortStarboard.Port,
                             new QuadVertex(
                                 range_to_x_dx_coord(segment.UpperLimit),
                                 time_to_y_dx_coord(end_ms),

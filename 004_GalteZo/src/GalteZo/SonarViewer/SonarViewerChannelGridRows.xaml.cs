@@ -334,9 +334,9 @@ namespace GalteZo.SonarViewer
 
         public string ChannelName => NameForChannel(Channel);
 
-        private string NameForChannel(eSonarChannel channel)
+        internal static string NameForChannel(eSonarChannel channel)
         {
-            switch (Channel)
+            switch (channel)
             {
                 case eSonarChannel.Primary:
                     return "Primary";

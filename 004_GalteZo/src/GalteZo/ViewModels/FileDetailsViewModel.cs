@@ -54,7 +54,7 @@ namespace GalteZo.ViewModels
                             // The span runs from the earliest channel start to the latest channel
                             // end, e.g. start 1000 ms and end 61000 ms give one minute.
                             Duration = TimeSpan.FromMilliseconds(maxEndTime - minStartTime);
-                            DetailsText = $"Available channels: {string.Join(", ", channelInfo.OrderBy(p => p.Channel).Select(p => p.Channel.ToString()))}";
+                            DetailsText = $"Available channels: {string.Join(", ", channelInfo.OrderBy(p => p.Channel).Select(p => GalteZo.SonarViewer.SonarChannelListItem.NameForChannel(p.Channel)).Distinct())}";
                         }
                     });
                 }

@@ -314,10 +314,11 @@ namespace GalteZo.ViewModels
 
         /// <summary>
         /// Copies every field through the setters so only changed values raise notifications; Name
-        /// is not copied.
+        /// is copied only when withName is set.
         /// </summary>
-        public void Update(Waypoint rhs)
+        public void Update(Waypoint rhs, bool withName = false)
         {
+            if (withName) Name = rhs.Name;
             // Set first so later image updates see whether this is a route point.
             IsRoutePointOnly = rhs.IsRoutePointOnly;
             Latitude = rhs.Latitude;

@@ -157,7 +157,7 @@ namespace GalteZo.ViewModels.Commands
 
                 foreach (Waypoint waypoint in updatedWaypoints)
                 {
-                    WorkspaceViewModel.Instance.WaypointCollectionViewModel.WaypointForGUID(waypoint.GUID)?.Update(waypoint);
+                    WorkspaceViewModel.Instance.WaypointCollectionViewModel.WaypointForGUID(waypoint.GUID)?.Update(waypoint, true);
                 }
 
                 WorkspaceViewModel.Instance.WaypointCollectionViewModel.WaypointsUpdated();
@@ -205,7 +205,7 @@ namespace GalteZo.ViewModels.Commands
 
                 foreach (Waypoint waypoint in originalWaypoints)
                 {
-                    WorkspaceViewModel.Instance.WaypointCollectionViewModel.WaypointForGUID(waypoint.GUID)?.Update(waypoint);
+                    WorkspaceViewModel.Instance.WaypointCollectionViewModel.WaypointForGUID(waypoint.GUID)?.Update(waypoint, true);
                 }
 
                 WorkspaceViewModel.Instance.WaypointCollectionViewModel.WaypointsUpdated();

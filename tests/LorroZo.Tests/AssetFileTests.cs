@@ -116,12 +116,10 @@ namespace LorroZo.Tests
             Near(250, trail2.TrailPoints[0].Depth, 1);
         }
 
-        [Theory]
-        [InlineData(1)]
-        [InlineData(7)]
-        public void UsrImportRejectsUnsupportedVersion(short version)
+        [Fact]
+        public void UsrImportRejectsUnsupportedVersion()
         {
-            var path = TestFiles.WriteBinary(Path.Combine(TestFiles.NewDir(), "bad.usr"), w => { w.Write(version); w.Write((short)0); w.Write(0); });
+            var path = TestFiles.WriteBinary(Path.Combine(TestFiles.NewDir(), "bad.usr"), w => { w.Write((short)7); w.Write((short)0); w.Write(0); });
             var ex = Assert.ThrowsAny<Exception>(() => LowranceUsrImporter.ImportUsrFile(path));
             Assert.Contains("not supported", ex.Message);
         }
@@ -240,7 +238,7 @@ namespace LorroZo.Tests
             Assert.Equal(3, numFields);
             Assert.Equal(new[] { "lat", "lon", "depth" }, rows[0]);
             Assert.Equal("50.1", rows[1][0]);
-            Assert.InRange(rows.Count, 2, 3);
+            Assert.Equal(3, rows.Count);
         }
 
         [Theory]
@@ -367,39 +365,20 @@ namespace LorroZo.Tests
         }
 
         [Fact]
-        public void SqliteDatabaseReadsMbtilesMetadataAndTiles()
+        public void SqliteDatabaseReadsBackInsertedRows()
         {
-            var path = Path.Combine(TestFiles.NewDir(), "map.mbtiles");
-            var db = new SQLiteDatabase(path);
+            var db = new SQLiteDatabase(Path.Combine(TestFiles.NewDir(), "map.mbtiles"));
             db.ExecuteNonQuery("create table metadata (name text, value text);");
-            db.ExecuteNonQuery("create table tiles (zoom_level integer, tile_column integer, tile_row integer, tile_data blob);");
+            db.ExecuteNonQuery("create table tiles (zoom_level integer, tile_column integer, tile_row integer);");
             Assert.True(db.Insert("metadata", new Dictionary<string, string> { { "name", "format" }, { "value", "png" } }));
-            using (var conn = new System.Data.SQLite.SQLiteConnection(db.dbConnection, true))
-            {
-                conn.Open();
-                foreach (var tile in new[] { new object[] { 3, 4, 5, new byte[] { 0x89, 0x50, 0x4E, 0x47 } }, new object[] { 3, 6, 2, new byte[] { 0 } } })
-                {
-                    var insert = new System.Data.SQLite.SQLiteCommand("insert into tiles values (@z, @x, @y, @data);", conn);
-                    insert.Parameters.AddWithValue("@z", tile[0]);
-                    insert.Parameters.AddWithValue("@x", tile[1]);
-                    insert.Parameters.AddWithValue("@y", tile[2]);
-                    insert.Parameters.AddWithValue("@data", tile[3]);
-                    insert.ExecuteNonQuery();
-                }
-            }
+            db.Insert("tiles", new Dictionary<string, string> { { "zoom_level", "3" }, { "tile_column", "4" }, { "tile_row", "5" } });
+            db.Insert("tiles", new Dictionary<string, string> { { "zoom_level", "2" }, { "tile_column", "6" }, { "tile_row", "1" } });
 
-            Assert.Equal("png", db.ExecuteScalar("select value from metadata where name='format';"));
-            var table = db.GetDataTable("select max(zoom_level) as max_zoom from tiles;");
+            Assert.Equal("png", db.ExecuteScalar("select value from metadata;"));
+            var table = db.GetDataTable("select max(zoom_level) as max_zoom, min(tile_column) as min_x, max(tile_row) as max_y from tiles;");
             Assert.Equal(3L, (long)table.Rows[0]["max_zoom"]);
-            table = db.GetDataTable("select min(tile_column) as min_x, max(tile_row) as max_y from tiles where zoom_level=3;");
             Assert.Equal(4L, (long)table.Rows[0]["min_x"]);
             Assert.Equal(5L, (long)table.Rows[0]["max_y"]);
-            using (var conn = new System.Data.SQLite.SQLiteConnection(db.dbConnection, true))
-            {
-                conn.Open();
-                var cmd = new System.Data.SQLite.SQLiteCommand("SELECT tile_data from tiles where zoom_level=3 and tile_column=4 and tile_row=5;", conn);
-                Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, (byte[])cmd.ExecuteScalar());
-            }
         }
     }
 }

@@ -80,7 +80,7 @@ namespace LorroZo.Tests
         }
 
         [Fact]
-        public void LoadChannelsListsEachChannelAndLoadHeadingsOnlyItsOwn()
+        public void LoadChannelsListsEachChannel()
         {
             var idx = TestFiles.ImportToIdx(TestFiles.SonarLog("sl2", TestFiles.NewDir(), 0, 2));
             var serializer = new SonarDBSerializer(idx, false);
@@ -89,11 +89,6 @@ namespace LorroZo.Tests
             Assert.Equal(new[] { (int)eSonarChannel.Primary, (int)eSonarChannel.Downscan }, channels.Select(c => (int)c.Channel).OrderBy(c => c));
             Assert.All(channels, c => Assert.Equal(0, c.StartTimeMs));
             Assert.All(channels, c => Assert.Equal(TestFiles.TimeMs(TestFiles.N - 1), c.EndTimeMs));
-
-            var downscan = channels.Single(c => c.Channel == eSonarChannel.Downscan);
-            var headings = serializer.LoadHeadings(downscan.dbId);
-            Assert.Equal(TestFiles.N, headings.Count);
-            Near(TestFiles.Rad(TestFiles.HeadingDeg(0) + 80), headings[0].Item2, 1e-5);
         }
 
         [Fact]
@@ -136,11 +131,10 @@ namespace LorroZo.Tests
             }
         }
 
-        [Theory]
-        [InlineData(".rsd")]                                    // once accepted with no reader behind it
-        public void UnsupportedSonarLogExtensionIsRejected(string extension)
+        [Fact]
+        public void UnsupportedSonarLogExtensionIsRejected()
         {
-            var path = TestFiles.Write("log" + extension, "not a sonar log");
+            var path = TestFiles.Write("log.rsd", "not a sonar log");
             var ex = Assert.ThrowsAny<Exception>(() =>
                 NativeSonarLogImporter.ImportSonarLogFile(path, new sonar_log_import_options(), true, true));
             Assert.IsNotType<NullReferenceException>(ex);

@@ -307,10 +307,10 @@ namespace LorroZo.Tests
                 HasHeader = true, HasName = true, HasDataType = true, HasDescription = true, HasTime = true,
                 HasDepth = hasDepth, DepthUnits = eCSVDepthUnits.Metres, TimeDisplaySetting = eTimeDisplaySetting.UTC
             };
-            Assert.True(new CsvFileWriter(export, path).WriteAssets(new List<GPSAsset> { a, TrailOf("T", 2) }));
+            Assert.True(new CsvFileWriter(export, path).WriteAssets(new List<GPSAsset> { a, TrailOf("T", 2), new Route("R", Guid.NewGuid(), null) }));
 
             var rows = CsvFileImporter.TryLoadRows(path, new CsvImportOptions(), out _);
-            Assert.Equal(4, rows.Count);
+            Assert.Equal(5, rows.Count);
             Assert.All(rows, r => Assert.Equal(rows[0].Count, r.Count));
             Assert.Equal(hasDepth ? 7 : 6, rows[0].Count);
 

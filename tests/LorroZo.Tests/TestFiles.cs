@@ -135,7 +135,7 @@ namespace LorroZo.Tests
         // ---------------- sonar logs ----------------
 
         /// <summary>The track every sonar test file carries: due north, about 22 m per 5 s.</summary>
-        public const int N = 14, PingLen = 32;
+        public const int N = 14, PingLen = 46;   // not a power of two
         public static int TimeMs(int i) => i * 5000;
         public static double Lat(int i) => 50.0 + i * 0.0002;
         public const double Lon = 10.0;

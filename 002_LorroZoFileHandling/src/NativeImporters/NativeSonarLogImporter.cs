@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using LorroZo.Core;
-using LorroZo.Core.Geo.Geometry;
 using LorroZo.Core.Geo.Operations;
 using LorroZo.FileHandling.NativeImporters.BottomClassification;
 using LorroZo.FileHandling.NativeImporters.LogFileReaders;
@@ -120,24 +119,31 @@ namespace LorroZo.FileHandling.NativeImporters
                         channelImporters[channel] = importer;
                     }
 
-                    // The transducer offsets move the position along the heading (fore/aft) and
-                    // across it (port/starboard), as the older track metrics did.
-                    if (ping.has_valid_position && options != null &&
-                        (options.TransducerForeAftCM != 0 || options.TransducerPortStarboardCM != 0))
-                    {
-                        var p = DistanceCalculations.PositionAtDistanceAndBearing(new Point(ping.latitude, ping.longitude),
-                            -options.TransducerForeAftCM / 100.0, ping.heading);
-                        p = DistanceCalculations.PositionAtDistanceAndBearing(p,
-                            options.TransducerPortStarboardCM / 100.0, ping.heading + Math.PI / 2);
-                        ping.latitude = p.Latitude;
-                        ping.longitude = p.Longitude;
-                    }
-
                     importer.process_ping(ping);
                     // Progress is reported once per ping, only when a callback is given.
                     if (progressCallback == null) continue;
                     fileProgress.task_percent = logReader.Progress;
                     progressCallback(fileProgress);
+                }
+            }
+
+            // The transducer offsets move each track point along the heading (fore/aft) and across
+            // it (port/starboard), as the older track metrics did: by the log's headings where it
+            // has more than ten, otherwise by the course between the neighbouring track points.
+            foreach (var importer in channelImporters.Values.Where(i => i.TrackPointImporter != null && options != null &&
+                         (options.TransducerForeAftCM != 0 || options.TransducerPortStarboardCM != 0)))
+            {
+                var track = importer.TrackPointImporter.TrackPoints.ToList();
+                for (var i = 0; i < track.Count; i++)
+                {
+                    var before = track[Math.Max(i - 1, 0)];
+                    var after = track[Math.Min(i + 1, track.Count - 1)];
+                    var heading = importer.HeadingImporter.headings.Count > 10 ? track[i].Heading : Math.PI / 180 *
+                        DistanceCalculations.bearing_point_to_point_degrees(before.Latitude, before.Longitude, after.Latitude, after.Longitude);
+                    var p = DistanceCalculations.PositionAtDistanceAndBearing(track[i], -options.TransducerForeAftCM / 100.0, heading);
+                    p = DistanceCalculations.PositionAtDistanceAndBearing(p, options.TransducerPortStarboardCM / 100.0, heading + Math.PI / 2);
+                    importer.TrackPointImporter.TrackPoints[i] = new SonarLogDataPoint(p.Latitude, p.Longitude,
+                        track[i].DepthCm, track[i].TimeOffsetMs, track[i].Heading, track[i].HardnessValues);
                 }
             }
 

@@ -73,7 +73,7 @@ namespace LorroZo.FileHandling.TextFileImporters
                 }
                 // Route header rows leave latitude and longitude empty; only the name is filled,
                 // and route points follow as RoutePoint rows.
-                writer.Write("," + "," + "");
+                writer.Write(",");
                 if (_options.HasDepth)
                     writer.Write(",");
                 if (_options.HasTime)

@@ -155,8 +155,8 @@ namespace LorroZo.FileHandling.NativeImporters.LogFileReaders
                 // Each value is scaled as (v - min) / (max - min) * 255. For example, with min
                 // 1000, max 3000 and v 2000 the result is 127.
                 for (var i = 0; i < sampleCount; i++)
-                    retval[i] = Math.Min((byte)255,
-                        Math.Max((byte)0, (byte)(255 * (((float)pingData[i] - sampleMin) / (sampleMax - sampleMin)))));
+                    retval[i] = (byte)Math.Min(255f,
+                        Math.Max(0f, 255 * (((float)pingData[i] - sampleMin) / (sampleMax - sampleMin))));
                 // Port samples are reversed so every channel runs in the same direction across the
                 // image.
                 if (channel != eSonarType.DownScanPort)

@@ -67,7 +67,7 @@ namespace LorroZo.Models.Sonar
 			{
 				for (int sample = 0; sample < newPingLength; sample++)
 				{
-					int sourceIndex = Math.Min((int)((float)sample / (float)newPingLength * PingLength), PingData[ping].GetLength(0) - 1);
+					int sourceIndex = Math.Min((int)((long)sample * PingLength / newPingLength), PingData[ping].GetLength(0) - 1);
 					buffer[ping * newPingLength + sample] = PingData[ping][sourceIndex];
 				}
 			}

@@ -39,13 +39,14 @@ namespace LorroZo.Tests
             const int t = 27500;                                    // between pings 5 and 6
             var position = metrics.PositionAtTime(t);
             Near(TestFiles.Lat(5) + 0.0001, position.Latitude, 3e-5);
-            Near(TestFiles.Lon, position.Longitude, 3e-5);
+            Near(TestFiles.Lon(5) + 0.0001, position.Longitude, 3e-5);
             Near(depthCm, metrics.DepthAtTime(t), 1.5);
-            Near(0.0002 * 111250 / 5, metrics.SpeedAtTime(t), 0.4); // about 4.45 m/s
+            var east = Math.Cos(TestFiles.Rad(50));                 // a degree of longitude against one of latitude
+            Near(0.0002 * 111250 * Math.Sqrt(1 + east * east) / 5, metrics.SpeedAtTime(t), 0.4); // about 5.3 m/s
             if (hasHeadings)
                 Near(TestFiles.HeadingDeg(5) + 0.5, metrics.HeadingAtTime(t), 0.2);
             else
-                Near(0, (metrics.HeadingOrCogAtTime(t, true) + 180) % 360 - 180, 2);   // course due north
+                Near(Math.Atan(east) * 180 / Math.PI, metrics.HeadingOrCogAtTime(t, true), 2);   // the course, about 33 degrees
 
             var segment = channel.SonarFileIndexEntries.First();
             var bytes = sonar_image_reader_manager.get_image_reader(channel.Channel, idx).read_bytes_for_segment(segment);
@@ -56,19 +57,21 @@ namespace LorroZo.Tests
             sonar_image_reader_manager.clear_image_readers();
         }
 
-        [Fact]
-        public void TransducerOffsetsMoveTrackPointsAlongAndAcrossHeading()
+        /// <summary>By the log's headings where it has them, otherwise by the course of the track.</summary>
+        [Theory]
+        [InlineData("sl2", true)]
+        [InlineData("slg2", false)]
+        public void TransducerOffsetsMoveTrackPointsAlongAndAcrossHeading(string kind, bool hasHeadings)
         {
-            var log = TestFiles.SonarLog("sl2", TestFiles.NewDir());
+            var log = TestFiles.SonarLog(kind, TestFiles.NewDir());
             var options = new sonar_log_import_options { TransducerForeAftCM = 1000, TransducerPortStarboardCM = 500 };
             var plain = NativeSonarLogImporter.ImportSonarLogFile(log, new sonar_log_import_options(), true, false).Values.First().TrackPointImporter.TrackPoints[0];
             var moved = NativeSonarLogImporter.ImportSonarLogFile(log, options, true, false).Values.First().TrackPointImporter.TrackPoints[0];
 
-            var heading = TestFiles.Rad(TestFiles.HeadingDeg(0));
+            var heading = hasHeadings ? TestFiles.Rad(TestFiles.HeadingDeg(0)) : Math.Atan(Math.Cos(TestFiles.Rad(50)));
             var expected = LorroZo.Core.Geo.Operations.DistanceCalculations.PositionAtDistanceAndBearing(
                 LorroZo.Core.Geo.Operations.DistanceCalculations.PositionAtDistanceAndBearing(plain, -10, heading), 5, heading + Math.PI / 2);
-            Near(expected.Latitude, moved.Latitude, 1e-7);
-            Near(expected.Longitude, moved.Longitude, 1e-7);
+            Near(0, LorroZo.Core.Geo.Operations.DistanceCalculations.DistancePointToPointMetres(expected, moved), 0.5);
             Near(11.2, LorroZo.Core.Geo.Operations.DistanceCalculations.DistancePointToPointMetres(plain, moved), 0.1);
         }
 

@@ -134,11 +134,11 @@ namespace LorroZo.Tests
 
         // ---------------- sonar logs ----------------
 
-        /// <summary>The track every sonar test file carries: due north, about 22 m per 5 s.</summary>
+        /// <summary>The track every sonar test file carries: north-east (course about 33 degrees), about 26 m per 5 s.</summary>
         public const int N = 14, PingLen = 46;   // not a power of two
         public static int TimeMs(int i) => i * 5000;
         public static double Lat(int i) => 50.0 + i * 0.0002;
-        public const double Lon = 10.0;
+        public static double Lon(int i) => 10.0 + i * 0.0002;
         public static double HeadingDeg(int i) => 10 + i;
         public const float DepthFt = 10f;
         public static double Rad(double deg) => deg * Math.PI / 180;
@@ -166,7 +166,7 @@ namespace LorroZo.Tests
                                 w.Write(0); w.Write(0); w.Pad(20); w.Write((short)144); w.Write((short)0);
                                 w.Write(ch); w.Write((short)PingLen); w.Write(0); w.Write(0f); w.Write(32.8f);
                                 w.Pad(16); w.Write(DepthFt); w.Pad(32); w.Write(8.6f); w.Write(0f);
-                                w.Write(MLon(Lon)); w.Write(MLat(Lat(i))); w.Write(8.6f); w.Write(0f); w.Write(0f);
+                                w.Write(MLon(Lon(i))); w.Write(MLat(Lat(i))); w.Write(8.6f); w.Write(0f); w.Write(0f);
                                 w.Write((float)Rad(HeadingDeg(i) + ch * 40)); w.Pad(8); w.Write(TimeMs(i)); w.Write(Ping(i));
                             }
                     });
@@ -179,7 +179,7 @@ namespace LorroZo.Tests
                             w.Write(0); w.Write(0); w.Write((short)164); w.Write((short)0); w.Write(channels[0]);
                             w.Write((short)0); w.Write(0); w.Write(0f); w.Write(32.8f); w.Pad(12);
                             w.Write((int)Sl3Start.ToUnixTimeSeconds()); w.Write((short)PingLen); w.Write((short)0);
-                            w.Write(DepthFt); w.Pad(40); w.Write(MLon(Lon)); w.Write(MLat(Lat(i))); w.Write(0f);
+                            w.Write(DepthFt); w.Pad(40); w.Write(MLon(Lon(i))); w.Write(MLat(Lat(i))); w.Write(0f);
                             w.Write((float)Rad(HeadingDeg(i))); w.Pad(16); w.Write(TimeMs(i)); w.Pad(36); w.Write(Ping(i));
                         }
                     });
@@ -191,7 +191,7 @@ namespace LorroZo.Tests
                         for (int i = 0; i < N; i++)
                         {
                             w.Write((ushort)0x6D04); w.Write(32.8f); w.Write(DepthFt);
-                            w.Write(MLat(Lat(i))); w.Write(MLon(Lon)); w.Write(0f); w.Write(0f);
+                            w.Write(MLat(Lat(i))); w.Write(MLon(Lon(i))); w.Write(0f); w.Write(0f);
                             w.Write(TimeMs(i)); w.Write(8.6f); w.Write(0f); w.Write(0f);
                             w.Write((short)PingLen); w.Write(Ping(i));
                         }
@@ -205,7 +205,7 @@ namespace LorroZo.Tests
                             w.Write(0); w.Pad(24); w.Write((short)144); w.Write((short)0); w.Write((byte)channels[0]);
                             w.Write((byte)0); w.Write((short)PingLen); w.Write(0u); w.Pad(4); w.Write(32.8f); w.Pad(16);
                             w.Write(DepthFt); w.Pad(32); w.Write(8.6f); w.Write((float)Rad(HeadingDeg(i)));
-                            w.Write(MLon(Lon)); w.Write(MLat(Lat(i))); w.Pad(24); w.Write((uint)TimeMs(i)); w.Write(Ping(i));
+                            w.Write(MLon(Lon(i))); w.Write(MLat(Lat(i))); w.Pad(24); w.Write((uint)TimeMs(i)); w.Write(Ping(i));
                         }
                     });
                 case "dat":   // Humminbird: R00001.DAT plus R00001/B002.SON, big-endian fields
@@ -216,7 +216,7 @@ namespace LorroZo.Tests
                         for (int i = 0; i < N; i++)
                         {
                             w.Pad(4); w.Write((byte)0x80); w.Pad(4); w.Write((byte)0x81); BE(w, TimeMs(i));
-                            w.Write((byte)0x82); BE(w, HumminbirdUtils.longitude_to_easting(Lon));
+                            w.Write((byte)0x82); BE(w, HumminbirdUtils.longitude_to_easting(Lon(i)));
                             w.Write((byte)0x83); BE(w, HumminbirdUtils.latitude_to_northing(Lat(i)));
                             w.Write((byte)0xc2); BE(w, (short)0); BE(w, (short)(HeadingDeg(i) * 10));
                             w.Write((byte)0x91); BE(w, (short)0); BE(w, (short)9); w.Write((byte)0x92); BE(w, 30);
@@ -245,7 +245,7 @@ namespace LorroZo.Tests
                             w.Write((ushort)t.Year); w.Write((byte)t.Month); w.Write((byte)t.Day); w.Write((byte)t.Hour);
                             w.Write((byte)t.Minute); w.Write((byte)t.Second); w.Write((byte)0); w.Write((ushort)0);
                             w.Pad(4); w.Write(i); w.Write(1500f); w.Pad(28); w.Write(12f); w.Pad(84); w.Write(8.6f); w.Pad(4);
-                            w.Write(Lat(i)); w.Write(Lon); w.Pad(20); w.Write((float)(DepthFt * 0.3048)); w.Pad(12);
+                            w.Write(Lat(i)); w.Write(Lon(i)); w.Pad(20); w.Write((float)(DepthFt * 0.3048)); w.Pad(12);
                             w.Write((float)HeadingDeg(i)); w.Pad(40);
                             for (ushort c = 0; c < 2; c++)
                             {
@@ -262,7 +262,7 @@ namespace LorroZo.Tests
                             w.Write(Encoding.ASCII.GetBytes("ED24")); w.Write(0); w.Write(0);
                             w.Write(0); w.Write(1600000000 + TimeMs(i) / 1000); w.Pad(12);
                             w.Write(PingLen); w.Write(10f); w.Write(200); w.Write(0); w.Write((float)(DepthFt * 0.3048));
-                            w.Pad(12); w.Write((float)Rad(Lat(i))); w.Write((float)Rad(Lon)); w.Write(0); w.Pad(8);
+                            w.Pad(12); w.Write((float)Rad(Lat(i))); w.Write((float)Rad(Lon(i))); w.Write(0); w.Pad(8);
                             foreach (var b in Ping(i)) w.Write((short)b);
                         }
                     });
@@ -273,7 +273,7 @@ namespace LorroZo.Tests
                         for (int i = 0; i < N; i++)
                         {
                             w.Pad(4); w.Write((byte)200); w.Write((byte)0); w.Write(0u); w.Write((uint)TimeMs(i));
-                            w.Write(0u); w.Write(1000u); w.Write((ushort)PingLen); w.Write(Nmea(Lat(i))); w.Write(Nmea(Lon));
+                            w.Write(0u); w.Write(1000u); w.Write((ushort)PingLen); w.Write(Nmea(Lat(i))); w.Write(Nmea(Lon(i)));
                             w.Write(0u); w.Write((ushort)(HeadingDeg(i) * 10)); w.Write((ushort)860);
                             w.Pad(6); w.Write(305u); w.Write(Ping(i)); w.Write((byte)0);
                         }

@@ -125,7 +125,7 @@ namespace GalteZo.ViewModels
         {
             WaypointsChangedSinceSave = false;
             _unitsChangedListener = new WeakEventListener<EventArgs>(OnUnitsChanged);
-            PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _unitsChangedListener, string.Empty);
+            PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _unitsChangedListener, nameof(ApplicationSettingsViewModel.GPSDisplaySetting));
 
             // Clusters are built from the current assets with a parameter of 15 and rebuilt after
             // every add, delete and update.

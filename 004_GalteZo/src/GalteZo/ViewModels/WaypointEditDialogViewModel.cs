@@ -50,7 +50,7 @@ namespace GalteZo.ViewModels
         {
             _waypoints = waypoints;
             _unitsChangedListener = new WeakEventListener<EventArgs>(OnUnitsChanged);
-            PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _unitsChangedListener, string.Empty);
+            PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _unitsChangedListener, nameof(ApplicationSettingsViewModel.GPSDisplaySetting));
             // Populate all the fields
             PopulateFields();
 

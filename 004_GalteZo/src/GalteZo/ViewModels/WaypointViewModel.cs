@@ -37,7 +37,7 @@ namespace GalteZo.ViewModels
             Model = model;
             WaypointCollectionViewModel = waypointCollection;
             _unitsChangedListener = new WeakEventListener<EventArgs>(OnUnitsChanged);
-            PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _unitsChangedListener, string.Empty);
+            PropertyChangedEventManager.AddListener(ApplicationSettingsViewModel.Instance, _unitsChangedListener, nameof(ApplicationSettingsViewModel.GPSDisplaySetting));
             if (waypointCollection != null)
             {
                 _waypointCollectionPropertyListener = new WeakEventListener<PropertyChangedEventArgs>(

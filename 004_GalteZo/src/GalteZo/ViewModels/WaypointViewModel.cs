@@ -200,9 +200,7 @@ namespace GalteZo.ViewModels
 
         public DateTimeOffset Time
         {
-            // Reading returns the offset's DateTime, so the offset is dropped and the result is
-            // reinterpreted by DateTimeOffset's implicit conversion.
-            get => Model.Time.DateTime;
+            get => Model.Time;
             set => Model.Time = value;
         }
 

@@ -190,7 +190,7 @@ namespace GalteZo.ViewModels.Commands
                         }
                         if (_time != null)
                         {
-                            waypointVM.Time = waypoint.Time.DateTime;
+                            waypointVM.Time = waypoint.Time;
                         }
                         if (_proximityAlarm != null)
                         {

@@ -163,8 +163,7 @@ namespace GalteZo.ViewModels.Commands
                     }
                     if (_time != null)
                     {
-                        // Time is restored through DateTime, which drops the stored offset.
-                        evm.WaypointViewModel.Time = waypoint.Time.DateTime;
+                        evm.WaypointViewModel.Time = waypoint.Time;
                     }
                     if (_proximityAlarm != null)
                     {

@@ -40,11 +40,13 @@ public class RoutePointViewModel : VisualAsset, IGpsAssetViewModel, IPoint, IGeo
             {
                 case nameof(Latitude):
                 case nameof(Longitude):
+                case nameof(Name):
                 case nameof(Symbol):
                 case nameof(IsRoutePointOnly):
                     // Only these names are passed on; any other waypoint change still triggers a
                     // redraw below.
                     NotifyPropertyChanged(args.PropertyName);
+                    if (args.PropertyName is nameof(Latitude) or nameof(Longitude)) NotifyPropertyChanged(nameof(LatitudeLongitude));
                     break;
             }
 

@@ -43,7 +43,7 @@ namespace GalteZo.ViewModels
                         Time,
                         ProximityAlarm,
                         Description,
-                        IsRoutePointOnly));
+                        IsWaypoint ? false : (bool?)null));
 
             DialogResult = true;
         }

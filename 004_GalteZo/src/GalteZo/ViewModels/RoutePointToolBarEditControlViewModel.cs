@@ -74,8 +74,7 @@ public class RoutePointToolBarEditControlViewModel : ObservableObject
         }
 
         // Every change in the symbol selector is sent as one undoable command that also carries
-        // the current display status and route-point-only flag, so those values are kept rather
-        // than reset.
+        // the current display status; the route-point-only flags are left as they are.
         WaypointSymbolSelectorViewModel = new WaypointSymbolSelectorViewModel(waypointSymbol, colourId,
                                                                               (waypointSymbol, id) =>
                                                                               {
@@ -83,8 +82,7 @@ public class RoutePointToolBarEditControlViewModel : ObservableObject
                                                                                                                                                    _editingRouteViewModel.SelectedAssets.Select(asset => asset.WaypointViewModel).ToList(),
                                                                                                                                                    displayStatus: DisplayStatus,
                                                                                                                                                    symbol: waypointSymbol,
-                                                                                                                                                   colourId: id,
-                                                                                                                                                   isRoutePointOnly: IsRoutePointOnly));
+                                                                                                                                                   colourId: id));
                                                                               });
 
         // This writes the backing fields directly so that building the toolbar does not raise an

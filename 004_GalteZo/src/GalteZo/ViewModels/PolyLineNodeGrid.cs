@@ -45,10 +45,9 @@ namespace GalteZo.ViewModels
         }
         public void RemovePoint(TPointType p)
         {
-            if (this.Grid.TryGetValue(p.Latitude, out var row))
+            foreach (var row in this.Grid.Values)
             {
-                // The lookup uses the point's current latitude; if that has changed since it was
-                // added, the point is not found and nothing is removed.
+                // Every row is searched, so a point moved since it was added is still found.
                 if (row.ContainsValue(p))
                 {
                     row.RemoveAt(row.IndexOfValue(p));

@@ -107,9 +107,9 @@ namespace GalteZo.ViewModels
         {
             // Selection is shrunk to the survivors before the view models are removed, so
             // AssetSelectionChanged and the context menu never refer to items that are about to
-            // disappear. The query is lazy; SetSelectedItems clears SelectedAssets before
-            // enumerating it, so the filtered set is evaluated during that clear-and-refill loop.
-            var selectedItemsToSet = SelectedAssets.Where(p => assets.FirstOrDefault(q => q.GUID == p.Model.GUID) == null);
+            // disappear. The survivors are listed first, because SetSelectedItems clears
+            // SelectedAssets before it reads them.
+            var selectedItemsToSet = SelectedAssets.Where(p => assets.FirstOrDefault(q => q.GUID == p.Model.GUID) == null).ToList();
             SetSelectedItems(this, selectedItemsToSet);
 
             foreach (GPSAsset asset in assets)

@@ -98,8 +98,8 @@ namespace GalteZo.ViewModels
         {
             if (UseServerNodes && !string.IsNullOrEmpty(ServerNodes))
             {
-                // Splitting is on commas with no trimming, so "a, b" yields "a" and " b".
-                var serverNodes = ServerNodes.Split(',');
+                // Split on commas and trimmed, so "a, b" yields "a" and "b".
+                var serverNodes = ServerNodes.Split(',').Select(p => p.Trim()).ToArray();
                 NewMapSource = new BruTileHttpMapTileSource(FriendlyName, URL, MinZoom, MaxZoom, YAxis, UseServerNodes, serverNodes)
                 {
                     CacheId = EditMapSource == null ? Guid.NewGuid().ToString() : EditMapSource.CacheId

@@ -7,7 +7,7 @@ using System.ComponentModel;
 namespace GalteZo.Core
 {
     /// <summary>
-    /// ObservableCollection that also forwards its items' PropertyChanged (sender = the item)
+    /// ObservableCollection that also forwards its items' PropertyChanged (sender = the collection)
     /// and tells listeners before it is cleared.
     /// </summary>
     public class ObservableNotifiableCollection<T> : ObservableCollection<T> where T : INotifyPropertyChanged
@@ -71,7 +71,7 @@ namespace GalteZo.Core
 
         private void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            ItemPropertyChanged?.Invoke(sender, new ItemPropertyChangedEventArgs(sender, e.PropertyName));
+            ItemPropertyChanged?.Invoke(this, new ItemPropertyChangedEventArgs(sender, e.PropertyName));
         }
     }
 }

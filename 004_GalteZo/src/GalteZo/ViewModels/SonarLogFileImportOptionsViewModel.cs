@@ -14,13 +14,15 @@ namespace GalteZo.ViewModels
     public class SonarLogFileImportOptionsViewModel : Core.ObservableObject
     {
         private readonly sonar_log_import_options _model;
+        private eForwardAft _forwardAft;
+        private ePortStarboard _portStarboard;
 
         public SonarLogFileImportOptionsViewModel()
         {
             // The options persist in the user settings; the first run starts from the defaults.
             _model = Properties.Settings.Default.SonarLogFileImportOptions ?? new sonar_log_import_options();
             ApplicationSettingsViewModel.Instance.PropertyChanged += OnApplicationViewModelPropertyChanged;
-            // Verify and fix fore/aft and port/starboard so the values are indicated correctly.
+            // The kept directions start from the stored signs, so the values show correctly.
             TransducerForwardAft = _model.TransducerForeAftCM < 0 ? eForwardAft.Aft : eForwardAft.Forward;
             // Reassigning the direction from the stored sign leaves the magnitude as it is and
             // just runs the setters, which also call save_settings.
@@ -167,12 +169,13 @@ namespace GalteZo.ViewModels
         {
             get
             {
-                return _model.TransducerForeAftCM < 0 ? eForwardAft.Aft : eForwardAft.Forward;
+                return _forwardAft;
             }
             set
             {
-                // Flips only the sign. A zero offset reads back as Forward or Starboard whichever
-                // direction is chosen, since -0 is not below zero.
+                // Flips only the sign. The direction is kept apart from the offset, so it holds
+                // while the offset is zero (-0 is not below zero).
+                _forwardAft = value;
                 var val = Math.Abs(_model.TransducerForeAftCM);
                 if (value == eForwardAft.Aft)
                 {
@@ -191,10 +194,11 @@ namespace GalteZo.ViewModels
         {
             get
             {
-                return _model.TransducerPortStarboardCM < 0 ? ePortStarboard.Port : ePortStarboard.Starboard;
+                return _portStarboard;
             }
             set
             {
+                _portStarboard = value;
                 var val = Math.Abs(_model.TransducerPortStarboardCM);
 
                 if (value == ePortStarboard.Port)

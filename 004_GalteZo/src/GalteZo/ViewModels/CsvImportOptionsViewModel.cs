@@ -421,9 +421,9 @@ public class CsvImportOptionsViewModel : ObservableObject
         }
 
         var existingIndices = new List<int>();
-        // Depth, latitude and longitude must be three different columns; the short-circuit stops
-        // recording at the first failure.
-        if (!check_index_value(Options.DepthIndex, existingIndices) ||
+        // Latitude, longitude and, when it is on, depth must be different columns; the
+        // short-circuit stops recording at the first failure.
+        if ((Options.HasDepth && !check_index_value(Options.DepthIndex, existingIndices)) ||
             !check_index_value(Options.LatitudeIndex, existingIndices) ||
             !check_index_value(Options.LongitudeIndex, existingIndices))
         {

@@ -352,7 +352,7 @@ namespace GalteZo.ViewModels
                 // No index even after the import step (e.g. the log is gone) fails the load.
                 if (!File.Exists(idxFilename))
                     throw new FileNotFoundException("No sonar index was produced.", idxFilename);
-                sonarLog = IndexedDBSonarLogReader.ImportIndexedLogfile(idxFilename, true);
+                sonarLog = IndexedDBSonarLogReader.ImportIndexedLogfile(idxFilename, SonarLogFileImportOptions.UseHeadings);
 
                 sonar_image_reader_manager.clear_image_readers();
             }).ContinueWith(p =>

@@ -350,6 +350,8 @@ namespace GalteZo.SonarViewer
 						NotifyPropertyChanged("UpperLimit");
 						NotifyPropertyChanged("LowerLimit");
 						NotifyPropertyChanged("VerticalPosition");
+						NotifyPropertyChanged("SliderUpperLimit");
+						NotifyPropertyChanged("SliderLowerLimit");
                     }
 				}
 			}

@@ -312,11 +312,13 @@ namespace GalteZo.SonarViewer
 			set
 			{
 				_playback_speed = value;
-				// Toggling to false and then to true restarts playback, which rebuilds the
-				// animation with a duration for the new speed. If StopPlay was already true, the
-				// first assignment is what stops the old animation.
-				StopPlay = false;
-				StopPlay = true;
+				// While playing, toggling to false and then to true restarts playback, which
+				// rebuilds the animation with a duration for the new speed; stopped stays stopped.
+				if (StopPlay)
+				{
+					StopPlay = false;
+					StopPlay = true;
+				}
 				NotifyPropertyChanged("PlaybackSpeed");
 				NotifyPropertyChanged("PlaybackSpeedString");
 			}

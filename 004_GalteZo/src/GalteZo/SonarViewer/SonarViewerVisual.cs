@@ -254,11 +254,13 @@ namespace GalteZo.SonarViewer
                 // is its centre in time.
                 zoom(1 / zoom_factor, new Point(_viewer_view_model.Position - _visual_view_model.Width_ms / 2,
                                 _visual_view_model.UpperLimit + _visual_view_model.Height / 2));
+                args.Handled = true;
             }
             else if (args.KeyboardDevice.IsKeyDown(Key.Subtract) || args.KeyboardDevice.IsKeyDown(Key.OemMinus))
             {
                 zoom(zoom_factor, new Point(_viewer_view_model.Position - _visual_view_model.Width_ms / 2,
                                  _visual_view_model.UpperLimit + _visual_view_model.Height / 2));
+                args.Handled = true;
             }
 
 
@@ -295,9 +297,9 @@ namespace GalteZo.SonarViewer
 
             _viewer_view_model.Position += h_shift;
             _viewer_view_model.resume_playback();
-            // Every key is marked handled, including keys that change nothing. This handler
-            // requires both view models to be set.
-            args.Handled = true;
+            // Only a key that zoomed or moved the view is marked handled, so other keys (F1, the
+            // window's bindings) go on. This handler requires both view models to be set.
+            args.Handled |= h_shift != 0 || v_shift != 0;
         }
 
 

@@ -286,9 +286,10 @@ namespace GalteZo.SonarViewer {
       try {
         GeoPoint start_location = _visual_view_model.SonarLogChannel.TrackMetrics.PositionAtTime(time_ms);
 
-        // Adding 270 degrees turns the heading a quarter turn to point across the track; modulo
-        // keeps it within 0 to 360.
-        double angle_rad = MathUtils.to_radians((_visual_view_model.SonarLogChannel.TrackMetrics.HeadingOrCogAtTime(time_ms, false) + 270) % 360);
+        // Adding 270 degrees turns the heading a quarter turn to port, the side of positive
+        // ranges with DirectX; the software drawing gives port negative ranges, so it adds 90 to
+        // point to starboard and a port pick still lands to port. Modulo keeps it within 0 to 360.
+        double angle_rad = MathUtils.to_radians((_visual_view_model.SonarLogChannel.TrackMetrics.HeadingOrCogAtTime(time_ms, false) + (_usingHardwareGraphics ? 270 : 90)) % 360);
 
         depth = transducer_distance_to_geographic_distance(depth, time_ms);
 

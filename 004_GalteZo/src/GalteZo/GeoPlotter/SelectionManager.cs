@@ -85,8 +85,8 @@ namespace GalteZo.GeoPlotter
         {
             // Duplicates are ignored, so each asset appears at most once.
             if (SelectedAssets.Contains(asset)) return;
-            // By default the asset is flagged as multi only if something was already selected. The
-            // first asset stays single, and earlier assets keep their flag.
+            // By default the asset is flagged as multi if something was already selected;
+            // OnSelectionChanged then re-flags every selected asset.
             asset?.Select(true, multiSelected ?? SelectedAssets.Any());
             SelectedAssets.Add(asset);
         }
@@ -185,8 +185,8 @@ namespace GalteZo.GeoPlotter
 
             foreach (var asset in toBeAdded)
             {
-                // The multi flag comes from the number of hits in the area, not from the total
-                // selection.
+                // The multi flag comes from the number of hits in the area, until
+                // OnSelectionChanged re-flags from the total selection.
                 SelectAsset(asset,multiSelectedAssets.Count > 1);
             }
 
@@ -196,6 +196,11 @@ namespace GalteZo.GeoPlotter
 
         protected void OnSelectionChanged()
         {
+            // Each selected asset is flagged multi exactly when more than one is selected.
+            foreach (var asset in SelectedAssets.Where(p => p.MultipleSelections != SelectedAssets.Count > 1))
+            {
+                asset.Select(true, SelectedAssets.Count > 1);
+            }
             foreach (var selectable in SelectableItemHolders)
             {
                 // Each holder gets a new list holding only assets whose runtime type equals its
@@ -208,8 +213,6 @@ namespace GalteZo.GeoPlotter
         {
             foreach (var itemHolder in SelectableItemHolders)
             {
-                // The first asset added is flagged single when nothing was selected before,
-                // because SelectAsset defaults the flag.
                 foreach (var asset in itemHolder.SelectableItems.Where(p => p.State != VisualAsset.SelectedState.Selected))
                 {
                     SelectAsset(asset);

@@ -25,7 +25,7 @@ namespace GalteZo.ViewModels
 
         GeographicExtent Extent { get; }
         GeographicExtent VisibleExtent { get; }
-        void AddAssets(IEnumerable<GPSAsset> assets);
+        List<GPSAsset> AddAssets(IEnumerable<GPSAsset> assets);
         void DeleteAssets(IEnumerable<GPSAsset> assets);
     }
     public abstract class GpsAssetCollectionViewModel<TAssetViewModelType> : ObservableObject, ISelectableItemsHolder,
@@ -77,11 +77,12 @@ namespace GalteZo.ViewModels
 
         public ObservableNotifiableCollection<TAssetViewModelType> Assets { get; }
 
-        public virtual void AddAssets(IEnumerable<GPSAsset> assets)
+        public virtual List<GPSAsset> AddAssets(IEnumerable<GPSAsset> assets)
         {
             // Keeps only incoming assets that no stored asset reports as a duplicate, using each
             // stored asset's IsDuplicate. Duplicates inside the incoming batch itself are not
-            // filtered against each other, so two equal new items are both added.
+            // filtered against each other, so two equal new items are both added. Returns the added
+            // assets, so an undo removes only those.
             List<GPSAsset> addedAssets = assets.Where(p => AssetCollection.Assets.FirstOrDefault(p.IsDuplicate) == null)
                 .ToList();
             AssetCollection.AddAssets(addedAssets);
@@ -91,6 +92,7 @@ namespace GalteZo.ViewModels
             }
 
             NotifyPropertyChanged(nameof(Header));
+            return addedAssets;
         }
         
         public abstract string Header { get; }

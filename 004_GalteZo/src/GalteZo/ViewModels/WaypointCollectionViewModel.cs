@@ -303,10 +303,11 @@ namespace GalteZo.ViewModels
             UpdateWaypointClusters();
         }
 
-        public override void AddAssets(IEnumerable<GPSAsset> assets)
+        public override List<GPSAsset> AddAssets(IEnumerable<GPSAsset> assets)
         {
-            base.AddAssets(assets);
+            var addedAssets = base.AddAssets(assets);
             UpdateWaypointClusters();
+            return addedAssets;
         }
 
         public void AddWaypoint(Waypoint waypoint, bool fromFile = false)

@@ -68,6 +68,7 @@ namespace GalteZo.ViewModels.Commands
             }
 
             Description = "Add Routes";
+            List<GPSAsset> addedRoutePoints = null, addedRoutes = null;
 
             Execute = () =>
             {
@@ -75,7 +76,7 @@ namespace GalteZo.ViewModels.Commands
                 {
                     // Must run before the route points are rebound below, so the new points can be
                     // found in the collection.
-                    WorkspaceViewModel.Instance.WaypointCollectionViewModel.AddAssets(newRoutePoints);
+                    addedRoutePoints = WorkspaceViewModel.Instance.WaypointCollectionViewModel.AddAssets(newRoutePoints);
 
                     //Make sure points used in the actual route are the same instances of the points in the WPM
                     foreach (var route in routes)
@@ -94,7 +95,7 @@ namespace GalteZo.ViewModels.Commands
                         }
                     }
 
-                    routeCollection.AddAssets(routes);
+                    addedRoutes = routeCollection.AddAssets(routes);
 
                     foreach (var waypoint in updatedWaypoints)
                     {
@@ -110,8 +111,8 @@ namespace GalteZo.ViewModels.Commands
                 {
                     // Routes are removed before their new points so no route is left pointing at a
                     // deleted waypoint.
-                    routeCollection.DeleteAssets(routes);
-                    WorkspaceViewModel.Instance.WaypointCollectionViewModel.DeleteAssets(newRoutePoints);
+                    routeCollection.DeleteAssets(addedRoutes);
+                    WorkspaceViewModel.Instance.WaypointCollectionViewModel.DeleteAssets(addedRoutePoints);
                     foreach (var waypoint in originalWaypoints)
                     {
                         WorkspaceViewModel.Instance.WaypointCollectionViewModel.WaypointForGUID(waypoint.GUID)?

@@ -89,20 +89,21 @@ namespace GalteZo.ViewModels.Commands
 
         }
         /// <summary>
-        /// Execute and Restore add and remove the same list instances, so repeated undo and redo
-        /// work on the same waypoint objects.
+        /// Execute and Restore add and remove the same waypoint objects on repeated undo and redo;
+        /// Restore removes only those the last Execute added, not stored duplicates.
         /// </summary>
         public AddWaypointCommand(WaypointCollectionViewModel waypointCollection, List<Waypoint> waypoints)
         {
             Description = "Add waypoints";
+            List<GPSAsset> addedWaypoints = null;
 
             Execute = delegate
             {
-                waypointCollection.AddAssets(waypoints);
+                addedWaypoints = waypointCollection.AddAssets(waypoints);
             };
             Restore = delegate
             {
-                waypointCollection.DeleteAssets(waypoints);
+                waypointCollection.DeleteAssets(addedWaypoints);
             };
         }
     }

@@ -180,8 +180,13 @@ namespace GalteZo.ViewModels.Commands
 
         public void SetSaveFlag()
         {
-            // Marks the current top command; after undoing past it or doing new work the top
-            // differs, so changes show as unsaved again.
+            // Marks the current top command and clears any mark an earlier save left on another;
+            // after undoing past it or doing new work the top differs, so changes show as unsaved again.
+            foreach (var command in UndoStack.Concat(RedoStack))
+            {
+                command.SaveFlag = false;
+            }
+
             if (CanUndo)
             {
                 _undoStack.Peek().SaveFlag = true;

@@ -357,11 +357,11 @@ namespace GalteZo.ViewModels
             foreach (var point in points)
             {
                 // Only points that match a saved waypoint which is not route-point-only go back to
-                // the offer list.
+                // the offer list, cloned as in the constructor.
                 var extantWaypoint = WorkspaceViewModel.Instance.WaypointCollectionViewModel.Assets.FirstOrDefault(p => p.Model.GUID == point.WaypointViewModel.Model.GUID && !p.Model.IsRoutePointOnly);
                 if (extantWaypoint != null)
                 {
-                    Waypoints.Add(new ExtantWaypointViewModel(this, extantWaypoint));
+                    Waypoints.Add(new ExtantWaypointViewModel(this, new WaypointViewModel(extantWaypoint.Model.Clone() as Waypoint, WorkspaceViewModel.Instance.WaypointCollectionViewModel)));
                 }
             }
 

@@ -100,7 +100,7 @@ namespace GalteZo.ViewModels.Commands
                     foreach (var waypoint in updatedWaypoints)
                     {
                         WorkspaceViewModel.Instance.WaypointCollectionViewModel.WaypointForGUID(waypoint.GUID)?
-                            .Update(waypoint);
+                            .Update(waypoint, true);
                     }
                 }
             };
@@ -116,7 +116,7 @@ namespace GalteZo.ViewModels.Commands
                     foreach (var waypoint in originalWaypoints)
                     {
                         WorkspaceViewModel.Instance.WaypointCollectionViewModel.WaypointForGUID(waypoint.GUID)?
-                            .Update(waypoint);
+                            .Update(waypoint, true);
                     }
                 }
             };

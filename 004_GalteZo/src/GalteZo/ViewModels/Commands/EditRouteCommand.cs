@@ -82,7 +82,7 @@ namespace GalteZo.ViewModels.Commands
                             p => p.Model.GUID == kvp.Value.GUID) == null).Select(kvp => kvp.Value).ToList();
 
             List<Waypoint> editedWaypoints = editingRoute.RoutePoints.Where(routePoint =>
-                !deletedRoutePoints.Contains(routePoint) && !addedRoutePoints.Contains(routePoint)).Select(
+                !deletedRoutePoints.Contains(routePoint) && !newWaypoints.Contains(routePoint.WaypointViewModel.Model)).Select(
                     p => p.WaypointViewModel.Model).ToList();
 
             List<Waypoint> updatedWaypoints = new List<Waypoint>();
@@ -93,8 +93,8 @@ namespace GalteZo.ViewModels.Commands
                     WorkspaceViewModel.Instance.WaypointCollectionViewModel.Assets.FirstOrDefault(
                         p => p.Model.GUID == waypoint.GUID);
 
-                // Kept points whose model differs from the collection's copy are queued for
-                // update; a missing collection copy also counts as differing.
+                // Kept and added points that are saved waypoints, whose model differs from the
+                // collection's copy, are queued for update.
                 if (!waypoint.Equals(oldWaypoint?.Model))
                 {
                     updatedWaypoints.Add(waypoint);

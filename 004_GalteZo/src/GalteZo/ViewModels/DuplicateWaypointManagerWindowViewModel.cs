@@ -146,18 +146,19 @@ namespace GalteZo.ViewModels
                 waypointsInRoutes.AddRange(route.Model.Waypoints);
             }
 
-            // Waypoints used by any route are never offered as duplicates, so deleting one cannot
-            // break a route.
+            // Waypoints used by any route, imported ones included, are never offered as duplicates,
+            // so deleting one cannot break a route.
             sourceWaypointList.RemoveAll(p => waypointsInRoutes.Contains(p));
+            var importedWaypoints = _importedWaypoints?.Where(p => !waypointsInRoutes.Contains(p)).ToList();
 
-            if (_importedWaypoints != null)
+            if (importedWaypoints != null)
             {
-                sourceWaypointList.AddRange(_importedWaypoints);
+                sourceWaypointList.AddRange(importedWaypoints);
             }
 
             // With imported points, only those points are checked against the combined set;
             // otherwise the whole set is checked against itself.
-            var duplicates = WaypointDuplicates.CreateDuplicatesDictionary(_importedWaypoints ?? sourceWaypointList, sourceWaypointList, DuplicateRange == eDuplicateRange.SameLocation, UseWaypointName, UseWaypointDate, WaypointRange);
+            var duplicates = WaypointDuplicates.CreateDuplicatesDictionary(importedWaypoints ?? sourceWaypointList, sourceWaypointList, DuplicateRange == eDuplicateRange.SameLocation, UseWaypointName, UseWaypointDate, WaypointRange);
             var collatedDuplicates = WaypointDuplicates.CollateDuplicatesFromDictionary(duplicates);
             
             // This count comes from the collated groups, so it can differ from the number of

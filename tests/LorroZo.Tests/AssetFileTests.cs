@@ -114,6 +114,13 @@ namespace LorroZo.Tests
             Assert.Equal(new[] { 3, 2 }, trail2.TrailSegments.Select(s => s.Count));
             Assert.Equal(trail.TrailPoints[4].Latitude, trail2.TrailPoints[4].Latitude, 6);
             Near(250, trail2.TrailPoints[0].Depth, 1);
+
+            // A route read from the file, given a new point, is written again.
+            var c = Wpt("C", 50.3, 10.3);
+            file.Routes.Single().AddRoutePoints(new[] { c });
+            new LowranceUsr4Exporter(new List<Trail>(), file.Waypoints.Concat(new[] { c }).ToList(), file.Routes.ToList(),
+                version, 4321u, () => seq++).WriteFile(path);
+            Assert.Equal(new[] { "A", "R", "B", "C" }, LowranceUsrImporter.ImportUsrFile(path).Routes.Single().Waypoints.Select(w => w.Name));
         }
 
         [Fact]

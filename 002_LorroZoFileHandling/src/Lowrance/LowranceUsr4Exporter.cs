@@ -165,13 +165,13 @@ namespace LorroZo.FileHandling.Lowrance
             if (UdbVersion(_usrVersion) >= 10) writer.Write(lowranceRouteSource.UidOrigin);
 
             // The count must equal the number of references written in the loop. Version 9 writes
-            // each point's legacy uid and version 10 writes its GUID.
+            // the legacy uid of the exported waypoint with the point's GUID, version 10 the GUID.
             writer.Write(route.Waypoints.Count);
             foreach (var waypoint in route.Waypoints)
             {
                 if (UdbVersion(_usrVersion) < 10)
                 {
-                    var lowranceWaypointSrc = waypoint.AssetSourceInformation as
+                    var lowranceWaypointSrc = (_waypoints.FirstOrDefault(p => p.GUID == waypoint.GUID) ?? waypoint).AssetSourceInformation as
                         GPSAssetSourceInformation.LowranceWaypointSourceInformation;
 
                     lowranceWaypointSrc.LegacyUid.Write(writer);

@@ -11,7 +11,7 @@ using GalteZo.WPF;
 namespace GalteZo
 {
     /// <summary>
-    /// The start: language, DirectX check, error box for unhandled errors, licence / trial, then the main window.
+    /// The start: settings upgrade, language, DirectX check, error box for unhandled errors, licence / trial, then the main window.
     /// </summary>
     public partial class App : Application
     {
@@ -24,6 +24,8 @@ namespace GalteZo
         {
             base.OnStartup(e);
 
+            // Settings are upgraded before anything reads them (the language below, the main window's view models).
+            UserSettingsSerializer.check_for_upgrade();
             GalteZo.Properties.Resources.Culture = LanguageSelection.CultureForLanguage(LanguageSelection.SelectedLanguage);
             DispatcherUnhandledException += OnDispatcherUnhandledException;
 

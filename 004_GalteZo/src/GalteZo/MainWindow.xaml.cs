@@ -30,16 +30,11 @@ namespace GalteZo
 
         private bool _routesPanelWasHidden;
 
-        /// <summary>
-        /// Settings are upgraded here, before Loaded fires and restore_window_state reads the saved
-        /// window state from them.
-        /// </summary>
         public MainWindow()
         {
             InitializeComponent();
             this.Loaded += MainWindow_Loaded;
             this.ContentRendered += MainWindow_ContentRendered;
-            UserSettingsSerializer.check_for_upgrade();
             this.Closing += MainWindow_Closing;
             // The sonar tab's Show map (MainDisplayViewModel.ShowMap) hides or shows the map window.
             MainDisplayViewModel.Instance.PropertyChanged += (s, e) => { if (e.PropertyName == "ShowMap") show_map(MainDisplayViewModel.Instance.ShowMap); };

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using System.Windows.Controls;
 
 namespace GalteZo.Controls
@@ -7,11 +8,12 @@ namespace GalteZo.Controls
     {
         /// <summary>
         /// Makes the protected base method public so a caller can replace the whole selection at
-        /// once. Its result is discarded.
+        /// once. Only the items the list shows are passed on, since the base refuses the whole
+        /// change for an item it does not show (e.g. one hidden by a quick search).
         /// </summary>
         public new void SetSelectedItems(IEnumerable items)
         {
-            base.SetSelectedItems(items);
+            base.SetSelectedItems(items.Cast<object>().Where(Items.Contains).ToList());
         }
     }
 }

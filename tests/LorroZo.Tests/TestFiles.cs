@@ -139,7 +139,7 @@ namespace LorroZo.Tests
         public static int TimeMs(int i) => i * 5000;
         public static double Lat(int i) => 50.0 + i * 0.0002;
         public static double Lon(int i) => 10.0 + i * 0.0002;
-        public static double HeadingDeg(int i) => 10 + i;
+        public static double HeadingDeg(int i) => (354.25 + i) % 360;   // across north between pings 5 and 6
         public const float DepthFt = 10f;
         public static double Rad(double deg) => deg * Math.PI / 180;
         public static byte[] Ping(int i) => Enumerable.Range(0, PingLen).Select(j => (byte)(i * 7 + j * 5 + 1)).ToArray();

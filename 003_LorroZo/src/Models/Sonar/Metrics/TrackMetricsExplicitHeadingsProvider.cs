@@ -33,8 +33,7 @@ namespace LorroZo.Models.Sonar.Metrics
                         var v2 = pointTwo.Value;
 
                         // Unwraps across north before interpolating: 350 and 10 become -10 and 10,
-                        // so halfway gives 0. The result is not brought back into 0..360 and can
-                        // be negative.
+                        // so halfway gives 0; the result is brought back into 0..360.
                         if (Math.Abs(v1 - v2) > 180)
                         {
                             if (v1 > v2)
@@ -42,7 +41,7 @@ namespace LorroZo.Models.Sonar.Metrics
                             else
                                 v2 -= 360;
                         }
-                        return MetricListDouble.LinearInterp(v1, v2, pointOne.TimeMs, pointTwo.TimeMs, timeMs);
+                        return (MetricListDouble.LinearInterp(v1, v2, pointOne.TimeMs, pointTwo.TimeMs, timeMs) + 360) % 360;
                     }
                 default:
                     // No headings gives 0.

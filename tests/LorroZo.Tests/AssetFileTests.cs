@@ -264,7 +264,7 @@ namespace LorroZo.Tests
         {
             // UTM 32N (EPSG 32632): easting 500000 is the 9 E meridian; northing 5538631 is 50 N
             var path = TestFiles.Write("t.csv",
-                "5538631,500000,T1,2020-05-01T10:00:00\n5539631,500000,T1,2020-05-01T10:01:00\n5540631,500000,T2,2020-05-01T10:02:00\n");
+                "5538631,500000,T1,2020-05-01T10:00:00\n5539631,500000,T1,2020-05-01T12:01:00+02:00\n5540631,500000,T2,no time\n");
             var options = new CsvImportOptions
             {
                 FileType = CsvImportOptions.eFileType.Trails, EpsgCode = 32632, LatitudeIndex = 0, LongitudeIndex = 1,
@@ -277,6 +277,7 @@ namespace LorroZo.Tests
             Assert.Equal(50.0, p.Latitude, 2);
             Assert.Equal(9.0, p.Longitude, 3);
             Assert.Equal(new DateTimeOffset(2020, 5, 1, 10, 1, 0, TimeSpan.Zero), trails[0].TrailPoints[1].Time);
+            Assert.InRange(trails[1].TrailPoints[0].Time, DateTimeOffset.Now.AddMinutes(-1), DateTimeOffset.Now);   // unreadable: now
         }
 
         [Fact]

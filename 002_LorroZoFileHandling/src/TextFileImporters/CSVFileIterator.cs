@@ -81,17 +81,18 @@ namespace LorroZo.FileHandling.TextFileImporters
 
                             if (times != null)
                             {
-                                // A bad time does not drop the row, and its slot keeps its
-                                // previous content. The time text is parsed with the current
-                                // culture and treated as UTC.
+                                // A bad time does not drop the row; it gets the current time,
+                                // as rows do without a time column. The time text is parsed with
+                                // the current culture; a zoned time is read as the instant it
+                                // names, and one without a zone is treated as UTC.
                                 try
                                 {
-                                    var time = (DateTimeOffset)TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(csv[_csvOptions.TimeIndex]),TimeZoneInfo.Utc);
+                                    var time = (DateTimeOffset)DateTime.Parse(csv[_csvOptions.TimeIndex], null, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
                                     times[recordCount] = time;
                                 }
                                 catch (Exception)
                                 {
-                                    
+                                    times[recordCount] = DateTimeOffset.Now;
                                 }
                             }
 

@@ -137,7 +137,7 @@ namespace LorroZo.Tests
   </rte>
   <trk><name>T1</name>
     <trkseg><trkpt lat=""50.0"" lon=""10.0""><time>2020-05-01T10:00:00Z</time></trkpt><trkpt lat=""50.01"" lon=""10.0""><time>2020-05-01T10:01:00Z</time></trkpt></trkseg>
-    <trkseg><trkpt lat=""50.02"" lon=""10.0""><time>2020-05-01T10:02:00Z</time></trkpt></trkseg>
+    <trkseg/><trkseg><trkpt lat=""50.02"" lon=""10.0""><time>2020-05-01T10:02:00Z</time></trkpt></trkseg>
   </trk>
 </gpx>";
 

@@ -208,11 +208,11 @@ namespace LorroZo.FileHandling.GPX
                         foreach (var gpxTrk in gpxObject.trk)
                         {
                             // If any segment or point in a track throws, the whole track is
-                            // dropped and the remaining tracks are still read. A null trkseg or
-                            // trkpt also ends up here.
+                            // dropped and the remaining tracks are still read. A null trkseg
+                            // also ends up here; a segment without points is skipped.
                             try
                             {
-                                var trackPoints = gpxTrk.trkseg.Select(segment => segment.trkpt.Select(CreateTrailPoint).ToList()).ToList();
+                                var trackPoints = gpxTrk.trkseg.Where(segment => segment.trkpt != null).Select(segment => segment.trkpt.Select(CreateTrailPoint).ToList()).ToList();
 
                                 var trail = new Trail(gpxTrk.name ?? string.Empty, Guid.NewGuid(), trackPoints, null) 
                                 { 

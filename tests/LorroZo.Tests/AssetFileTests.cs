@@ -107,7 +107,7 @@ namespace LorroZo.Tests
             Assert.Equal(3, a2.Colour);
             Assert.Equal((Symbol)2, file.Waypoints.Single(w => w.Name == "B").Symbol);
             Near(500, a2.DepthCm, 1);
-            Assert.Equal(50.0, a2.Latitude, 5);
+            Near(50.0, a2.Latitude, 3e-6);              // within half a Mercator metre
             Assert.True(file.Waypoints.Single(w => w.Name == "R").IsRoutePointOnly);
             Assert.Equal(new[] { "A", "R", "B" }, file.Routes.Single().Waypoints.Select(w => w.Name));
             var trail2 = file.Trails.Single();

@@ -19,10 +19,10 @@ namespace LorroZo.FileHandling.NativeImporters.Utils
             MathUtils.to_degrees(2 * Math.Atan(Math.Exp(latitude_mm / EARTH_RADIUS)) - Math.PI / 2);
 
         /// <summary>
-        /// Result is truncated to int, unlike the rounded longitude conversion.
+        /// Result is rounded to int, as the longitude conversion is.
         /// </summary>
         public static int latitude_degree_to_lowrance_mercator_meter(double latitude) =>
-            (int)(EARTH_RADIUS * Math.Log(
+            (int)Math.Round(EARTH_RADIUS * Math.Log(
                       Math.Tan((MathUtils.to_radians(latitude) + Math.PI / 2) / 2)));
 
         public static double lowrance_mercator_meter_to_longitude_degree(long longitude_mm) =>

@@ -54,6 +54,12 @@ namespace LorroZo.Tests
             Assert.Equal(segment.PingCount * segment.PingLength, bytes.Length);
             if (rawPingBytes)
                 Assert.Equal(TestFiles.Ping(1), bytes.Skip(segment.PingLength).Take(segment.PingLength));
+            else    // xtf: each ping scaled over its own range, 1 and 2 bytes per sample alike
+                foreach (var side in sonarLog.TrackChannels.Values.Select(c => c.SonarFileIndexEntries[0]))
+                {
+                    var ping = sonar_image_reader_manager.get_image_reader(side.Channel, idx).read_bytes_for_segment(side).Take(side.PingLength).ToList();
+                    Assert.Equal(new byte[] { 0, 255 }, new[] { ping.Min(), ping.Max() });
+                }
             sonar_image_reader_manager.clear_image_readers();
         }
 

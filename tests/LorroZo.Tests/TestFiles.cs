@@ -226,14 +226,14 @@ namespace LorroZo.Tests
                         }
                     });
                     return WriteBinary(Path.Combine(dir, "R00001.DAT"), w => w.Pad(64));
-                case "xtf":   // port and starboard channels, 1 byte per sample
+                case "xtf":   // port channel 1 byte per sample, starboard 2
                     return WriteBinary(Path.Combine(dir, "log.xtf"), w =>
                     {
                         w.Write((byte)0x7B); w.Write((byte)1); w.Pad(8 + 24); w.Write((short)0); w.Pad(64 + 64);
                         w.Write((short)3); w.Write((ushort)2); w.Write((ushort)0); w.Pad(86);
                         foreach (byte type in new byte[] { 1, 2 })
                         {
-                            w.Write(type); w.Write((byte)0); w.Write((short)0); w.Write((short)0); w.Write((short)1);
+                            w.Write(type); w.Write((byte)0); w.Write((short)0); w.Write((short)0); w.Write((short)type);
                             w.Pad(4 + 16 + 4); w.Write(455f); w.Pad(38); w.Write((byte)0); w.Pad(53);
                         }
                         w.Pad(4 * 128);
@@ -241,7 +241,7 @@ namespace LorroZo.Tests
                         {
                             var t = new DateTime(2020, 1, 1, 0, 0, 0).AddMilliseconds(TimeMs(i));
                             w.Write((ushort)0xFACE); w.Write((byte)0); w.Write((byte)0); w.Write((short)2); w.Pad(4);
-                            w.Write(256 + 2 * (64 + PingLen));
+                            w.Write(256 + 2 * 64 + 3 * PingLen);
                             w.Write((ushort)t.Year); w.Write((byte)t.Month); w.Write((byte)t.Day); w.Write((byte)t.Hour);
                             w.Write((byte)t.Minute); w.Write((byte)t.Second); w.Write((byte)0); w.Write((ushort)0);
                             w.Pad(4); w.Write(i); w.Write(1500f); w.Pad(28); w.Write(12f); w.Pad(84); w.Write(8.6f); w.Pad(4);
@@ -250,7 +250,8 @@ namespace LorroZo.Tests
                             for (ushort c = 0; c < 2; c++)
                             {
                                 w.Write(c); w.Write((ushort)0); w.Write(30f); w.Write(30f); w.Pad(12 + 4 + 14);
-                                w.Write(PingLen); w.Pad(18); w.Write(Ping(i));
+                                w.Write(PingLen); w.Pad(18);
+                                foreach (var b in Ping(i)) if (c == 0) w.Write(b); else w.Write((ushort)b);
                             }
                         }
                     });

@@ -144,8 +144,9 @@ namespace LorroZo.FileHandling.NativeImporters.LogFileReaders
                 ushort sampleMax = 0;
 
                 // The minimum and maximum ignore the first and last 200 samples. With 400 samples
-                // or fewer the loop never runs, so min stays 65535 and max 0.
-                for (var i = 200; i < sampleCount - 200; i++)
+                // or fewer they come from all samples.
+                var edge = sampleCount > 400 ? 200 : 0;
+                for (var i = edge; i < sampleCount - edge; i++)
                 {
                     sampleMin = Math.Min(sampleMin, pingData[i]);
                     sampleMax = Math.Max(sampleMax, pingData[i]);

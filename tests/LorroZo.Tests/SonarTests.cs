@@ -132,12 +132,16 @@ namespace LorroZo.Tests
         [Fact]
         public void Sl2CompositeSidescanSplitsIntoTwoSidesWithAutoGain()
         {
-            var sonarLog = IndexedDBSonarLogReader.ImportIndexedLogfile(TestFiles.ImportToIdx(TestFiles.SonarLog("sl2", TestFiles.NewDir(), 5)), true);
+            var idx = TestFiles.ImportToIdx(TestFiles.SonarLog("sl2", TestFiles.NewDir(), 5));
+            var sonarLog = IndexedDBSonarLogReader.ImportIndexedLogfile(idx, true);
             foreach (var side in new[] { eSonarChannel.SidescanLeft, eSonarChannel.SidescanRight })
             {
                 Assert.Equal(TestFiles.PingLen / 2, sonarLog.TrackChannels[side].SonarFileIndexEntries[0].PingLength);
                 Assert.NotNull(sonarLog.TrackChannels[side].AutoGain?.normalized_value_lookup_table);
             }
+            var port = sonarLog.TrackChannels[eSonarChannel.SidescanLeft].SonarFileIndexEntries[0];   // the first half, nearest sample first
+            Assert.Equal(TestFiles.Ping(0).Take(port.PingLength).Reverse(), sonar_image_reader_manager.get_image_reader(port.Channel, idx).read_bytes_for_segment(port).Take(port.PingLength));
+            sonar_image_reader_manager.clear_image_readers();
         }
 
         [Fact]

@@ -71,11 +71,10 @@ namespace LorroZo.FileHandling.NativeImporters.PingConsumers
                         portPingdata[i] = pingBytes[trueSidescanLength - 1 - i];
                     }
 
-                    // The reversed first half goes into the segment keyed as starboard and the
-                    // second half into the one keyed as port; swapping these lines swaps the sides
-                    // on screen.
-                    starboardSegment.PingData.Add(portPingdata);
-                    portSegment.PingData.Add(starboardPingdata);
+                    // The reversed first half is the port side and the second half the
+                    // starboard side; each goes into the segment of its own side.
+                    starboardSegment.PingData.Add(starboardPingdata);
+                    portSegment.PingData.Add(portPingdata);
                 }
 
                 ChannelSegments[eSonarChannel.DownScan2StarboardUpscan].Add(starboardSegment);

@@ -188,11 +188,11 @@ namespace LorroZo.Tests
                     {
                         const short rowLength = 44 + PingLen;
                         w.Write((short)1); w.Write((short)0); w.Write(rowLength); w.Write((short)0); w.Write((short)0);
-                        for (int i = 0; i < N; i++)
+                        for (int i = 0; i <= N; i++)   // an extra last row, 65 s on, is dropped
                         {
                             w.Write((ushort)0x6D04); w.Write(32.8f); w.Write(DepthFt);
                             w.Write(MLat(Lat(i))); w.Write(MLon(Lon(i))); w.Write(0f); w.Write(0f);
-                            w.Write(TimeMs(i)); w.Write(8.6f); w.Write(0f); w.Write(0f);
+                            w.Write(TimeMs(i) + (i == N ? 60000 : 0)); w.Write(8.6f); w.Write(0f); w.Write(0f);
                             w.Write((short)PingLen); w.Write(Ping(i));
                         }
                     });

@@ -10,6 +10,7 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
     public class SlgPingReader : IPingReader
     {
         private readonly native_slg_log_reader slg_log_reader;
+        private int last_time = -1;
 
         internal SlgPingReader(native_slg_log_reader slg_log_reader)
         {
@@ -19,7 +20,7 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
         {
             // The row constructor consumes exactly one row_length from the stream in every path
             // except the early invalid ones that do not skip.
-            var slg_row = new slg_row(reader, slg_log_reader.row_length);
+            var slg_row = new slg_row(reader, slg_log_reader.row_length, ref last_time);
 
             if (slg_row.Valid)
             {

@@ -30,9 +30,8 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
         private readonly bool _valid;
         private readonly float _waterSpeed;
         private readonly float _waterTemp;
-        private readonly int last_time = -1;
 
-        internal slg_row(BinaryReader reader, int length) 
+        internal slg_row(BinaryReader reader, int length, ref int last_time) 
         {
             _valid = true;
             start = reader.BaseStream.Position;
@@ -95,8 +94,8 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
             {
                 _timeOffset = (int)reader.ReadInt32();
                 
-                // last_time is a per-row field initialised to -1, so this branch always runs and
-                // the 60-second jump check never fires.
+                // last_time is the time of the row before, kept by the ping reader for one log;
+                // -1 (a log's first row, or the row after a jump) only sets it.
                 if (last_time == -1)
                 {
                     last_time = _timeOffset;

@@ -107,7 +107,7 @@ namespace LorroZo.Tests
             Assert.Equal(3, a2.Colour);
             Assert.Equal((Symbol)2, file.Waypoints.Single(w => w.Name == "B").Symbol);
             Near(500, a2.DepthCm, 1);
-            Assert.Equal(50.0, a2.Latitude, 5);
+            Near(50.0, a2.Latitude, 3e-6);              // within half a Mercator metre
             Assert.True(file.Waypoints.Single(w => w.Name == "R").IsRoutePointOnly);
             Assert.Equal(new[] { "A", "R", "B" }, file.Routes.Single().Waypoints.Select(w => w.Name));
             var trail2 = file.Trails.Single();
@@ -144,7 +144,7 @@ namespace LorroZo.Tests
   </rte>
   <trk><name>T1</name>
     <trkseg><trkpt lat=""50.0"" lon=""10.0""><time>2020-05-01T10:00:00Z</time></trkpt><trkpt lat=""50.01"" lon=""10.0""><time>2020-05-01T10:01:00Z</time></trkpt></trkseg>
-    <trkseg><trkpt lat=""50.02"" lon=""10.0""><time>2020-05-01T10:02:00Z</time></trkpt></trkseg>
+    <trkseg/><trkseg><trkpt lat=""50.02"" lon=""10.0""><time>2020-05-01T10:02:00Z</time></trkpt></trkseg>
   </trk>
 </gpx>";
 
@@ -271,7 +271,7 @@ namespace LorroZo.Tests
         {
             // UTM 32N (EPSG 32632): easting 500000 is the 9 E meridian; northing 5538631 is 50 N
             var path = TestFiles.Write("t.csv",
-                "5538631,500000,T1,2020-05-01T10:00:00\n5539631,500000,T1,2020-05-01T10:01:00\n5540631,500000,T2,2020-05-01T10:02:00\n");
+                "5538631,500000,T1,2020-05-01T10:00:00\n5539631,500000,T1,2020-05-01T12:01:00+02:00\n5540631,500000,T2,no time\n");
             var options = new CsvImportOptions
             {
                 FileType = CsvImportOptions.eFileType.Trails, EpsgCode = 32632, LatitudeIndex = 0, LongitudeIndex = 1,
@@ -284,6 +284,7 @@ namespace LorroZo.Tests
             Assert.Equal(50.0, p.Latitude, 2);
             Assert.Equal(9.0, p.Longitude, 3);
             Assert.Equal(new DateTimeOffset(2020, 5, 1, 10, 1, 0, TimeSpan.Zero), trails[0].TrailPoints[1].Time);
+            Assert.InRange(trails[1].TrailPoints[0].Time, DateTimeOffset.Now.AddMinutes(-1), DateTimeOffset.Now);   // unreadable: now
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 
@@ -13,7 +14,8 @@ namespace GalteZo.Controls
         /// </summary>
         public new void SetSelectedItems(IEnumerable items)
         {
-            base.SetSelectedItems(items.Cast<object>().Where(Items.Contains).ToList());
+            var shown = new HashSet<object>(Items.Cast<object>());
+            base.SetSelectedItems(items.Cast<object>().Where(shown.Contains).ToList());
         }
     }
 }

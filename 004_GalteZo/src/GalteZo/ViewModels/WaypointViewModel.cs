@@ -156,6 +156,7 @@ namespace GalteZo.ViewModels
                 if (MathUtils.within_epsilon(Model.Longitude, value, 1e-7)) return;
                 Model.Longitude = value;
                 NotifyPropertyChanged(nameof(Longitude));
+                NotifyPropertyChanged(nameof(LatitudeLongitude));
                 NotifyPropertyChanged(nameof(Extent));
             }
         }
@@ -168,6 +169,7 @@ namespace GalteZo.ViewModels
                 if (MathUtils.within_epsilon(Model.Latitude, value, 1e-7)) return;
                 Model.Latitude = value;
                 NotifyPropertyChanged(nameof(Latitude));
+                NotifyPropertyChanged(nameof(LatitudeLongitude));
                 NotifyPropertyChanged(nameof(Extent));
             }
         }

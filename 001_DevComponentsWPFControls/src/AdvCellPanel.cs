@@ -140,6 +140,11 @@ namespace DevComponents.WPF.Controls
                 {
                     int newIndex;
                     existingCell = FindExistingRealizedCell(column, out newIndex);
+                    if (existingCell != null)
+                    {
+                        _RealizedCells.Remove(newIndex);
+                        _RealizedCells[columnIndex] = existingCell;
+                    }
                 }
                 else if(existingCell.CellDefinition != column)
                 {
@@ -485,7 +490,7 @@ namespace DevComponents.WPF.Controls
 
         protected virtual Size MeasureCell(AdvCellControl cell, double measureHeight, int visibleIndex)
         {
-            return MeasureCell(cell, measureHeight, 0);
+            return MeasureCell(cell, measureHeight, 0.0);
         }
 
         internal Size MeasureCell(AdvCellControl cell, double measureHeight, double cellOffset = 0)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 
 namespace LorroZo.FileHandling.NativeImporters
 {
@@ -41,12 +42,12 @@ namespace LorroZo.FileHandling.NativeImporters
                         var parsed_fields = line.Trim().Split(' ');
                         entries.Add(new heading_logfile_entry
                         {
-                            sync_time_ms = (int)(float.Parse(parsed_fields[0]) * 10000),
+                            sync_time_ms = (int)(float.Parse(parsed_fields[0], CultureInfo.InvariantCulture) * 10000),
                             latitude     = DDMMdddddd(parsed_fields[2]),
                             longitude    = DDMMdddddd(parsed_fields[3]),
-                            heading      = float.Parse(parsed_fields[4]),
-                            course_over_ground = float.Parse(parsed_fields[5]),
-                            speed_over_ground  = float.Parse(parsed_fields[6])
+                            heading      = float.Parse(parsed_fields[4], CultureInfo.InvariantCulture),
+                            course_over_ground = float.Parse(parsed_fields[5], CultureInfo.InvariantCulture),
+                            speed_over_ground  = float.Parse(parsed_fields[6], CultureInfo.InvariantCulture)
                         });
 
                     }
@@ -60,7 +61,7 @@ namespace LorroZo.FileHandling.NativeImporters
         /// </summary>
         private static double DDMMdddddd(string field)
         {
-           var raw_coord = double.Parse(field);
+           var raw_coord = double.Parse(field, CultureInfo.InvariantCulture);
            // The integer cast truncates toward zero, so for negative values the minutes carry the
            // sign too.
            var whole_degrees = (int)raw_coord / 100;

@@ -44,8 +44,8 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
             var idx = _depthPoints.BinarySearch(new SonarLogDataPoint(0, 0, 0, timeOffsetMs, 0, null));
             if (idx >= 0) return _depthPoints[idx].DepthCm;
             idx = ~idx;
-            // A time before the first point clamps to index 0, so left and right are the same
-            // point and the division is 0/0.
+            // A time before the first point holds the first depth.
+            if (idx == 0) return _depthPoints[0].DepthCm;
             var leftIdx = Math.Max(0, idx - 1);
             var left = _depthPoints[leftIdx];
             // A time after the last point holds the last depth instead of extrapolating.
@@ -61,11 +61,10 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
             foreach (var segment in _segments)
             {
                 var segmentBytes = imageReader.read_bytes_for_segment(segment, segment.PingLength, segment.PingCount);
-                // The buffer is allocated once per segment, so every ping from that segment shares
-                // the same array; copy ping_bytes before the next MoveNext if it must be kept.
-                var pingBytes = new byte[segment.PingLength];
+                // A buffer is allocated for each ping, so kept pings keep their own samples.
                 for (var i = 0; i < segment.PingCount; i++)
                 {
+                    var pingBytes = new byte[segment.PingLength];
                     for (var j = 0; j < segment.PingLength; j++)
                         pingBytes[j] = segmentBytes[i * segment.PingLength + j];
                     var timeOffset = segment.TimeForPingOffset(i);

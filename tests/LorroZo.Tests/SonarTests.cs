@@ -145,6 +145,14 @@ namespace LorroZo.Tests
         }
 
         [Fact]
+        public void LowrancePingIndexForDepthCountsFromUpperLimit()
+        {
+            var ping = new LorroZo.FileHandling.NativeImporters.PingReaders.LowrancePingData(eSonarType.Primary)
+                { ping_bytes = new byte[100], ping_length = 100, upper_limit = 10, lower_limit = 20, is_initialized = true };
+            Assert.Equal(50, ping.index_for_depth_m(15));
+        }
+
+        [Fact]
         public void UnsupportedSonarLogExtensionIsRejected()
         {
             var path = TestFiles.Write("log.rsd", "not a sonar log");

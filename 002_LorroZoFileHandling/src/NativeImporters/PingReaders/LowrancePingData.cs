@@ -34,7 +34,7 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
 
         public override int index_for_depth_m(double depth)
         {
-            return (int) (depth/indexToDepthFactor + depth_offset);
+            return (int) ((depth - upper_limit)/indexToDepthFactor + depth_offset);
         }
 
         public override double depth_m_for_index(int index)

@@ -16,6 +16,7 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
 
         internal Sl2PingReader(bool swapLatLon = false)
         {
+            _swapLatLon = swapLatLon;
         }
 
         public PingData read_ping(BinaryReader reader, long file_offset = 0)

@@ -40,7 +40,7 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
                     header_length = slg_row.header_length,
                     has_valid_sonar = slg_log_reader.valid_sonar,
                     speed_knots = slg_row.Speed,
-                    has_valid_position = slg_row.Valid,
+                    has_valid_position = slg_row.position_valid,
                     channel = eSonarType.slg_sonar,
                     is_initialized = true
 

@@ -134,7 +134,7 @@ namespace LorroZo.FileHandling.SQLite
                 {
                     var paramName = "@p" + parameters.Count;
                     vals += " " + val.Key.ToString() + " = " + paramName + ",";
-                    parameters[paramName] = val.Value.ToString();
+                    parameters[paramName] = val.Value;
                 }
                 // Removes the trailing comma; with empty data the SQL has no set list and fails,
                 // which gives false.

@@ -83,6 +83,7 @@ namespace LorroZo.FileHandling.SonarDB
             // refused.
             GC.Collect();
             GC.WaitForPendingFinalizers();
+            if (File.Exists(finalFilename)) File.Delete(finalFilename);
             File.Move(tempfilename, finalFilename);
             return finalFilename;
         }

@@ -64,8 +64,9 @@ namespace LorroZo.FileHandling.TextFileImporters
                     var times = _csvOptions.HasTime && _csvOptions.TimeIndex < csv.FieldCount ? new DateTimeOffset[BUFFER_SIZE] : null;
                     var converter = new ProjectWGS84(_csvOptions.EpsgCode);
                     int recordCount = 0;
+                    int totalCount = 0;
                     
-                    while(csv.ReadNextRecord() && recordCount < _numRows)
+                    while(csv.ReadNextRecord() && totalCount < _numRows)
                     {
                         try
                         {
@@ -111,6 +112,7 @@ namespace LorroZo.FileHandling.TextFileImporters
                             xy[recordCount * 2 + 1] = latitude;
                             
                             recordCount++;
+                            totalCount++;
                             
                         }
                         catch (Exception)

@@ -69,7 +69,7 @@ namespace LorroZo.FileHandling.GoogleEarth.LorroZo.FileHandling.GoogleEarth {
             SharpKml.Dom.Kml dom = null;
 
             // FileMode.Open throws if the file does not exist.
-            using (var stream = new FileStream(filename, FileMode.Open)) {
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read)) {
                 if (Path.GetExtension(filename)?.ToLower() == ".kml") {
                     var kmlFile = KmlFile.Load(stream);
 

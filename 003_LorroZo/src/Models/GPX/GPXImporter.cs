@@ -64,7 +64,7 @@ namespace LorroZo.Models.GPX
         {
             var newAssetList = new List<GPSAsset>();
             var serializer = new XmlSerializer(typeof(gpxType));
-            using (FileStream fileStream = new FileStream(fullFilename, FileMode.Open))
+            using (FileStream fileStream = new FileStream(fullFilename, FileMode.Open, FileAccess.Read))
             {
                 using (var reader = new System.Xml.XmlTextReader(fileStream))
                 {

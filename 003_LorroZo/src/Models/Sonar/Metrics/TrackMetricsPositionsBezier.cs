@@ -18,9 +18,9 @@ namespace LorroZo.Models.Sonar.Metrics
         internal TrackMetricsPositionsBezier(List<SonarLogDataPoint> trackPoints)
         {
             _bezierMetrics = new MetricsList<System.Windows.Vector[]>();
+            _simplifiedPositions = new MetricsList<Point>();
 
-            // With null input _simplifiedPositions stays null and only the empty segment list
-            // exists.
+            // With null input only the empty position and segment lists exist.
             if (trackPoints != null)
                 PopulateBezier(trackPoints);
 

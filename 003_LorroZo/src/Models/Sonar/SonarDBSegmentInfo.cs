@@ -171,7 +171,8 @@ namespace LorroZo.Models.Sonar
 		}
 
 		/// <summary>
-		/// Works the other way round, and rounds to a whole ping. Times after the last known ping
+		/// Works the other way round, and rounds to a whole ping. Times before the first known ping
+		/// scale from ping 0 at StartTimeMs; times after the last known ping
 		/// scale toward PingCount at EndTimeMs. It throws if PingTimes is empty or the time lies
 		/// past EndTimeMs.
 		/// </summary>
@@ -188,6 +189,13 @@ namespace LorroZo.Models.Sonar
 					float fraction = (float)(timeMs - PingTimes[i].Item2) / (float)(PingTimes[i + 1].Item2 - PingTimes[i].Item2);
 					return (float)Math.Round((double)(PingTimes[i].Item1 + (PingTimes[i + 1].Item1 - PingTimes[i].Item1) * fraction));
 				}
+			}
+
+			if (PingTimes.Count > 0 && timeMs < PingTimes[0].Item2)
+			{
+				Tuple<int, int> firstPingTime = PingTimes[0];
+				float fraction = (float)(timeMs - StartTimeMs) / (float)(firstPingTime.Item2 - StartTimeMs);
+				return (float)Math.Round((double)(firstPingTime.Item1 * fraction));
 			}
 
 			if (timeMs <= EndTimeMs)

@@ -195,15 +195,16 @@ namespace LorroZo.Models.TextFileImporters
                                     float.Parse(csv[_csvOptions.DepthIndex], CultureInfo.InvariantCulture));
                             if (times != null)
                             {
-                                // A bad time leaves the slot's previous value, which is default or
-                                // a time from an earlier batch.
+                                // A bad time gets the current time, as rows without times do; times
+                                // without an offset are taken as UTC.
                                 try
                                 {
-                                    DateTimeOffset t = TimeZoneInfo.ConvertTimeToUtc(DateTime.Parse(csv[_csvOptions.TimeIndex]), TimeZoneInfo.Utc);
+                                    DateTimeOffset t = DateTimeOffset.Parse(csv[_csvOptions.TimeIndex], null, DateTimeStyles.AssumeUniversal).ToUniversalTime();
                                     times[gIndex] = t;
                                 }
                                 catch (Exception)
                                 {
+                                    times[gIndex] = DateTimeOffset.Now;
                                 }
                             }
                             if (names != null)

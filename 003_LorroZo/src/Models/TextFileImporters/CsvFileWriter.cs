@@ -114,7 +114,7 @@ namespace LorroZo.Models.TextFileImporters
 				DateTime time = f_options.TimeDisplaySetting==Core.Geo.Display.eTimeDisplaySetting.Local?TimeZoneInfo.ConvertTimeFromUtc(offset.UtcDateTime,TimeZoneInfo.Local):offset.UtcDateTime;
 				// The time is formatted with the current culture, so its text depends on the
 				// machine's settings.
-				stream.Write(string.Format("{0}" + f_options.Separator, time));
+				stream.Write(string.Format(f_options.Separator + "{0}", time));
 			}
 			// Name and description are written as they are, without quoting, so a separator inside
 			// them adds extra columns.
@@ -152,7 +152,7 @@ namespace LorroZo.Models.TextFileImporters
 					{
 						DateTimeOffset offset = trailPoint.Time;
 						DateTime time = f_options.TimeDisplaySetting==Core.Geo.Display.eTimeDisplaySetting.Local?TimeZoneInfo.ConvertTimeFromUtc(offset.UtcDateTime,TimeZoneInfo.Local):offset.UtcDateTime;
-						writer.Write(string.Format("{0}" + f_options.Separator, time));
+						writer.Write(string.Format(f_options.Separator + "{0}", time));
 					}
 					if (f_options.HasName) writer.Write(f_options.Separator + trail.Name + f_options.Separator);
 					if (f_options.HasDescription) writer.Write(f_options.Separator + trail.Description + f_options.Separator);

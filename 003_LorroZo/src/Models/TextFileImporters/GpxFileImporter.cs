@@ -26,11 +26,11 @@ namespace LorroZo.Models.TextFileImporters
 		{
 			List<GPSAsset> assets = new List<GPSAsset>();
 			// The file is read through a sanitizing stream before XDocument parses it.
-			using (XmlSanitizingStream stream = new XmlSanitizingStream(new FileStream(fullFilename, FileMode.Open)))
+			using (XmlSanitizingStream stream = new XmlSanitizingStream(new FileStream(fullFilename, FileMode.Open, FileAccess.Read)))
 			{
 				XDocument document = XDocument.Load(stream);
 				// Keys are lower-cased attribute local names for namespaces that start with the
-				// GPX URI. The default xmlns attribute has the key "" and is looked up below. If
+				// GPX URI. The default xmlns attribute has the key "xmlns" and is looked up below. If
 				// the file has no default GPX namespace, that lookup throws KeyNotFoundException.
 				this.namespaces = (from attribute in document.Root.Attributes() where attribute.Value.StartsWith("http://www.topografix.com/GPX") 
 													group attribute.Value by attribute.Name.LocalName.ToLower() into namespacegroup
@@ -44,7 +44,7 @@ namespace LorroZo.Models.TextFileImporters
 						break;
 					}
 				}
-				default_namespace = namespaces[string.Empty];
+				default_namespace = namespaces["xmlns"];
 				XNamespace bracket_namespace = "http://www.garmin.com/xmlschemas/GpxExtensions/v3";
 				
 				// Every wpt element becomes a Waypoint with a new Guid.

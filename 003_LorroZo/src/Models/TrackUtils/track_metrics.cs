@@ -57,11 +57,32 @@ namespace LorroZo.Models.TrackUtils
 
         private void metrics_calcs_positions(List<Tuple<int, Geometry.Point>> headings)
         {
+            var longStopInterval = -50000;
+            double oldlat = 0;
+            double oldlong = 0;
+
             foreach (var h in headings)
             {
                 // Stored with X as longitude and Y as latitude. Readers swap them back when
                 // building Geometry.Point(lat, long).
                 Positions.Add(new metric_point<Point>(h.Item1, new Point(h.Item2.Longitude, h.Item2.Latitude)));
+
+                // Speed is sampled only between fixes more than 10 s apart, as on the track-point path.
+                if (h.Item1 - longStopInterval > 10000)
+                {
+                    if (Positions.Count > 1)
+                    {
+                        var distance = DistanceCalculations.distance_point_to_point_metres(oldlat, oldlong,
+                            h.Item2.Latitude, h.Item2.Longitude);
+
+                        Speeds.Add(new metric_point<double>((longStopInterval + h.Item1) / 2,
+                            distance / ((h.Item1 - longStopInterval) / 1000.0)));
+                    }
+
+                    longStopInterval = h.Item1;
+                    oldlat = h.Item2.Latitude;
+                    oldlong = h.Item2.Longitude;
+                }
             }
             // Once this is false, position queries interpolate linearly between fixes and
             // BezierMetrix stays empty, so bearing_at_time_derived returns 0.

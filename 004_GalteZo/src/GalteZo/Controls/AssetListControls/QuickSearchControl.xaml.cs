@@ -18,8 +18,8 @@ namespace GalteZo.Controls.AssetListControls
             {
                 if (!IncludeCommentSearch)
                 {
-                    // With the picker hidden and nothing selected, SelectedIndex stays -1. The
-                    // list filters treat -1 as match-all.
+                    // With the picker hidden and nothing selected, SelectedIndex stays -1,
+                    // which the route list's filter reads as name search.
                     SearchTypeComboBox.Visibility = Visibility.Collapsed;
                     return;
                 }

@@ -125,7 +125,9 @@ namespace GalteZo.Controls
 			else if (e.Key == Key.Back)
 			{
 				// Backspace resets the selection, or else the previous editable position, to its
-				// default character. Text length never changes.
+				// default character. Text length never changes. The caret may have moved without a
+				// tracked key (Home, End), so the index is taken from it first.
+				_caretIndex = CaretIndex;
 				if ((_caretIndex > 0) || (SelectionLength > 0))
 				{
 					if (SelectionLength > 0)
@@ -170,9 +172,9 @@ namespace GalteZo.Controls
 			{
 				return;
 			}
-			// The caret follows the selection start, so with a selection the typed character lands
+			// The index follows the selection start, so with a selection the typed character lands
 			// at its first position.
-			_caretIndex = CaretIndex = SelectionStart;
+			_caretIndex = SelectionStart;
 
 			// caret is already at the end of the mask
 			if (_caretIndex == _maskChars.Count)
@@ -182,7 +184,7 @@ namespace GalteZo.Controls
 			}
 			// Validation runs on the upper-cased character. The stored lower-case character is
 			// upper-cased later by Text coercion.
-			if (ValidateInputChar(char.ToUpper(char.Parse(e.Text)), _maskChars[_caretIndex].ValidationFlags))
+			if ((e.Text.Length == 1) && ValidateInputChar(char.ToUpper(char.Parse(e.Text)), _maskChars[_caretIndex].ValidationFlags))
 			{
 				// delete only after successful validation
 				if (SelectionLength > 0)

@@ -162,6 +162,7 @@ namespace GalteZo.DirectX10
         {
             // Builds a new buffer sized to this array on every call. An empty array gives zero
             // instances.
+            SharpDX.Utils.Disposer.SafeDispose(ref instance_buffer);
             instance_buffer = SharpDX.Direct3D11.Buffer.Create(
                 _device, SharpDX.Direct3D11.BindFlags.VertexBuffer, track_points);
             num_instances = track_points.Length;

@@ -218,8 +218,9 @@ namespace GalteZo.GeoPlotter
 				}
 				else
 				{
-					// Setting true while already true adds a second tiled map layer without
-					// removing the first; only the false branch removes one.
+					// Setting true while already true replaces the existing tiled map layer.
+					if (this._background_map != null)
+						RemoveVisualLayer(this._background_map);
 					this._background_map = new VisualLayerTiledMap();
 
 					// Z-order -3 keeps the background map below the primary layer at 0, since

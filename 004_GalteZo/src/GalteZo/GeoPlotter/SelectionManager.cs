@@ -227,6 +227,7 @@ namespace GalteZo.GeoPlotter
             if (!SelectableItemHolders.Contains(holder))
             {
                 SelectableItemHolders.Add(holder);
+                AssetSelectionChangedEventManager.AddListener(holder, _assetSelectionChangedlistener);
             }
         }
 

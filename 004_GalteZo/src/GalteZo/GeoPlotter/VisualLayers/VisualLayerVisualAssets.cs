@@ -74,8 +74,10 @@ namespace GalteZo.GeoPlotter.VisualLayers
         /// </summary>
         public void GenerateVisualComponents()
         {
-            // Rebuilds from scratch; visuals made by AddVisualComponent here are not unsubscribed
-            // first, so handlers on cleared visuals stay attached.
+            // Rebuilds from scratch; existing visuals are unsubscribed and reported as removed
+            // first.
+            foreach (var visual in VisualComponents.GetAsList().OfType<DrawingVisualComponentAsset>())
+                RemoveVisualComponent(visual.VisualAsset);
             VisualComponents.Clear();
             foreach (var z_order in AssetCollections)
                 foreach (var asset in z_order.Value.SelectMany(vac => vac.VisualAssets))

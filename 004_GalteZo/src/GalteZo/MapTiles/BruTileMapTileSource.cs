@@ -161,24 +161,34 @@ namespace GalteZo.MapTiles
         /// </summary>
         private static async Task<List<ITileSource>> GetWMTSCapabilities(string capabilitiesUrl)
         {
-            if (!WmtsCapabilitiesByUrl.ContainsKey(capabilitiesUrl))
-                try
-                {
-                    var client = new HttpClient();
-                    using (var stream = await client.GetStreamAsync(capabilitiesUrl).ConfigureAwait(false))
-                    {
-                        WmtsCapabilitiesByUrl[capabilitiesUrl] =
-                            new List<ITileSource>(WmtsParser.Parse(stream,
-                                BoundingBoxAxisOrderInterpretation.Natural));
-                    }
-                }
-                catch (Exception e)
-                {
-                    WmtsCapabilitiesByUrl[capabilitiesUrl] = new List<ITileSource>();
-                    Console.WriteLine(e);
-                }
+            List<ITileSource> cached;
+            lock (WmtsCapabilitiesByUrl)
+                if (WmtsCapabilitiesByUrl.TryGetValue(capabilitiesUrl, out cached)) return cached;
 
-            return WmtsCapabilitiesByUrl[capabilitiesUrl];
+            List<ITileSource> result;
+            try
+            {
+                var client = new HttpClient();
+                using (var stream = await client.GetStreamAsync(capabilitiesUrl).ConfigureAwait(false))
+                {
+                    result =
+                        new List<ITileSource>(WmtsParser.Parse(stream,
+                            BoundingBoxAxisOrderInterpretation.Natural));
+                }
+            }
+            catch (Exception e)
+            {
+                result = new List<ITileSource>();
+                Console.WriteLine(e);
+            }
+
+            lock (WmtsCapabilitiesByUrl)
+            {
+                if (!WmtsCapabilitiesByUrl.TryGetValue(capabilitiesUrl, out cached))
+                    WmtsCapabilitiesByUrl[capabilitiesUrl] = cached = result;
+            }
+
+            return cached;
         }
 
         static BruTileWmtsMapTileSource()
@@ -279,15 +289,15 @@ namespace GalteZo.MapTiles
         public YAxis YAxis { get; set; }
 
         /// <summary>
-        /// The tile grid is always spherical Mercator built from MinZoom and MaxZoom; the YAxis
-        /// value is saved and restored but not passed on here.
+        /// The tile grid is always spherical Mercator built from YAxis, MinZoom and MaxZoom.
         /// </summary>
         protected override ITileSource CreateBruTileTileSource()
         {
             return new HttpTileSource(
                 new GlobalSphericalMercator(
                     MinZoom,
-                    MaxZoom),
+                    MaxZoom,
+                    YAxis),
                 MapTileUrl,
                 ServerNodes,
                 userAgent: "LorroZo Waypoint Manager");

@@ -76,8 +76,8 @@ namespace GalteZo.SonarViewer.DepthCalculation
                                 intermediate[xi, yi] = accumulator.value;
 
                             // Drops the cell that has just left the window on the left.
-                            if (i >= kernel_size && xi - half_kernel_size - 1 >= 0)
-                                accumulator.remove_sample(original[xi - half_kernel_size - 1, yi]);
+                            if (i >= kernel_size && xi - half_kernel_size >= 0)
+                                accumulator.remove_sample(original[xi - half_kernel_size, yi]);
 
                             if (xi + half_kernel_size + 1 < width)
                             {
@@ -112,8 +112,8 @@ namespace GalteZo.SonarViewer.DepthCalculation
                         if (accumulator.num_samples > 0)
                             output[xi, yi] = accumulator.value;
 
-                        if (i >= kernel_size && yi - half_kernel_size - 1 >= 0)
-                            accumulator.remove_sample(intermediate[xi, yi - half_kernel_size - 1]);
+                        if (i >= kernel_size && yi - half_kernel_size >= 0)
+                            accumulator.remove_sample(intermediate[xi, yi - half_kernel_size]);
 
                         if (yi + half_kernel_size + 1 < height)
                         {

@@ -88,8 +88,8 @@ namespace GalteZo.SonarViewer.DepthCalculation
                         n++;
                     }
                 }
-                // If the whole window is NoValue, n is 0 and the float division gives NaN.
-                averagedValues[i] = sum / n;
+                // If the whole window is NoValue, n is 0 and the sentinel is returned.
+                averagedValues[i] = n > 0 ? sum / n : NoValue;
             }
 
             return averagedValues;

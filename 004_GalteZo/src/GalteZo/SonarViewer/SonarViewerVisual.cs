@@ -372,6 +372,17 @@ namespace GalteZo.SonarViewer
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is SonarViewerChannelDisplayViewModel old_view_model)
+            {
+                old_view_model.PropertyChanged -= OnVisualViewModelPropertyChanged;
+                if (old_view_model.SonarViewerViewModel != null)
+                    old_view_model.SonarViewerViewModel.PropertyChanged -= OnViewerViewModelPropertyChanged;
+                remove_scale();
+                foreach (var old_visual in VisualComponents.Where(p => p is SonarSegmentVisual || p is Sonar2DVisual || p is SonarSSVisual).ToList())
+                {
+                    VisualComponents.Remove(old_visual);
+                }
+            }
             _visual_view_model = DataContext as SonarViewerChannelDisplayViewModel;
             if (_visual_view_model == null)
             {
@@ -773,9 +784,9 @@ namespace GalteZo.SonarViewer
             // clamped to the time range and to MinUpperLimit..MaxLowerLimit before zooming.
             if (_zoom_box != null && VisualComponents.Contains(_zoom_box))
             {
+                VisualComponents.Remove(_zoom_box);
                 if (end_point.X != _zoom_box_start.Value.X && end_point.Y != _zoom_box_start.Value.Y)
                 {
-                    VisualComponents.Remove(_zoom_box);
                     _visual_view_model.AutoFit = false;
                     var left = Math.Max(_viewer_view_model.MinTimePosition, Math.Min(end_point.X, _zoom_box_start.Value.X));
                     var top = Math.Max(_visual_view_model.MinUpperLimit, Math.Min(end_point.Y, _zoom_box_start.Value.Y));

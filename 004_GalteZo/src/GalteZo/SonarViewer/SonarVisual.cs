@@ -128,6 +128,10 @@ namespace GalteZo.SonarViewer
         /// </summary>
         public void Detach()
         {
+            _texture_update_timer?.Stop();
+            _texture_update_timer = null;
+            if (_texture_manager != null)
+                _texture_manager.PatchLoaded -= patch_loaded;
             _texture_manager = null;
             q?.Dispose();
             q = null;

@@ -39,16 +39,24 @@ namespace GalteZo.UserSettings
     public class SonarLayoutSettings : System.ICloneable
     {
         private List<SonarChannelLayoutSettings> _sonarChannelLayoutSettings = null;
-        [XmlArrayItem(typeof(SonarChannelLayoutSettings))]
+        [XmlIgnore]
         public List<SonarChannelLayoutSettings> SonarChannelLayoutSettings
         {
             get { return _sonarChannelLayoutSettings ?? (_sonarChannelLayoutSettings = new List<SonarChannelLayoutSettings>()); }
             set { _sonarChannelLayoutSettings = value; }
         }
 
+        [XmlArray("SonarChannelLayoutSettings")]
+        [XmlArrayItem(typeof(SonarChannelLayoutSettings))]
+        public SonarChannelLayoutSettings[] SonarChannelLayoutSettingsItems
+        {
+            get { return SonarChannelLayoutSettings.ToArray(); }
+            set { _sonarChannelLayoutSettings = value == null ? null : new List<SonarChannelLayoutSettings>(value); }
+        }
+
         /// <summary>
-        /// The XML serializer calls this constructor before filling the list, so deserialized lists
-        /// may contain these defaults plus the stored entries.
+        /// The XML serializer calls this constructor before assigning the stored list, which then
+        /// replaces these defaults.
         /// </summary>
         public SonarLayoutSettings()
         {

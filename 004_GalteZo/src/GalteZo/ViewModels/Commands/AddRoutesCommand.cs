@@ -29,7 +29,10 @@ namespace GalteZo.ViewModels.Commands
                     if (WorkspaceViewModel.Instance.WaypointCollectionViewModel.Assets.FirstOrDefault(p =>
                             p.Model.GUID == routePoint.GUID) == null)
                     {
-                        newRoutePoints.Add(routePoint);
+                        if (newRoutePoints.FirstOrDefault(p => p.GUID == routePoint.GUID) == null)
+                        {
+                            newRoutePoints.Add(routePoint);
+                        }
                     }
                     else if (existingRoutePoints.FirstOrDefault(p => p.GUID == routePoint.GUID) == null)
                     {

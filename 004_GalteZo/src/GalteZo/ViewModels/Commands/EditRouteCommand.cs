@@ -124,8 +124,13 @@ namespace GalteZo.ViewModels.Commands
                 var route = WorkspaceViewModel.Instance.RouteCollectionViewModel.Assets.FirstOrDefault(
                    p => p.Model.GUID == originalRouteVm.Model.GUID);
 
-                // The route is looked up by GUID on each run; if it is no longer in the collection
-                // the whole step does nothing.
+                if (route == null && routeAdded)
+                {
+                    route = originalRouteVm;
+                }
+
+                // The route is looked up by GUID on each run; unless it was created in the editor,
+                // if it is no longer in the collection the whole step does nothing.
                 if (route == null)
                 {
                     return;

@@ -49,7 +49,7 @@ public class CsvImportOptionsViewModel : ObservableObject
     {
         _fileData = new List<List<string>>();
         // TryLoadRows replaces the empty list just assigned, and may return null or an empty list,
-        // in which case the warning text and _validDataForImport keep their previous values.
+        // in which case the sample is marked as not importable.
         FileData = CsvFileImporter.TryLoadRows(FullFilename, Options, out _numFields);
         if (FileData is { Count: > 0 })
         {
@@ -84,6 +84,12 @@ public class CsvImportOptionsViewModel : ObservableObject
                                       " using the current settings.";
                 ImportedRowsWarningBackground = new SolidColorBrush(Colors.Red) { Opacity = 0.5 };
             }
+        }
+        else
+        {
+            _validDataForImport = false;
+            ImportedRowsWarning = "No rows can be read from this file using the current settings.";
+            ImportedRowsWarningBackground = new SolidColorBrush(Colors.Red) { Opacity = 0.5 };
         }
     }
     #region DataTypeOptions

@@ -135,7 +135,7 @@ namespace GalteZo.ViewModels
             };
 
             var isOk = dlg.ShowDialog();
-            if (isOk == true)
+            if (isOk == true && vm.NewMapSource != null)
             {
                 GlobalMapSourceManager.Instance.UpdateMapSource(vm.NewMapSource);
                 // The whole list is rebuilt, so the old selection object is gone and must be

@@ -243,7 +243,7 @@ namespace GalteZo.ViewModels
         public DateTime? DateTimeTime
         {
             get { return _time?.DateTime; }
-            set { Time = value == null ? null : (DateTimeOffset?) value.Value; }
+            set { Time = value == null ? null : (DateTimeOffset?) (_time.HasValue ? new DateTimeOffset(DateTime.SpecifyKind(value.Value, DateTimeKind.Unspecified), _time.Value.Offset) : (DateTimeOffset) value.Value); }
         }
         public DateTimeOffset? Time
         {

@@ -170,7 +170,14 @@ namespace LorroZo.ViewModels.Sonar
             byte[] data = load_patch_data(entry);
             lock (pending_update_lock)
             {
-                this.pending_updates[entry] = data;
+                if (data == null)
+                {
+                    this.pending_updates.Remove(entry);
+                }
+                else
+                {
+                    this.pending_updates[entry] = data;
+                }
             }
         }
 
@@ -243,8 +250,8 @@ namespace LorroZo.ViewModels.Sonar
 
         private byte[] load_patch_data(SonarDBSegmentInfo patch)
         {
-            // Gives null when no reader is found. The entry then stays pending and is treated as
-            // still loading.
+            // Gives null when no reader is found. The entry is then dropped from pending_updates so
+            // a later request loads it again.
             return sonar_image_reader_manager.get_image_reader(patch.Channel,_sonarLog.FullFilename)?.read_bytes_for_segment(patch, patch_width, patch_height);
         }
     }

@@ -817,7 +817,7 @@ namespace Views
                 if (MapViewModel.Instance.VisualPlotterMouseMode != PlotterMouseMode.Ruler)
                 {
                     this.rulerStart = null;
-                    this.VisualProvider.VisualLayerRuler.arj(null, null);
+                    this.VisualProvider?.VisualLayerRuler.arj(null, null);
                 }
                 this.UpdateCursor();
             }
@@ -830,6 +830,11 @@ namespace Views
             // in AnimateToExtent.
             if (e.PropertyName == StringResources.cfa(997672109))
             {
+                if (this.TargetExtent == null)
+                {
+                    this.TargetExtent = this.VisualProvider.DesiredExtent.Clone();
+                    return;
+                }
                 ExtentAnimation animation = new ExtentAnimation
                 {
                     From = this.TargetExtent.Clone(),
@@ -1160,7 +1165,7 @@ namespace Views
 
         private void ClearSelectionBox()
         {
-            if (VisualProvider.SelectionBox != null)
+            if (VisualProvider != null && VisualProvider.SelectionBox != null)
             {
                 VisualProvider.SelectionBox = null;
             }
@@ -1184,7 +1189,7 @@ namespace Views
             Keyboard.Focus(this);
 
             // The middle button pans in every mouse mode, using the same state as Move mode.
-            if (e.ChangedButton == MouseButton.Middle)
+            if (e.ChangedButton == MouseButton.Middle && this.TargetExtent != null)
             {
                 Mouse.Capture(this);
                 Mouse.OverrideCursor = ((FrameworkElement)Application.Current.Resources[StringResources.cfa(997672076)]).Cursor;

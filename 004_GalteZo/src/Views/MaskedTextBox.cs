@@ -92,6 +92,7 @@ namespace Views
 			}
 			if (e.Key == Key.Back)
 			{
+				caretPosition = CaretIndex;
 				if (caretPosition > 0 || SelectionLength > 0)
 				{
 					if (SelectionLength > 0)
@@ -131,7 +132,7 @@ namespace Views
 			// Resync from SelectionStart, since the caret may have moved without a tracked key or
 			// click.
 			caretPosition = CaretIndex = SelectionStart;
-			if (caretPosition == maskCharacters.Count)
+			if (caretPosition == maskCharacters.Count || e.Text.Length != 1)
 			{
 				e.Handled = true;
 				return;
@@ -193,7 +194,7 @@ namespace Views
 				{
 					if (!maskCharacters[i].IsLiteral)
 					{
-						if (IsCharAllowed(char.ToUpper(text[i]), maskCharacters[i].ValidationFlags))
+						if (IsCharAllowed(char.ToUpper(text[i]), maskCharacters[i].ValidationFlags) && !(text[i] == '.' && builder.ToString().Contains('.')))
 						{
 							builder[i] = char.ToUpper(text[i]);
 						}
@@ -373,9 +374,8 @@ namespace Views
 			{
 				case InputMaskValidationFlags.AllowInteger:
 				case InputMaskValidationFlags.AllowDecimal:
-					// The decimal point is checked against the current Text, so only one is
-					// accepted.
-					if (flag == InputMaskValidationFlags.AllowDecimal && character == '.' && !Text.Contains('.'))
+					// The decimal point is accepted here; TryFormatText keeps only the first one.
+					if (flag == InputMaskValidationFlags.AllowDecimal && character == '.')
 					{
 						valid = true;
 					}

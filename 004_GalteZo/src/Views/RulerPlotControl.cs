@@ -257,11 +257,13 @@ namespace Views
         {
             if (base.GetScaleSettings() != null)
             {
-                // Depth at UpperLimit maps to the right edge. Time at Position maps to the top
-                // edge and Position - Width_ms to the bottom edge.
+                // Depth at UpperLimit maps to the left edge, or the right edge when reversed. Time
+                // at Position maps to the top edge and Position - Width_ms to the bottom edge.
                 return new Point
                 {
-                    X = RenderSize.Width - RenderSize.Width / (LowerLimit - UpperLimit) * (depth - UpperLimit),
+                    X = base.IsReversed
+                        ? RenderSize.Width - RenderSize.Width / (LowerLimit - UpperLimit) * (depth - UpperLimit)
+                        : RenderSize.Width / (LowerLimit - UpperLimit) * (depth - UpperLimit),
                     Y = RenderSize.Height - (time - (Position - Width_ms)) / Width_ms * RenderSize.Height
                 };
             }

@@ -33,10 +33,10 @@ namespace Views
                 // Detach from the old route first so that its changes no longer move the slider.
                 if (trailRoute != null) PropertyChangedEventManager.RemoveListener(trailRoute, propertyChangedHandler, string.Empty);
                 trailRoute = e.NewValue as RouteFromTrailViewModel;
-                // The slider bounds are set to the route's current start and stop, so the first
-                // selection fills the whole slider.
-                RangeSlider.RangeStart = trailRoute!.StartTrailPoint;
-                RangeSlider.RangeStop = trailRoute.StopTrailPoint;
+                // The slider bounds are set to the whole trail, and the selection to the route's
+                // current start and stop.
+                RangeSlider.RangeStart = 0;
+                RangeSlider.RangeStop = trailRoute!.MaxTrailPointIndex;
                 RangeSlider.SetSelectedRange(trailRoute.StartTrailPoint, trailRoute.StopTrailPoint);
                 PropertyChangedEventManager.AddListener((INotifyPropertyChanged)trailRoute, propertyChangedHandler, string.Empty);
             }

@@ -39,8 +39,10 @@ namespace LorroZo.ViewModels
             int tableIndex;
             List<Color> table, segment;
             // expanded is still empty here, so this is 255 / PaletteColors.Count; an empty colour
-            // list throws DivideByZeroException. With 2 colours it is 127 steps per segment.
+            // list throws DivideByZeroException. With 2 colours it is 127 steps per segment; with
+            // more than 255 colours it is raised to 1, so each segment holds just its first colour.
             int stepsPerSegment = (255 - expanded.Count) / PaletteColors.Count;
+            if (stepsPerSegment < 1) stepsPerSegment = 1;
             for (index = 0; index < PaletteColors.Count; index++)
             {
                 // Each segment already ends on the next colour, which then starts the following
@@ -58,14 +60,14 @@ namespace LorroZo.ViewModels
                     expanded.Add(PaletteColors[index]);
                 }
             }
-            // The expanded list holds (n-1)*floor(255/n)+1 entries, never more than 255. With 2
+            // The expanded list holds (n-1)*floor(255/n)+1 entries, or n when n exceeds 255. With 2
             // colours that is 128, read back at a step of 0.5 per table slot.
             table = new List<Color>();
             for (tableIndex = 0; tableIndex < 256; tableIndex++)
             {
-                // The source index stays below expanded.Count, so the byte cast never wraps.
-                byte sourceIndex = (byte)(tableIndex * (expanded.Count / 256f));
-                table.Add(expanded[(int)sourceIndex]);
+                // The source index stays below expanded.Count, so the cast stays in range.
+                int sourceIndex = (int)(tableIndex * (expanded.Count / 256f));
+                table.Add(expanded[sourceIndex]);
             }
             return table;
         }

@@ -76,7 +76,7 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
                 reader.ReadSingle();
                 var heading = reader.ReadSingle();
                 reader.ReadBytes(8);
-                var time_ms =(int) reader.ReadInt32();
+                var time_ms = reader.ReadInt32();
                 // This is the number of header bytes actually consumed, which can differ from the
                 // declared header_length.
                 var actual_header_length = (int) (reader.BaseStream.Position - start);

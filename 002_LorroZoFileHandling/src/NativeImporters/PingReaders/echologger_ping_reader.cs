@@ -36,7 +36,7 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
                 reader.ReadInt32();
                 var pingLength = reader.ReadInt32();
                 var lowerLimit = reader.ReadSingle();
-                var frequency = (int)reader.ReadInt32();
+                var frequency = reader.ReadInt32();
                 reader.ReadInt32();
                 var depth = reader.ReadSingle();
                 reader.ReadSingle();

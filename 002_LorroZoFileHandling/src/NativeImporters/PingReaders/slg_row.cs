@@ -92,7 +92,7 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
 
             if(DataExists(DataField.LowerLimit))
             {
-                _timeOffset = (int)reader.ReadInt32();
+                _timeOffset = reader.ReadInt32();
                 
                 // last_time is the time of the row before, kept by the ping reader for one log;
                 // -1 (a log's first row, or the row after a jump) only sets it.

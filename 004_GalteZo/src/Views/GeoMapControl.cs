@@ -98,9 +98,9 @@ namespace Views
             // Required for the touch Manipulation* events handled below.
             this.IsManipulationEnabled = true;
             this.touchHelper = new TouchHelper(this);
-            this.touchHelper.cpo(new EventHandler(this.HandleTouchHold));
+            this.touchHelper.TouchAndHold(new EventHandler(this.HandleTouchHold));
             this.dragHelper = new DragHelper(this);
-            this.dragHelper.bfv(new EventHandler(this.HandleDragHelperEvent));
+            this.dragHelper.DoubleTouchDown(new EventHandler(this.HandleDragHelperEvent));
             this.ManipulationStarting += this.HandleManipulationStarting;
             this.ManipulationDelta += this.HandleManipulationDelta;
             this.ManipulationInertiaStarting += this.HandleManipulationInertiaStarting;
@@ -296,7 +296,7 @@ namespace Views
             {
                 for (int i = 0; i < this.VisualProvider.VisualComponentCount; i++)
                 {
-                    this.VisualProvider.axz(i).__n7ccf46d088578afd255cc72b(this);
+                    this.VisualProvider.GetVisualComponent(i).Render(this);
                 }
             }
         }
@@ -306,7 +306,7 @@ namespace Views
             if (index < 0 || index >= this.VisualChildrenCount)
                 throw new ArgumentOutOfRangeException(StringResources.cfa(997672947));
 
-            return this.VisualProvider.axz(index);
+            return this.VisualProvider.GetVisualComponent(index);
         }
 
         /// <summary>
@@ -583,11 +583,11 @@ namespace Views
                 // handler rebuilds the current end point from the screen start.
                 this.rulerStart = this.ScreenToLatLon(e.GetTouchPoint(this).Position);
                 this.rulerTouchStart = e.GetTouchPoint(this).Position;
-                this.VisualProvider.VisualLayerRuler.arj(this.rulerStart, null);
+                this.VisualProvider.VisualLayerRuler.Update(this.rulerStart, null);
             }
             else
             {
-                VisualProvider.axz((this.hoveredItem?.cgs()), (Keyboard.Modifiers & ModifierKeys.Control) > 0 ? true : false);
+                VisualProvider.VisualSelected((this.hoveredItem?.VisualAsset()), (Keyboard.Modifiers & ModifierKeys.Control) > 0 ? true : false);
             }
         }
 
@@ -625,7 +625,7 @@ namespace Views
                 // Manipulation reports translation rather than position, so the current ruler end
                 // is the touch start plus the cumulative translation.
                 Point thisPos = new Point(this.rulerTouchStart.X + e.CumulativeManipulation.Translation.X, this.rulerTouchStart.Y + e.CumulativeManipulation.Translation.Y);
-                this.VisualProvider.VisualLayerRuler.arj(this.rulerStart, this.ScreenToLatLon(thisPos));
+                this.VisualProvider.VisualLayerRuler.Update(this.rulerStart, this.ScreenToLatLon(thisPos));
             }
             else
             {
@@ -683,9 +683,9 @@ namespace Views
 
         private void HandleMouseLeave(object sender, MouseEventArgs e)
         {
-            this.VisualProvider.emc();
+            this.VisualProvider.MouseLeave();
 
-            this.hoveredItem?.__n53d74fda986c1d3732ca495b();
+            this.hoveredItem?.MouseLeave();
             this.hoveredItem = null;
         }
 
@@ -795,7 +795,7 @@ namespace Views
                 case PlotterMouseMode.Draw:
                     // In Draw mode the cursor is cleared over route points and waypoints, so the
                     // default cursor shows where they can be grabbed.
-                    this.Cursor = (this.hoveredItem?.cgs() is EditingRoutePointViewModel || this.hoveredItem?.cgs() is ExtantWaypointViewModel) ? null : ((FrameworkElement)Application.Current.Resources[StringResources.cfa(997672060)]).Cursor;
+                    this.Cursor = (this.hoveredItem?.VisualAsset() is EditingRoutePointViewModel || this.hoveredItem?.VisualAsset() is ExtantWaypointViewModel) ? null : ((FrameworkElement)Application.Current.Resources[StringResources.cfa(997672060)]).Cursor;
                     break;
                 default:
                     this.Cursor = null;
@@ -817,7 +817,7 @@ namespace Views
                 if (MapViewModel.Instance.VisualPlotterMouseMode != PlotterMouseMode.Ruler)
                 {
                     this.rulerStart = null;
-                    this.VisualProvider?.VisualLayerRuler.arj(null, null);
+                    this.VisualProvider?.VisualLayerRuler.Update(null, null);
                 }
                 this.UpdateCursor();
             }
@@ -869,8 +869,8 @@ namespace Views
             if (VisualProvider != null)
             {
                 PropertyChangedEventManager.RemoveListener(VisualProvider, this.providerPropertyListener, String.Empty);
-                WeakEvents.xq(VisualProvider, this.itemsChangedListener);
-                VisualEvents.anb(VisualProvider, this.visualsChangedListener);
+                WeakEvents.RemoveListener(VisualProvider, this.itemsChangedListener);
+                VisualEvents.RemoveListener(VisualProvider, this.visualsChangedListener);
 
                 VisualProvider.GeoPlotterVisualZoomChanged -= this.HandleZoomChanged;
                 VisualProvider.GeoPlotterVisualCenterView -= this.HandleCenterView;
@@ -880,8 +880,8 @@ namespace Views
             {
 
                 PropertyChangedEventManager.AddListener(VisualProvider, this.providerPropertyListener, String.Empty);
-                WeakEvents.xp(VisualProvider, this.itemsChangedListener);
-                VisualEvents.ana(VisualProvider, this.visualsChangedListener);
+                WeakEvents.AddListener(VisualProvider, this.itemsChangedListener);
+                VisualEvents.AddListener(VisualProvider, this.visualsChangedListener);
 
                 VisualProvider.GeoPlotterVisualZoomChanged += this.HandleZoomChanged;
                 VisualProvider.GeoPlotterVisualCenterView += this.HandleCenterView;
@@ -892,7 +892,7 @@ namespace Views
                     TargetExtent = VisualProvider.DisplayedExtent;
                 else if (VisualProvider.DesiredExtent != null)
                     TargetExtent = VisualProvider.DesiredExtent.Clone();
-                VisualProvider.ayb();
+                VisualProvider.GenerateVisualComponents();
 
                 this.InvalidateVisual();
             }
@@ -901,25 +901,25 @@ namespace Views
         public void OnProviderItemsChanged(object sender, ItemsChangedArgs e)
         {
             // A null item list means every visual component is processed.
-            if (e.baw() == null)
+            if (e.ChangedItems() == null)
             {
                 for (int i = 0; i < this.VisualProvider.VisualComponentCount; i++)
                 {
-                    this.VisualProvider.axz(i).__n7ccf46d088578afd255cc72b(this);
+                    this.VisualProvider.GetVisualComponent(i).Render(this);
                 }
                 return;
             }
-            foreach (IRenderable item in e.baw())
-                item.__n7ccf46d088578afd255cc72b(this);
+            foreach (IRenderable item in e.ChangedItems())
+                item.Render(this);
         }
 
         public void OnProviderVisualsChanged(object sender, VisualsChangedArgs e)
         {
             // Added components are first placed in the VisualCollection, which makes this control
             // their visual parent. Removed ones are taken out of it.
-            if (e.bmi() != null)
+            if (e.NewItems() != null)
             {
-                foreach (IRenderable item in e.bmi())
+                foreach (IRenderable item in e.NewItems())
                 {
                     try
                     {
@@ -927,12 +927,12 @@ namespace Views
                     }
                     catch(Exception)
                     { }
-                    item.__n7ccf46d088578afd255cc72b(this);
+                    item.Render(this);
                 }
             }
-            if (e.bmj() != null)
+            if (e.OldItems() != null)
             {
-                foreach (IRenderable item in e.bmj())
+                foreach (IRenderable item in e.OldItems())
                 {
                     this.visuals.Remove((Visual)item);
                 }
@@ -966,19 +966,19 @@ namespace Views
             // nothing is hovered, otherwise set to the hovered item.
             if (this.hoveredItem == null)
             {
-                VisualProvider.axz((AssetItem)null, false);
+                VisualProvider.VisualSelected((AssetItem)null, false);
             }
 
             if (this.hoveredItem != null)
             {
-                VisualProvider.axz(this.hoveredItem.cgs(), false);
+                VisualProvider.VisualSelected(this.hoveredItem.VisualAsset(), false);
             }
 
             // If there is no generator, the menu stays empty.
             this.ContextMenu = new ContextMenu();
             if (VisualProvider.ContextMenuGenerator != null)
             {
-                this.ContextMenu = VisualProvider.ContextMenuGenerator.__nb5fa7e5746f107620cf7e8c8(location);
+                this.ContextMenu = VisualProvider.ContextMenuGenerator.GenerateMenu(location);
             }
         }
 
@@ -996,13 +996,13 @@ namespace Views
                         this.panStartPoint = null;
                         if (this.panManipulator != null)
                         {
-                            Vector velocity = this.panManipulator.crb();
+                            Vector velocity = this.panManipulator.last_movement();
                             // Only a release faster than 20 units continues as a fling. The map
                             // then glides a further 7 times the velocity in pixels over 750 ms,
                             // clamped to the world bounds.
                             if (velocity.Length > 20)
                             {
-                                velocity = this.panManipulator.crb();
+                                velocity = this.panManipulator.last_movement();
                                 Double vx = velocity.X * 7, vy = velocity.Y * 7;
                                 this.panManipulator = null;
                                 if (this.TargetExtent.MinLatitude + vy * this.latitudePerPixel < -75)
@@ -1049,9 +1049,9 @@ namespace Views
                     case PlotterMouseMode.Draw:
                         if (this.doubleClickPending)
                         {
-                            // When emb() returns true, the pending double click is consumed, so
+                            // When DoubleClick() returns true, the pending double click is consumed, so
                             // the fit-window step further down does not run.
-                            if (this.VisualProvider.emb())
+                            if (this.VisualProvider.DoubleClick())
                                 this.doubleClickPending = false;
                         }
 
@@ -1059,7 +1059,7 @@ namespace Views
                         {
                             // Min/max normalizes the box so it is the same whichever direction it
                             // was dragged.
-                            this.VisualProvider.aya(new GeographicExtent(
+                            this.VisualProvider.SelectionComplete(new GeographicExtent(
                                     Math.Min(this.selectionStart.Value.X, position.Value.X),
                                     Math.Min(this.selectionStart.Value.Y, position.Value.Y),
                                     Math.Max(this.selectionStart.Value.X, position.Value.X),
@@ -1099,7 +1099,7 @@ namespace Views
                     case PlotterMouseMode.RegionSelect:
                         if (this.selectionStart.HasValue && position.HasValue)
                         {
-                            VisualProvider.aya(new GeographicExtent(
+                            VisualProvider.SelectionComplete(new GeographicExtent(
                                 Math.Min(this.selectionStart.Value.X, position.Value.X),
                                 Math.Min(this.selectionStart.Value.Y, position.Value.Y),
                                 Math.Max(this.selectionStart.Value.X, position.Value.X),
@@ -1117,11 +1117,11 @@ namespace Views
                 }
                 if (this.draggedItem != null)
                 {
-                    this.draggedItem.__n9b1b2f8f9c285acc7ab5de16();
+                    this.draggedItem.DragEnd();
                     this.draggedItem = null;
                 }
                 if(position.HasValue)
-                    this.VisualProvider.ayb(position.Value.X, position.Value.Y);
+                    this.VisualProvider.MouseUp(position.Value.X, position.Value.Y);
             }
         }
 
@@ -1250,7 +1250,7 @@ namespace Views
                         Mouse.Capture(this);
                         Mouse.OverrideCursor = Cursors.Cross;
                         this.rulerStart = this.ScreenToLatLon(screenPosition);
-                        this.VisualProvider.VisualLayerRuler.arj(location, null);
+                        this.VisualProvider.VisualLayerRuler.Update(location, null);
                         break;
                     case PlotterMouseMode.Select:
                     case PlotterMouseMode.Draw:
@@ -1261,7 +1261,7 @@ namespace Views
                         if (e.ClickCount == 1)
                         {
                             ClearSelectionBox();
-                            VisualProvider.axz((this.hoveredItem?.cgs()), (Keyboard.Modifiers & ModifierKeys.Control) > 0 ? true : false);
+                            VisualProvider.VisualSelected((this.hoveredItem?.VisualAsset()), (Keyboard.Modifiers & ModifierKeys.Control) > 0 ? true : false);
                             if (!IsUnderMouse(sender, e, this.hoveredItem))
                             {
                                 this.hoveredItem = null;
@@ -1294,12 +1294,12 @@ namespace Views
                         // Pins are dropped only at positions inside the valid coordinate range.
                         if (pinLocation.HasValue && LorroZo.Core.Geo.Geometry.Point.CoordinatesWithinRange(pinLocation.Value.Y, pinLocation.Value.X))
                         {
-                            this.VisualProvider.aya(pinLocation.Value.X, pinLocation.Value.Y);
+                            this.VisualProvider.PinDropped(pinLocation.Value.X, pinLocation.Value.Y);
                         }
                         break;
                 }
                 if (location.HasValue)
-                    this.VisualProvider.axz(location.Value.X, location.Value.Y, (this.hoveredItem?.cgs()));
+                    this.VisualProvider.MouseDown(location.Value.X, location.Value.Y, (this.hoveredItem?.VisualAsset()));
             }
         }
 
@@ -1311,7 +1311,7 @@ namespace Views
                 if (!location.HasValue)
                     return;
 
-                MouseTracker.StatusBarStatics.dux(new LorroZo.Core.Geo.Geometry.Point(location.Value.Y, location.Value.X));
+                MouseTracker.StatusBarStatics.SetMousePosition(new LorroZo.Core.Geo.Geometry.Point(location.Value.Y, location.Value.X));
 
                 this.VisualProvider.MousePosition = location;
 
@@ -1347,7 +1347,7 @@ namespace Views
                         Mouse.OverrideCursor = Cursors.Cross;
                         if (location.HasValue)
                         {
-                            this.VisualProvider.axz(new GeographicExtent(
+                            this.VisualProvider.SelectionChanged(new GeographicExtent(
                                 Math.Min(this.selectionStart.Value.X, location.Value.X),
                                 Math.Min(this.selectionStart.Value.Y, location.Value.Y),
                                 Math.Max(this.selectionStart.Value.X, location.Value.X),
@@ -1367,23 +1367,23 @@ namespace Views
                     }
                     else if (this.rulerStart.HasValue)
                     {
-                        this.VisualProvider.VisualLayerRuler.arj(this.rulerStart, this.ScreenToLatLon(e.GetPosition(this)));
+                        this.VisualProvider.VisualLayerRuler.Update(this.rulerStart, this.ScreenToLatLon(e.GetPosition(this)));
                     }
                     else
                     {
                         // A drag begins on the first captured move over a draggable hovered item.
                         // Offsets are in degrees from the position where the drag began. The early
                         // return skips the provider update at the end.
-                        if (this.draggedItem == null && this.hoveredItem != null && hoveredItem.cgs().CanDrag)
+                        if (this.draggedItem == null && this.hoveredItem != null && hoveredItem.VisualAsset().CanDrag)
                         {
                             this.draggedItem = this.hoveredItem;
                             this.dragStartPosition = location.Value;
-                            this.draggedItem.__n54041e2b0bbf43c098eaaa37();
+                            this.draggedItem.DragStart();
                         }
                         if (this.draggedItem != null)
                         {
                             Point current = location.Value;
-                            this.draggedItem.__n38005d2c770c0c85d9a856e9(new Point(current.X - this.dragStartPosition.X, current.Y - this.dragStartPosition.Y));
+                            this.draggedItem.Dragging(new Point(current.X - this.dragStartPosition.X, current.Y - this.dragStartPosition.Y));
                             return;
                         }
                     }
@@ -1406,30 +1406,30 @@ namespace Views
                         foreach (MapItem item in this.hitItems)
                         {
                             // When another item is hit, the previously hovered item has
-                            // __n53d74fda986c1d3732ca495b called on it before the new hit is
+                            // MouseLeave called on it before the new hit is
                             // checked.
                             if (this.hoveredItem != null && this.hoveredItem != item)
-                                this.hoveredItem.__n53d74fda986c1d3732ca495b();
-                            if (item != null && VisualProvider.SelectionManager.yp(item.cgs()))
+                                this.hoveredItem.MouseLeave();
+                            if (item != null && VisualProvider.SelectionManager.IsAssetSelectable(item.VisualAsset()))
                             {
-                                AssetItem hit = item != null ? item.__n53d74fda986c1d3732ca495b(this.ScreenToLatLon(e.GetPosition(this)).Value) : null;
+                                AssetItem hit = item != null ? item.MouseOver(this.ScreenToLatLon(e.GetPosition(this)).Value) : null;
                                 if (hit != null)
                                 {
-                                    this.hoveredItem = VisualProvider.axz(hit);
+                                    this.hoveredItem = VisualProvider.GetVisualComponentForAsset(hit);
                                     this.UpdateCursor();
-                                    VisualProvider?.axz(e.GetPosition(this), location.Value.X, location.Value.Y, false, (this.hoveredItem?.cgs()));
+                                    VisualProvider?.MouseMoved(e.GetPosition(this), location.Value.X, location.Value.Y, false, (this.hoveredItem?.VisualAsset()));
                                     return;
                                 }
                             }
                         }
                     }
                     // Nothing selectable was hit, so the hover state and cursor are reset.
-                    this.hoveredItem?.__n53d74fda986c1d3732ca495b();
+                    this.hoveredItem?.MouseLeave();
                     this.hoveredItem = null;
                     UpdateCursor();
                 }
                 if (location.HasValue)
-                    VisualProvider?.axz(e.GetPosition(this), location.Value.X, location.Value.Y, false, this.hoveredItem?.cgs());
+                    VisualProvider?.MouseMoved(e.GetPosition(this), location.Value.X, location.Value.Y, false, this.hoveredItem?.VisualAsset());
             }
         }
         public HitTestResultBehavior CollectHitResult(HitTestResult target)
@@ -1440,9 +1440,9 @@ namespace Views
         }
         public HitTestFilterBehavior FilterHitTest(DependencyObject target)
         {
-            // ContinueSkipSelf leaves out visuals that are not MapItems, or for which eot() is
+            // ContinueSkipSelf leaves out visuals that are not MapItems, or for which AcceptsMouseEvents() is
             // false, but still tests their children.
-            if (target is MapItem && (target as MapItem).eot())
+            if (target is MapItem && (target as MapItem).AcceptsMouseEvents())
                 return HitTestFilterBehavior.Continue;
             return HitTestFilterBehavior.ContinueSkipSelf;
         }

@@ -29,7 +29,7 @@ namespace Views
 			InitializeComponent();
 			this.Loaded += new RoutedEventHandler(this.OnLoaded);
 			this.ContentRendered += OnContentRendered;
-			DisplaySettings.ely();
+			DisplaySettings.check_for_upgrade();
 			this.Closing += new CancelEventHandler(this.OnWindowClosing);
 		}
 
@@ -39,12 +39,12 @@ namespace Views
 		}
 
 		/// <summary>
-		/// When eqx reports unsaved work, the close is confirmed first. A false result cancels, and
+		/// When UnsavedChanges reports unsaved work, the close is confirmed first. A false result cancels, and
 		/// choosing to save cancels and opens the save page. A null result lets the close go ahead.
 		/// </summary>
 		private void OnWindowClosing(object sender, CancelEventArgs e)
 		{
-			if (AssetSessionStatics.eqx())
+			if (AssetSessionStatics.UnsavedChanges())
 			{
 				CloseConfirmationModel model = new CloseConfirmationModel
 				{
@@ -74,7 +74,7 @@ namespace Views
 			// start.
 			if (WindowState != WindowState.Minimized && Width != 0d && Height != 0d)
 			{
-				DisplaySettings.awg(new ApplicationWindowState
+				DisplaySettings.ApplicationWindowState(new ApplicationWindowState
 				{
 					X = Left,
 					Y = Top,
@@ -83,8 +83,8 @@ namespace Views
 					WindowState = WindowState
 				});
 			}
-			AssetSessionStatics.dax();
-			CleanupService.cif().epc();
+			AssetSessionStatics.SaveSonarLogfileSettings();
+			CleanupService.Instance().free_dx_assets();
 			ObjectTracker.ReportActiveObjects();
 		}
 
@@ -95,7 +95,7 @@ namespace Views
 		/// </summary>
 		private void RestoreWindowState()
 		{
-			ApplicationWindowState state = DisplaySettings.eln();
+			ApplicationWindowState state = DisplaySettings.ApplicationWindowState();
 			if (state != null)
 			{
 				state.Height = Math.Min(SystemParameters.VirtualScreenHeight, state.Height);

@@ -292,7 +292,7 @@ namespace Views
 			string direction = LatitudeLongitude == eLatitudeLongitude.Latitude ? StringResources.cfa(997682932) : StringResources.cfa(997682892);
 			// The display setting is read only here; existing boxes keep their mask until
 			// LatitudeLongitude changes.
-			eGPSDisplaySetting displaySetting = GeoSettings.l1lilliIililI.GPSDisplaySetting;
+			eGPSDisplaySetting displaySetting = GeoSettings.Instance.GPSDisplaySetting;
 			switch (displaySetting)
 			{
 				case eGPSDisplaySetting.DecimalDegrees:

@@ -85,7 +85,7 @@ namespace Views
         /// Passes this view as the source so that OnAssetSelectionChanged ignores this change when
         /// it comes back.
         /// </summary>
-        private void l1lilliIililI(object sender, SelectionChangedEventArgs e)
+        private void ListView_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (updatingSelection)
             {
@@ -101,7 +101,7 @@ namespace Views
         /// Acts only when SelectedItem is a RouteViewModel; with several selected, that is the
         /// first one.
         /// </summary>
-        private void ii1i1i1IIlll(object sender, MouseButtonEventArgs e)
+        private void ListView_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             if (RouteList.SelectedItem is RouteViewModel route) route.Edit();
         }

@@ -110,7 +110,7 @@ namespace Views
         /// Passes this view as the source so that OnAssetSelectionChanged ignores the echo of this
         /// change.
         /// </summary>
-        private void l1lilliIililI(object sender, SelectionChangedEventArgs e)
+        private void ListView_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (updatingSelection)
             {
@@ -126,7 +126,7 @@ namespace Views
         /// Acts only when SelectedItem is a TrailViewModel; with several items selected,
         /// SelectedItem is the first one.
         /// </summary>
-        private void ii1i1i1IIlll(object sender, MouseButtonEventArgs e)
+        private void ListView_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             if (TrailList.SelectedItem is TrailViewModel trail) trail.Edit();
         }

@@ -175,7 +175,7 @@ namespace LorroZo.Models.GPSAssets.Waypoints
       ShowIconAndName,
       ShowIcon,
       Hidden,
-      // Other names callers use for the same three states (ShowFullText as the twin 003 USR3 importer's ShowIcon).
+      // Other names callers use for the same three states (ShowFullText as the twin LorroZo/src/FileHandling USR3 importer's ShowIcon).
       ShowSymbolWithText = ShowIconAndName, Normal = ShowIconAndName, IconNameSymbolVisible = ShowIconAndName,
       ShowNameOnly = ShowIconAndName, IconAndName = ShowIconAndName, ShowNameAndIcon = ShowIconAndName,
       ShowSymbolAndName = ShowIconAndName, Displayed = ShowIconAndName,

@@ -99,7 +99,7 @@ namespace LorroZo.Models.GPSAssets.Waypoints
             Arena,
             GolfCourse,
             Money,
-            // 002 USR3 converter names: same USR3 id as in its twin (003 FileHandling) converter.
+            // LorroZo.FileHandling USR3 converter names: same USR3 id as in its twin (LorroZo/src/FileHandling) converter.
             ANCHOR = Circle, BAIT = Cross, BOAT = Hole, BOUY_BLUE = Hump, BOUY_GREEN = LongGrass,
             BOUY_ORANGE = Rocks, BOUY_RED = L_Cross, FUEL = House, FISH = Car, FLASHER = Store, AIRPLANE = Gas,
             SKULL_DANGER = ForkAndSpoon, FISH_ON_BOTTOM = Phone, FISH_QUESTION = Plane, FLAG_BLUE = ExitSign,
@@ -114,7 +114,7 @@ namespace LorroZo.Models.GPSAssets.Waypoints
             SHIP_CAPSISED = Camera, SHIP = Star, PIN_BLUE = CoffeeMug, PIN_GREEN = Books,
             PIN_ORANGE = HistoricalMarker, PIN_RED = Tools, GEAR = Favourite, MAST = Arena, TEMP_HIGH = GolfCourse,
             TEMP_LOW = Money,
-            // 004 image table names: by meaning where clear, else the nearest unused id by position, so
+            // GalteZo image table names: by meaning where clear, else the nearest unused id by position, so
             // every id keeps one image.
             SmallCircle = BigFish, ConcreteRamp = SmallFish, DamsSpillways = Dam, Depth = DropOff, Event = Hole,
             ExclamationPoint = Exclamation, Fuel = Gas, HazardArea = Rocks, Marine = L_Cross,
@@ -148,7 +148,7 @@ namespace LorroZo.Models.GPSAssets.Waypoints
             Gold,
             LightGreen,
             Turquoise,
-            // Names the 004 colour table uses, by position in the same order.
+            // Names the GalteZo colour table uses, by position in the same order.
             Pink = Magenta, LightBlue = Cyan, Black = White, Violet = Purple, Orange = Gold, Chartreuse = LightGreen,
             Aqua = Turquoise
         }

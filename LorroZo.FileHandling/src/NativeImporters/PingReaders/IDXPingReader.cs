@@ -46,7 +46,7 @@ namespace LorroZo.FileHandling.NativeImporters.PingReaders
             idx = ~idx;
             // A time before the first point holds the first depth.
             if (idx == 0) return _depthPoints[0].DepthCm;
-            var leftIdx = Math.Max(0, idx - 1);
+            var leftIdx = idx - 1;
             var left = _depthPoints[leftIdx];
             // A time after the last point holds the last depth instead of extrapolating.
             if (idx >= _depthPoints.Count) return _depthPoints[_depthPoints.Count - 1].DepthCm;

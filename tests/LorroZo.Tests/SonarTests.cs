@@ -98,6 +98,7 @@ namespace LorroZo.Tests
             Assert.Equal(new[] { (int)eSonarChannel.Primary, (int)eSonarChannel.Downscan }, channels.Select(c => (int)c.Channel).OrderBy(c => c));
             Assert.All(channels, c => Assert.Equal(0, c.StartTimeMs));
             Assert.All(channels, c => Assert.Equal(TestFiles.TimeMs(TestFiles.N - 1), c.EndTimeMs));
+            Assert.All(channels, c => Assert.Equal(TestFiles.N, serializer.LoadHeadings(c.dbId).Count));
         }
 
         [Fact]

@@ -571,15 +571,16 @@ namespace LorroZo.FileHandling.SonarDB
         }
 
         /// <summary>
-        /// Headings are returned in time order.
+        /// Headings are returned in time order for the given channel.
         /// </summary>
         public List<Tuple<int, float>> LoadHeadings(long channelId)
         {
             using (var dbAnim = new SQLiteConnection(_database.dbConnection, true))
             {
                 dbAnim.Open();
-                using (var command = new SQLiteCommand(@"select time_ms, heading from heading order by time_ms;", dbAnim))
+                using (var command = new SQLiteCommand(@"select time_ms, heading from heading where sonar_channel_id=@SonarChannelId order by time_ms;", dbAnim))
                 {
+                    command.Parameters.AddWithValue("@SonarChannelId", channelId);
                     var headings = new List<Tuple<int, float>>();
                     using (var reader = command.ExecuteReader())
                     {

@@ -41,17 +41,19 @@ namespace LorroZo.Tests
 
         // ---------------- USR ----------------
 
-        [Fact]
-        public void Usr3ImportReadsWaypointsRouteIconAndTrailSegments()
+        [Theory]
+        [InlineData(3)]
+        [InlineData(2)]
+        public void Usr3ImportReadsWaypointsRouteIconAndTrailSegments(short version)
         {
-            var file = LowranceUsrImporter.ImportUsrFile(TestFiles.Usr3(Path.Combine(TestFiles.NewDir(), "v3.usr")));
+            var file = LowranceUsrImporter.ImportUsrFile(TestFiles.Usr3(Path.Combine(TestFiles.NewDir(), "v3.usr"), version));
 
-            Assert.Equal(3, file.MajorVersion);
+            Assert.Equal(version, file.MajorVersion);
             var a = file.Waypoints.Single(w => w.Name == "A");
             Assert.Equal(50.0, a.Latitude, 4);
             Assert.Equal(10.0, a.Longitude, 4);
             Assert.Equal(2, a.Colour);
-            Near(304.8, a.DepthCm, 1);                   // the v3 float depth, in feet
+            Near(304.8, a.DepthCm, 1);                   // the v3 float depth or the v2 integer one, in feet
             var route = Assert.Single(file.Routes);
             Assert.Same(a, route.Waypoints[0]);          // a route point equal to a waypoint reuses it
             Assert.True(route.Waypoints[1].IsRoutePointOnly);

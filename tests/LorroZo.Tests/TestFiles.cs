@@ -48,28 +48,30 @@ namespace LorroZo.Tests
         static int MLat(double lat) => LowranceUtils.latitude_degree_to_lowrance_mercator_meter(lat);
         static int MLon(double lon) => LowranceUtils.longitude_degree_to_lowrance_mercator_meter(lon);
 
-        /// <summary>USR v3 waypoint record (LowranceUsr3Importer.ReadWaypoint order).</summary>
-        static void Usr3Waypoint(BinaryWriter w, string name, double lat, double lon, int symbolId, short colour, float depthFt)
+        /// <summary>USR v3 waypoint record (LowranceUsr3Importer.ReadWaypoint order); v2 has the
+        /// integer depth only.</summary>
+        static void Usr3Waypoint(BinaryWriter w, string name, double lat, double lon, int symbolId, short colour, float depthFt, short version)
         {
-            w.Write(MLat(lat)); w.Write(MLon(lon)); w.Write(0);
+            w.Write(MLat(lat)); w.Write(MLon(lon)); w.Write(version < 3 ? (int)depthFt : 0);
             Str(w, name, Encoding.UTF8); Str(w, "c-" + name, Encoding.UTF8);
-            w.Write(3600); w.Write(symbolId); w.Write(colour); w.Write(depthFt);
+            w.Write(3600); w.Write(symbolId); w.Write(colour);
+            if (version >= 3) w.Write(depthFt);
         }
 
         /// <summary>USR v3: waypoints A and B, a route A -> R (R only in the route), one icon and a
         /// trail of 3 visible points, a hidden point, then 2 more (two segments).</summary>
-        public static string Usr3(string path)
+        public static string Usr3(string path, short version = 3)
         {
             return WriteBinary(path, w =>
             {
-                w.Write((short)3); w.Write((short)0);
+                w.Write(version); w.Write((short)0);
                 w.Write((short)2);
-                w.Write((short)0); Usr3Waypoint(w, "A", 50.0, 10.0, 10008, 2, 10f);
-                w.Write((short)1); Usr3Waypoint(w, "B", 50.1, 10.1, 10000, 3, 0f);
+                w.Write((short)0); Usr3Waypoint(w, "A", 50.0, 10.0, 10008, 2, 10f, version);
+                w.Write((short)1); Usr3Waypoint(w, "B", 50.1, 10.1, 10000, 3, 0f, version);
                 w.Write((short)1);
                 Str(w, "Route1", Encoding.UTF8); w.Write((short)2); w.Write((byte)1);
-                Usr3Waypoint(w, "A", 50.0, 10.0, 10008, 2, 10f);
-                Usr3Waypoint(w, "R", 50.2, 10.2, 10000, 0, 0f);
+                Usr3Waypoint(w, "A", 50.0, 10.0, 10008, 2, 10f, version);
+                Usr3Waypoint(w, "R", 50.2, 10.2, 10000, 0, 0f, version);
                 w.Write((short)1); w.Write(MLat(50.3)); w.Write(MLon(10.3)); w.Write(10000);
                 w.Write((short)1);
                 Str(w, "Trail1", Encoding.UTF8); w.Write((byte)1); w.Write((short)6); w.Write((short)0);

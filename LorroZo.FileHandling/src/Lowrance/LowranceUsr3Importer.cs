@@ -67,8 +67,8 @@ namespace LorroZo.FileHandling.Lowrance
             int symbolId = reader.ReadInt32();
             short colour = reader.ReadInt16();
             // Only version 3 and later store this float depth; it replaces the integer depth read
-            // earlier, which is converted but never used.
-            int depthCm = version >= 3 ? UnitsConversion.feet_to_cm(reader.ReadSingle()) : 0;
+            // earlier, which older versions keep.
+            int depthCm = version >= 3 ? UnitsConversion.feet_to_cm(reader.ReadSingle()) : (int)depth;
 
             // The extra float is read and discarded, only to keep the stream aligned with the next
             // record.

@@ -40,7 +40,7 @@ namespace LorroZo.FileHandling.Lowrance
                 reader.ReadInt32());
             var longitude = LowranceUtils.lowrance_mercator_meter_to_longitude_degree(
                 reader.ReadInt32());
-            UnitsConversion.feet_to_cm(reader.ReadInt32());
+            var depthCm = UnitsConversion.feet_to_cm(reader.ReadInt32());
             var name = getString(reader, 200, null);
             var description = getString(reader, 300, null);
             var time = LowranceUtils.time_from_seconds_since_2000(reader.ReadInt32());
@@ -48,7 +48,7 @@ namespace LorroZo.FileHandling.Lowrance
             var colour = reader.ReadInt16();
             var proximityAlarmCentimetres = usrversion >= 3
                 ? UnitsConversion.feet_to_cm(reader.ReadSingle())
-                : 0;
+                : depthCm;
 
             if (doubleWidthLongitude)
                 reader.ReadSingle();

@@ -213,8 +213,8 @@ namespace LorroZo.Models.TextFileImporters
 
 		TrailPoint convertPointToPingLocation(XElement trkpt)
 		{
-			// Track point time is set to the moment of import, not taken from the file.
-			return new TrailPoint(DateTimeOffset.UtcNow, (double)trkpt.Attribute("lat"), (double)trkpt.Attribute("lon"), (float)extractDepth(trkpt), null);
+			// Track point time is taken from the file; a point without one gets the moment of import.
+			return new TrailPoint(trkpt.Element(default_namespace + "time") != null ? extractTime(trkpt) : DateTimeOffset.UtcNow, (double)trkpt.Attribute("lat"), (double)trkpt.Attribute("lon"), (float)extractDepth(trkpt), null);
 
 		}
 

@@ -133,10 +133,10 @@ namespace LorroZo.Models.GPX
                             try
                             {
                                 // Each track segment becomes its own list, which keeps breaks
-                                // between segments. A null trkseg or trkpt throws and is caught
-                                // below, so that whole track is skipped silently while the other
-                                // tracks still load.
-                                var trialPointList = trk.trkseg.Select(item => item.trkpt.Select(CreateTrailPoint).ToList()).ToList();
+                                // between segments. A segment without points is skipped; a null
+                                // trkseg throws and is caught below, so that whole track is
+                                // skipped silently while the other tracks still load.
+                                var trialPointList = trk.trkseg.Where(item => item.trkpt != null).Select(item => item.trkpt.Select(CreateTrailPoint).ToList()).ToList();
                                 trails.Add(new Trail(trk.name ?? string.Empty, System.Guid.NewGuid(), trialPointList, sourceInformation: null) { Visible = true });
                             }
                             catch (System.Exception)
